@@ -7,7 +7,7 @@ using ct_device;
 
 namespace testprogram.testitem
 {
-    public class PanelShift : TestItem
+    public partial class PanelShift : TestItem
     {
         #region Public variables
 
@@ -202,9 +202,9 @@ namespace testprogram.testitem
             }
 
             if (m_Result == 100)
-                m_TestState = TestItem.t_TState.end_pass;
+                m_TestState = t_TState.end_pass;
             else
-                m_TestState = TestItem.t_TState.end_fail;
+                m_TestState = t_TState.end_fail;
             m_Result = 0.0;
 
             if (!openState)

@@ -159,6 +159,14 @@ namespace testprogram.testitem
         public virtual void Execute()
         {
         }
+        protected void raise_EventStartRun(object sender, EventArgs e)
+        {
+            EventStartRun?.Invoke(sender, e);
+        }
+        protected void raise_EventStopRun(object sender, EventArgs e)
+        {
+            EventStopRun?.Invoke(sender, e);
+        }
         public bool CheckDevice(bool p_isSilent)
         {
             bool CheckDevice;

@@ -1,0 +1,115 @@
+using System;
+
+namespace testprogram.testitem
+{
+    public partial class OpenShort : TestItem
+    {
+        public OpenShort(TestItem p_TestItem) :
+            base(p_TestItem)
+        {
+            bool isDone = false;
+            try
+            {
+                SetupDesc(p_TestItem.SubType);
+                isDone = true;
+            }
+            finally
+            {
+                if (!isDone)
+                    base.Dispose(true);
+            }
+        }
+        public OpenShort(uint p_SubType, TestItem p_TestItem) :
+            base(p_SubType, p_TestItem)
+        {
+            bool isDone = false;
+            try
+            {
+                SetupDesc(p_SubType);
+                isDone = true;
+            }
+            finally
+            {
+                if (!isDone)
+                    base.Dispose(true);
+            }
+        }
+        public OpenShort(uint p_SubType, int p_Position, string p_TestName, ct_device.SelsatiaDevice p_SelsatiaDevice) :
+            base(p_SubType, p_Position, p_TestName, p_SelsatiaDevice)
+        {
+            bool isDone = false;
+            try
+            {
+                SetupDesc(p_SubType);
+                isDone = true;
+            }
+            finally
+            {
+                if (!isDone)
+                    base.Dispose(true);
+            }
+        }
+        public OpenShort(uint p_SubType, int p_Position, string p_TestName) :
+            base(p_SubType, p_Position, p_TestName)
+        {
+            bool isDone = false;
+            try
+            {
+                SetupDesc(p_SubType);
+                isDone = true;
+            }
+            finally
+            {
+                if (!isDone)
+                    base.Dispose(true);
+            }
+        }
+        public OpenShort(uint p_SubType, int p_Position) :
+            base(p_SubType, p_Position)
+        {
+            bool isDone = false;
+            try
+            {
+                SetupDesc(p_SubType);
+                isDone = true;
+            }
+            finally
+            {
+                if (!isDone)
+                    base.Dispose(true);
+            }
+        }
+        public OpenShort(uint p_SubType) :
+            base(p_SubType)
+        {
+            bool isDone = false;
+            try
+            {
+                SetupDesc(p_SubType);
+                isDone = true;
+            }
+            finally
+            {
+                if (!isDone)
+                    base.Dispose(true);
+            }
+        }
+
+        public void SetupDesc(uint p_SubType)
+        {
+            m_XML_TestType = "OpenShort";
+            m_SubType = p_SubType;
+            m_enConsole = true;
+            m_enLog = true;
+        }
+
+        public override void Execute()
+        {
+            throw new NotImplementedException("issue 6");
+        }
+        public bool OpenShortGolden() { throw new NotImplementedException("issue 6"); }
+        public ushort get_CS_Golden(int p_Type, int p_Index) { throw new NotImplementedException("issue 6"); }
+        public ushort get_CD_Golden(int p_Type, int p_Index) { throw new NotImplementedException("issue 6"); }
+        public ushort get_Raw_Golden(int p_Type, int p_CS, int p_CD) { throw new NotImplementedException("issue 6"); }
+    }
+}

@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SelsaTiaGUI.Tests
+{
+    // Drives the real forms: runs a test body on one STA thread, answers the modal dialogs it opens.
+    static class Gui
+    {
+        public static void Run(Action body)
+        {
+            Exception failure = null;
+            var thread = new Thread(() =>
+            {
+                try { body(); }
+                catch (Exception e) { failure = e; }
+                finally
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                        f.Dispose();
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            if (!thread.Join(TimeSpan.FromMinutes(3)))
+                throw new TimeoutException("GUI test did not finish");
+            if (failure != null)
+                throw new Exception(failure.Message, failure);
+        }
+
+        // Runs trigger (which opens modal dialogs) and hands each dialog that shows up to the next answer.
+        public static List<string> Answer(Action trigger, params Action<Form>[] answers)
+        {
+            var seen = new List<string>();
+            var queue = new Queue<Action<Form>>(answers);
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            Form last = null;
+            timer.Tick += (s, e) =>
+            {
+                Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (top == null || top == last || queue.Count == 0)
+                    return;
+                last = top;
+                seen.Add(top.Text + ": " + MessageText(top));
+                queue.Dequeue()(top);
+            };
+            timer.Start();
+            try { trigger(); }
+            finally { timer.Stop(); timer.Dispose(); }
+            return seen;
+        }
+
+        public static string MessageText(Form f)
+        {
+            var field = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+            return field == null ? "" : (string)field.GetValue(f);
+        }
+
+        public static T Get<T>(object owner, string name)
+        {
+            Type t = owner.GetType();
+            while (t != null)
+            {
+                var f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+                if (f != null)
+                    return (T)f.GetValue(owner);
+                t = t.BaseType;
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        public static void Type(Form f, string box, string text) { Get<TextBox>(f, box).Text = text; }
+
+        public static void Click(Form f, string button) { Get<Button>(f, button).PerformClick(); }
+
+        public static void Close(Form f, DialogResult result) { f.DialogResult = result; }
+
+        public static BriteFen.MainForm Start(string program = "")
+        {
+            var form = new BriteFen.MainForm(program, "", "");
+            form.Show();
+            Application.DoEvents();
+            return form;
+        }
+    }
+}

@@ -27,31 +27,42 @@ namespace SelsaTiaGUI.Tests
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            if (!thread.Join(TimeSpan.FromMinutes(3)))
+            if (!thread.Join(TimeSpan.FromSeconds(40)))
                 throw new TimeoutException("GUI test did not finish");
             if (failure != null)
                 throw new Exception(failure.Message, failure);
         }
 
         // Runs trigger (which opens modal dialogs) and hands each dialog that shows up to the next answer.
+        // An answer may open further dialogs: a fresh timer goes on answering while it runs.
         public static List<string> Answer(Action trigger, params Action<Form>[] answers)
         {
             var seen = new List<string>();
             var queue = new Queue<Action<Form>>(answers);
-            var timer = new System.Windows.Forms.Timer { Interval = 100 };
-            Form last = null;
-            timer.Tick += (s, e) =>
+            var handled = new HashSet<Form>();
+            var timers = new List<System.Windows.Forms.Timer>();
+            Action poll = null;
+            poll = () =>
             {
-                Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-                if (top == null || top == last || queue.Count == 0)
-                    return;
-                last = top;
-                seen.Add(top.Text + ": " + MessageText(top));
-                queue.Dequeue()(top);
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timers.Add(timer);
+                timer.Tick += (s, e) =>
+                {
+                    Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                    if (top == null || handled.Contains(top) || queue.Count == 0)
+                        return;
+                    handled.Add(top);
+                    timer.Stop();
+                    seen.Add(top.Text + ": " + MessageText(top));
+                    var answer = queue.Dequeue();
+                    poll();
+                    answer(top);
+                };
+                timer.Start();
             };
-            timer.Start();
+            poll();
             try { trigger(); }
-            finally { timer.Stop(); timer.Dispose(); }
+            finally { foreach (var t in timers) { t.Stop(); t.Dispose(); } }
             return seen;
         }
 
@@ -72,6 +83,13 @@ namespace SelsaTiaGUI.Tests
                 t = t.BaseType;
             }
             throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        // Pumps the message loop for a while (focus and activation arrive from X asynchronously).
+        public static void Pump(int ms = 300)
+        {
+            var until = DateTime.Now.AddMilliseconds(ms);
+            while (DateTime.Now < until) { Application.DoEvents(); Thread.Sleep(10); }
         }
 
         public static void Type(Form f, string box, string text) { Get<TextBox>(f, box).Text = text; }

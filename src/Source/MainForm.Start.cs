@@ -33,8 +33,9 @@ namespace BriteFen
             updateModelStatus(0);
             showAdvance(true);
 
-            // the program given on the command line is loaded when the window is first activated
+            // the program given on the command line is loaded now (activation needs a window manager on X)
             Module1.g_UpdateConfig = (args0.Length > 0);
+            MainForm_Activated(this, EventArgs.Empty);
         }
 
         private void MainForm_Activated(object sender, EventArgs e)
@@ -76,6 +77,7 @@ namespace BriteFen
             }
             this.PTool_Params_wnd.Preset(this.ProBatchFile);
             this.PTool_Params_wnd.ShowDialog();
+            MainForm_Activated(this, EventArgs.Empty);
         }
     }
 }

@@ -175,6 +175,8 @@ namespace BriteFen
             if ((PTool_ItemList_wnd == null) || (PTool_ItemList_wnd.IsDisposed))
             {
                 PTool_ItemList_wnd = new PTool_ItemList(m_TestProgram);
+                // where no window manager activates this window again (X without one), the list's closing does
+                PTool_ItemList_wnd.FormClosed += new FormClosedEventHandler(this.PTool_Params_Activated);
             }
             en = listView1.SelectedIndices.GetEnumerator();
             if (en.MoveNext()) { PTool_ItemList_wnd.setPosition((int)en.Current); }

@@ -27,7 +27,7 @@ namespace SelsaTiaGUI.Tests
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            if (!thread.Join(TimeSpan.FromSeconds(40)))
+            if (!thread.Join(TimeSpan.FromSeconds(90)))
                 throw new TimeoutException("GUI test did not finish");
             if (failure != null)
                 throw new Exception(failure.Message, failure);

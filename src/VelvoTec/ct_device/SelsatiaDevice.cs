@@ -579,12 +579,13 @@ namespace ct_device
 			Module1.ConsoleShow("SelsatiaDevice::openRandomAccessParameters()");
 
 			// init the hid class
-			if (m_HidParams != null)
+			if (m_HidParams == null)
 			{
-				return;
+				m_HidParams = new usbHidCommunication(0, 2, 8, 65, 2);
 			}
 
-			m_HidParams = new usbHidCommunication(0, 2, 8, 65, 2);
+			// open it on the connected device
+			m_HidParams.findTargetDevice((UInt16)m_Parameters.getMyUsbVid(), (UInt16)m_Parameters.getMyUsbPid(), (UInt16)m_Parameters.getMyUsbPid_DBG());
 		}
 
 		public void closeRandomAccessParameters()

@@ -141,7 +141,7 @@ namespace SelsaTiaGUI.Tests
         }
 
         [Fact]
-        public void HandlesOfAGoneDeviceStayDeadAndTheWatchdogResetBringsItBackAfterThreeSeconds()
+        public void HandlesOfAGoneDeviceStayDeadAndTheWatchdogResetBringsItBackLater()
         {
             WithDevice(1, plug =>
             {
@@ -171,12 +171,14 @@ namespace SelsaTiaGUI.Tests
                 Assert.True(hid.findTargetDevice(0x0A45, 0x7660, 0x7661));
                 Assert.Equal(0xCA, hid.hid_get_feature(0xF2)[10]);
 
+                // the watchdog counter expires after 1 s, the device is away for 3 s
                 var watch = Stopwatch.StartNew();
                 device.ControllerSendCommand(device.m_HidTouch, 0x0B, 0x5A);
+                Assert.Equal(258, hid.hid_get_feature(0xF2).Length);
+                Assert.True(Until(() => Unloaded(main), 2500));
                 Assert.Equal(2, hid.hid_get_feature(0xF2).Length);
-                Assert.True(Until(() => Unloaded(main), 1000));
                 Assert.True(Until(() => Connected(main), 8000));
-                Assert.InRange(watch.ElapsedMilliseconds, 3000, 8000);
+                Assert.InRange(watch.ElapsedMilliseconds, 4000, 9000);
                 hid.Dispose();
             });
         }

@@ -1,7 +1,8 @@
 /* Stand-in of the SelsaTia touch controller (a device, not the product): a plain simulated USB HID
  * controller behind the setupapi / hid.dll / kernel32 file functions of this library. Its identity,
  * attachment and panel come from device.ini (path: $SELSATIA_DEVICE_INI, else device.ini beside
- * this library, else stubs/win32/device.ini); what the program writes stays in its memory.
+ * this library, else stubs/win32/device.ini of the working directory or of the nearest folder above
+ * this library that has it); what the program writes stays in its memory.
  *
  * ==== Protocol (decided here once; the C# side speaks the same) ====
  *
@@ -42,8 +43,9 @@
  *             [0] marker, [1..2] seq, [3] command, [4] value, [5] arg1. Commands:
  *             0 reset streaming count, 1 stop, 2 start auto-calibration, 5 image readout on(1)/off(0),
  *             6 debug interface on(1)/off(0), 0x10 image source, 0x0B with value 0x5A: watchdog reset
- *             (the device goes away, as an unplug, and comes back about 3 s later). The core hands
- *             every other command to adc_command and touch_command.
+ *             (the watchdog counter expires 1 s later: the device goes away, as an unplug, and comes
+ *             back about 3 s after that). The core hands every other command to adc_command and
+ *             touch_command.
  *   0xF3 random access to the parameter memory (64 KiB RAM, address big endian in 4 bytes):
  *     set [0xF3, n+4 (n <= 56), addr, data(n)]            write n bytes at addr
  *     set [0xF3, 4, addr] then [0xF3, 0x40|len, data(len)]  write a long value, packet after packet
@@ -110,6 +112,7 @@ uint32_t dev_generation;
 uint16_t dev_vid, dev_pid;
 
 static int64_t reboot_until;            /* ms; 0: not rebooting */
+static int64_t watchdog_at;             /* ms; 0: no watchdog reset pending */
 static uint32_t ra_read_addr, ra_read_len, ra_write_addr;
 static int ra_long_write;
 
@@ -151,13 +154,24 @@ static void ini_path(char *path, size_t size)
         snprintf(path, size, "%s", env);
         return;
     }
+    snprintf(path, size, "stubs/win32/device.ini");
     if (dladdr((void *)ini_path, &info) && info.dli_fname && (slash = strrchr(info.dli_fname, '/')))
     {
-        snprintf(path, size, "%.*sdevice.ini", (int)(slash + 1 - info.dli_fname), info.dli_fname);
+        char dir[1024];
+        snprintf(dir, sizeof dir, "%.*s", (int)(slash - info.dli_fname), info.dli_fname);
+        snprintf(path, size, "%s/device.ini", dir);
         if (access(path, R_OK) == 0)
             return;
+        /* stubs/win32/device.ini of the working directory, else of a folder above this library */
+        snprintf(path, size, "stubs/win32/device.ini");
+        while (access(path, R_OK) != 0 && (slash = strrchr(dir, '/')))
+        {
+            snprintf(path, size, "%s/stubs/win32/device.ini", dir);
+            *slash = 0;
+        }
+        if (access(path, R_OK) != 0)
+            snprintf(path, size, "stubs/win32/device.ini");
     }
-    snprintf(path, size, "stubs/win32/device.ini");
 }
 
 /* Reads device.ini again when it is another file or has changed; 1 when it is another file. */
@@ -284,7 +298,13 @@ static void power_up(void)
 
 void dev_update(void)
 {
-    int other = ini_refresh(), present, removed = 0, arrived = 0;
+    int other = ini_refresh(), present, removed = 0, arrived = 0, expired;
+
+    pthread_mutex_lock(&dev_lock);
+    expired = watchdog_at && now_ms() >= watchdog_at;
+    pthread_mutex_unlock(&dev_lock);
+    if (expired)
+        dev_reboot(3000);
 
     pthread_mutex_lock(&dev_lock);
     if (other)
@@ -295,6 +315,8 @@ void dev_update(void)
             dev_generation++;
             removed = 1;
         }
+        watchdog_at = 0;
+        reboot_until = 0;
         pflash_init();
     }
     if (reboot_until && now_ms() >= reboot_until)
@@ -311,6 +333,7 @@ void dev_update(void)
         else
         {
             dev_generation++;
+            watchdog_at = 0;
             removed = 1;
         }
     }
@@ -353,6 +376,7 @@ void dev_reboot(int ms)
 
     pthread_mutex_lock(&dev_lock);
     reboot_until = now_ms() + ms;
+    watchdog_at = 0;
     if (dev_present)
     {
         dev_present = 0;
@@ -474,7 +498,11 @@ int dev_set_feature(const uint8_t *r, int len)
     if (r[0] != 0xF1 && r[0] != 0x04)
         return 0;
     if (r[3] == 0x0B && r[4] == 0x5A)
-        dev_reboot(3000);
+    {
+        pthread_mutex_lock(&dev_lock);
+        watchdog_at = now_ms() + 1000;
+        pthread_mutex_unlock(&dev_lock);
+    }
     else
     {
         adc_command(r[3], r[4]);

@@ -19,7 +19,7 @@ namespace SelsaTiaGUI.Tests
         [DllImport("libwin32stub.so")] static extern void dev_queue_input(byte[] report, int len);
         [DllImport("libwin32stub.so")] static extern void dev_raw_input(byte[] report, int len);
 
-        static string Ini(int attached, string vid, string pid)
+        internal static string Ini(int attached, string vid, string pid)
         {
             return "[device]\nattached=" + attached + "\nvid=" + vid + "\npid=" + pid + "\npid_dbg=0x7661\n" +
                    "firmware_id=0x133010C2\nhardware_id=0x00008651\nserial=0x0BADCAFE\n" +
@@ -27,7 +27,7 @@ namespace SelsaTiaGUI.Tests
         }
 
         // Runs body (on the GUI thread) with a device of its own device.ini; plug(0/1) rewrites its attachment.
-        static void WithDevice(int attached, Action<Action<int>> body, string vid = "0x0A45", string pid = "0x7660")
+        internal static void WithDevice(int attached, Action<Action<int>> body, string vid = "0x0A45", string pid = "0x7660")
         {
             string path = Path.Combine(Path.GetTempPath(), "selsatia_" + Guid.NewGuid().ToString("N") + ".ini");
             File.WriteAllText(path, Ini(attached, vid, pid));
@@ -44,7 +44,7 @@ namespace SelsaTiaGUI.Tests
         }
 
         // Lets the window take its messages until cond holds; false after ms.
-        static bool Until(Func<bool> cond, int ms)
+        internal static bool Until(Func<bool> cond, int ms)
         {
             var watch = Stopwatch.StartNew();
             while (!cond())
@@ -57,7 +57,7 @@ namespace SelsaTiaGUI.Tests
             return true;
         }
 
-        static string Text(Form f, string box) { return Gui.Get<TextBox>(f, box).Text; }
+        internal static string Text(Form f, string box) { return Gui.Get<TextBox>(f, box).Text; }
         static SelsatiaDevice Device(Form main) { return Gui.Get<SelsatiaDevice>(main, "m_SelsatiaDevice"); }
         static bool Connected(Form main) { return Text(main, "textBox_Status") == "DUT (VID=0x0A45, PID=0x7660) is connected !"; }
         static bool Unloaded(Form main) { return Text(main, "textBox_Status") == "Unload device !" && Gui.Get<Button>(main, "StartAlgo").Text == "OPEN"; }

@@ -51,6 +51,94 @@ namespace SelsaTiaGUI.Tests
             return Gui.Get<testprogram.TestProgram>(main, "m_TestProgram");
         }
 
+        // A program file as Configuration saves it: saveProgram's XML, encrypted.
+        static string WriteProgram(params testprogram.testitem.TestItem[] items)
+        {
+            var program = new testprogram.TestProgram();
+            foreach (var item in items)
+                program.addAfterTestItem(-1, item);
+            string plain = TempFile("prog.clth");
+            using (var fs = new FileStream(plain, FileMode.Create))
+                program.saveProgram(fs);
+            Module1.Encrypt_file(plain);
+            File.Delete(plain);
+            return plain + ".enc";
+        }
+
+        static T Item<T>(T item, double low, double high, string value) where T : testprogram.testitem.TestItem
+        {
+            item.setLowLimit(low);
+            item.setHighLimit(high);
+            item.setStrValue(value);
+            return item;
+        }
+
+        static testprogram.testitem.TestItem Connect(int pid) { return Item(new testprogram.testitem.ConnectDevice(0, 0, "Connect"), pid, 0x0A45, ""); }
+        static testprogram.testitem.TestItem CheckFwid(string fwid) { return Item(new testprogram.testitem.DeviceInfo(15, 0, "Check FWID"), 0, 0, "00008651" + fwid + "0000002000000012"); }
+
+        // Opens the device and runs the program with START; the console's text.
+        static string Run(BriteFen.MainForm main, bool continueOnFail)
+        {
+            if (Gui.Get<Button>(main, "StartAlgo").Text == "OPEN")
+                Gui.Click(main, "StartAlgo");
+            Gui.Get<CheckBox>(main, "checkBox_Continue").Checked = continueOnFail;
+            Gui.Click(main, "button_Start");
+            return Gui.Get<RichTextBox>(main, "richTextBox_Console").Text;
+        }
+
+        static bool Shows(BriteFen.MainForm main, string picture) { return Gui.Get<PictureBox>(main, picture).Visible; }
+
+        [Fact]
+        public void StartRunsTheItemsWithConsoleLinesPassPictureAndLog()
+        {
+            long logSize = File.Exists("ptool_testlog.txt") ? new FileInfo("ptool_testlog.txt").Length : 0;
+            string file = WriteProgram(Connect(0x7660), new testprogram.testitem.ConnectDevice(2, 0, "Reset Device"), CheckFwid("133010C2"),
+                new testprogram.testitem.DeviceInfo(107, 0, "Get HW/SN/FW"));
+            DeviceTests.WithDevice(1, plug =>
+            {
+                var main = Gui.Start(file);
+                string console = Run(main, false);
+                Assert.Contains(">>ConnectDevice, Connect, PASS, 0000, (null), ", console);
+                Assert.Contains(">>ConnectDevice, Reset Device, PASS, 0000, (null), ", console);
+                Assert.Contains(">>DeviceInfo, Check FWID, PASS, 0000, (null), ", console);
+                Assert.Contains("HW_ID=00008651, SN=0BADCAFE, FW_ID=T1.3.30 (r194)", console);
+                Assert.Contains(">> PASS <<", console);
+                Assert.True(Shows(main, "pictureBox_pass"));
+                string log = File.ReadAllText("ptool_testlog.txt").Substring((int)logSize);
+                Assert.Contains(">>DeviceInfo, Get HW/SN/FW, PASS, 0000, (null), ", log);
+            });
+        }
+
+        [Fact]
+        public void AFailingItemStopsTheRunUnlessTestFailWillContinue()
+        {
+            string file = WriteProgram(Connect(0x1234), CheckFwid("13301000"));
+            DeviceTests.WithDevice(1, plug =>
+            {
+                var main = Gui.Start(file);
+                string console = Run(main, false);
+                Assert.Contains(">>ConnectDevice, Connect, FAIL, 1002, Unknown Device, ", console);
+                Assert.DoesNotContain("Check FWID", console);
+                Assert.True(Shows(main, "pictureBox_fail"));
+                console = Run(main, true);
+                Assert.Contains("FW_ID(H)=133010C2 (13301000)", console);
+                Assert.Contains(">>DeviceInfo, Check FWID, FAIL, 1002, FWID Mismatch, ", console);
+                Assert.Contains(">> FAIL <<", console);
+            });
+        }
+
+        [Fact]
+        public void AMissingOrCorruptProgramFileLoadsNoItems()
+        {
+            string corrupt = TempFile("bad.clth.enc");
+            File.WriteAllBytes(corrupt, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16 });
+            Gui.Run(() =>
+            {
+                Assert.Equal(0, Program(Gui.Start(TempFile("none.clth.enc"))).getItemCount());
+                Assert.Equal(0, Program(Gui.Start(corrupt)).getItemCount());
+            });
+        }
+
         [Fact]
         public void ConfigurationSavesAProgramThatOpensAgainUnchanged()
         {

@@ -132,10 +132,17 @@ namespace SelsaTiaGUI.Tests
         {
             string corrupt = TempFile("bad.clth.enc");
             File.WriteAllBytes(corrupt, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16 });
+            string text = TempFile("text.clth");
+            File.WriteAllText(text, "not a program");
+            Module1.Encrypt_file(text);
             Gui.Run(() =>
             {
                 Assert.Equal(0, Program(Gui.Start(TempFile("none.clth.enc"))).getItemCount());
                 Assert.Equal(0, Program(Gui.Start(corrupt)).getItemCount());
+                BriteFen.MainForm main = null;
+                var seen = Gui.Answer(() => main = Gui.Start(text + ".enc"), f => Gui.Close(f, DialogResult.OK));
+                Assert.StartsWith("Corrupted file", seen.Single());
+                Assert.Equal(0, Program(main).getItemCount());
             });
         }
 

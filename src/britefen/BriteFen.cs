@@ -351,7 +351,7 @@ unsafe internal partial class Module1
 			if (source.IndexOf('\\') >=0)
 				LocalSource = source;	
 			else 
-				LocalSource = GetCurrentPath() + "\\" + source;	
+				LocalSource = GetCurrentPath() + System.IO.Path.DirectorySeparatorChar + source;	
 
 			return  LocalSource;
 		}

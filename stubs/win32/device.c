@@ -81,7 +81,14 @@
  *   (issue 5 fills)
  *
  * == ADC frames (Open/Short and Noise) ==
- *   (issue 6 fills)
+ *   DSP command 5 value 1 switches the image readout on, value 0 off (device_adc.c). While it is on,
+ *   a thread of the device makes one frame every 5 ms and queues it as image-sample input reports
+ *   (above): 29 samples a report from index 0 up, the last report shorter, the frame counter one up
+ *   a frame. The frame is device.ini cs x cd (the 0xF2 width/height, at most 96 x 54), read when
+ *   the readout starts. Sample = adc_baseline + noise, uniform in [-adc_noise, +adc_noise]; a cell
+ *   of open_cells reads adc_baseline / 4, one of short_cells adc_baseline * 7 / 4 (with the same
+ *   noise), clipped to 0..65535. The program switches the readout on around its frame reads
+ *   (OpenShort, NoiseTest and their golden file) and off after them.
  *
  * == Touch, calibration and panel shift ==
  *   (issue 7 fills)

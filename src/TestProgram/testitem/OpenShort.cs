@@ -499,6 +499,8 @@ namespace testprogram.testitem
 
             m_FullScreen = new FullScreen(m_ScreenW, m_ScreenH);
             m_FullScreen.Owner = m_Owner;
+            m_FullScreen.StartPosition = FormStartPosition.Manual;
+            m_FullScreen.Location = new Point(0, 0);
             l_GridW = (p_Mode > 0) ? m_Height : m_Width;
             l_GridH = (p_Mode > 0) ? m_Width : m_Height;
             m_FullScreen.touchPanelWidth = l_GridW;

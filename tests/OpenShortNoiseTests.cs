@@ -15,12 +15,13 @@ namespace SelsaTiaGUI.Tests
     {
         static readonly string Golden = Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), "ptool_golden_limit.ini");
 
-        // A temp copy of device.ini with these cells, used by the device opened next.
+        // A temp device.ini (as stubs/win32's) with these cells, for the device opened next.
         static string PanelIni(string open, string shorted)
         {
             string ini = Path.Combine(Path.GetTempPath(), "selsatia_adc_" + Guid.NewGuid().ToString("N") + ".ini");
-            File.WriteAllLines(ini, File.ReadAllLines(Path.Combine("stubs", "win32", "device.ini"))
-                .Select(l => l.StartsWith("open_cells=") ? "open_cells=" + open : l.StartsWith("short_cells=") ? "short_cells=" + shorted : l));
+            File.WriteAllText(ini, "[device]\nattached=1\nvid=0x0A45\npid=0x7660\npid_dbg=0x7661\nfirmware_id=0x133010C2\n" +
+                "hardware_id=0x00008650\nserial=0x12345678\ntouches=10\ncs=32\ncd=18\nadc_baseline=2000\nadc_noise=8\n" +
+                "open_cells=" + open + "\nshort_cells=" + shorted + "\n");
             Environment.SetEnvironmentVariable("SELSATIA_DEVICE_INI", ini);
             return ini;
         }
@@ -35,11 +36,6 @@ namespace SelsaTiaGUI.Tests
                 {
                     var main = Gui.Start();
                     Gui.Click(main, "StartAlgo");
-                    for (int i = 0; i < 100 && !Gui.Get<Button>(main, "button_Start").Enabled; i++)
-                    {
-                        Application.DoEvents();
-                        System.Threading.Thread.Sleep(50);
-                    }
                     Assert.True(Gui.Get<Button>(main, "button_Start").Enabled, "device not opened");
                     Gui.Get<CheckBox>(main, "checkBox_Continue").Checked = true;
                     body(main);

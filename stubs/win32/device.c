@@ -78,7 +78,28 @@
  *   {dwSizeHid 54, dwCount 1, bRawData}.
  *
  * == Flash (custom interface output reports, flash.Flash's packets) ==
- *   (issue 5 fills)
+ * Firmware flash: 256 KiB, blank (0xFF) at first; it keeps what is written while the library is loaded
+ * (a reboot keeps it). Each output report of the custom interface is a host-to-device packet of
+ * 32-bit addresses (stHost2DevFlashPacket; offsets count [0], the report id 0):
+ *   [1..2] checksum, [3] opcode, [4] opcode high byte, [5..6] n = data bytes (<= 256), [7..9] address
+ *   (write) or size (checksum request), [10] encrypt (1 on the first packet of an encrypted image, 2 on
+ *   the next; the image is kept as written), [13..] the n data bytes; little endian.
+ *   checksum = MISR over the 8 + n bytes from [5]: s = 0, then for each byte b
+ *   s = (((s << 1) | ((s >> 15 ^ s >> 4 ^ s >> 2 ^ s >> 1) & 1)) ^ b) & 0xFFFF.
+ * A packet whose checksum differs (or n > 256) is rejected: its command gets status 1, nothing is done.
+ * Opcodes (command id = opcode | high byte << 8), each done at once:
+ *   1 erase (all 0xFF); 2 write n bytes at the address (programming clears bits only, flash &= data,
+ *   as NOR flash; past the end: status 2); 5 checksum = MISR over flash bytes 0 .. size-1 (size past the
+ *   end: status 2); 6 init (legacy; nothing to do); 8, and 7 (GD25Q), store RAM to PFlash; 9 restore RAM
+ *   from PFlash; 4 status request; any other: status 3.
+ * Status request (opcode 4): the device queues an input report (65 bytes) holding stDev2HostFlashPacket:
+ *   [0] 0, [1..2] checksum = MISR over the 4 + n bytes from [5], [3..4] the id of the last command,
+ *   [5..6] n (2 after a checksum request, else 0), [7..8] its status (0 done, 1 bad packet checksum,
+ *   2 out of the flash, 3 unknown opcode), [9..10] the checksum of opcode 5. A status request that is
+ *   itself rejected is answered as command 4, status 1.
+ * Legacy (1035 bytes, checksum 0xFFFE) and 16-bit packets are not spoken: this is a 32-bit firmware.
+ * Firmware files (flash.Flash.LoadFirmware): a plain image, or "STFW", type (0..3), encrypt (0/1), the
+ *   image, MISR of the image (2 bytes, little endian); the device's checksum is that of the image.
  *
  * == ADC frames (Open/Short and Noise) ==
  *   (issue 6 fills)

@@ -117,6 +117,76 @@ namespace flash
             return (((signature << 1) | feedback) ^ data) & 0xFFFFu;
         }
 
-        public void ControllerSendCommand(UsbHid.usbHidCommunication hHidTouch, int p_Command, int p_Value) { throw new NotImplementedException("issue 5"); }
+        // DSP command of the legacy firmware (feature report, marker 0x04): the image source around a legacy answer.
+        public void ControllerSendCommand(UsbHid.usbHidCommunication hHidTouch, int p_Command, int p_Value)
+        {
+            Module1.ConsoleShow("Flash::ControllerSendCommand()");
+            byte[] outBuf = new byte[hHidTouch.getFeatureByteLength()];
+            fixed (byte* p = outBuf)
+            {
+                ct_device.DspCmdStruct* s = (ct_device.DspCmdStruct*)p;
+                s->marker = 4;
+                s->seq = 0x00FF;
+                s->param = (byte)p_Command;
+                s->arg[0] = (sbyte)p_Value;
+                s->arg[1] = unchecked((sbyte)0xFF);
+            }
+            hHidTouch.hid_set_feature(outBuf);
+        }
+
+        // Loads a firmware file into flashBuffer. A plain .bin is the image itself (m_fwType -1). A .bin that starts
+        // with "STFW" has a 6 byte header (magic, [4] firmware type 0..3, [5] 1 = encrypted image), the image, and
+        // the image's MISR signature (2 bytes, little endian) at its end. Returns 0, or 1 when the file is unreadable.
+        public int LoadFirmware(string p_FileName)
+        {
+            Module1.ConsoleShow("Flash::LoadFirmware()");
+            byte[] file;
+            this.firmwareSize = 0;
+            this.expectedChecksum = 0;
+            this.fileChecksum = 0;
+            this.m_fwType = -1;
+            this.m_encrypt = 0;
+            try
+            {
+                file = System.IO.File.ReadAllBytes(p_FileName);
+            }
+            catch (Exception)
+            {
+                return 1;
+            }
+            if (file.Length == 0 || file.Length > 262144)
+            {
+                return 1;
+            }
+            uint start = 0;
+            uint size = (uint)file.Length;
+            if (file.Length > 8 && file[0] == 'S' && file[1] == 'T' && file[2] == 'F' && file[3] == 'W')
+            {
+                start = 6;
+                size = (uint)file.Length - 2U - 6U;
+                this.fileChecksum = (uint)(file[file.Length - 2] | (file[file.Length - 1] << 8));
+            }
+            fixed (byte* p = file)
+            {
+                Module1.memcpy(this.flashBuffer, p, (uint)file.Length);
+            }
+            uint signature = 0;
+            for (uint i = 0; i < size; i++)
+            {
+                signature = this.MISR(signature, this.flashBuffer[start + i]);
+            }
+            if (start != 0)
+            {
+                if (signature != this.fileChecksum)
+                {
+                    return 1;
+                }
+                this.m_fwType = file[4];
+                this.m_encrypt = file[5];
+            }
+            this.firmwareSize = (uint)file.Length;
+            this.expectedChecksum = signature;
+            return 0;
+        }
     }
 }

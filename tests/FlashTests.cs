@@ -1,0 +1,166 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using testprogram.testitem;
+using Xunit;
+
+namespace SelsaTiaGUI.Tests
+{
+    // Jobs 7e (Program / Compare Firmware) and 7f (Program / Compare Flash XMLS): items run by START
+    // against the stand-in's flash, PFlash and parameter memory.
+    public class FlashTests
+    {
+        static string Data(string name)
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(dir, "tests", "data")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            return Path.Combine(dir, "tests", "data", name);
+        }
+
+        static string TempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "selsatia-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        static BriteFen.MainForm OpenDevice()
+        {
+            var main = Gui.Start();
+            Gui.Click(main, "StartAlgo");
+            Gui.Pump();
+            Assert.Contains("is connected", Gui.Get<TextBox>(main, "textBox_Status").Text);
+            return main;
+        }
+
+        // The items as Configuration makes them (PTool_ItemList's constructors, UpdateItemDetail's values).
+        static ProgFlash Firmware(uint subType, string file)
+        {
+            var item = new ProgFlash(subType, 0, subType == 0 ? "Program Firmware" : "Compare Firmware");
+            item.setStrValue(file);
+            return item;
+        }
+
+        static SetupConfig Parameters(uint subType, string file)
+        {
+            var item = new SetupConfig(subType, 0, subType == 0 ? "Program Flash (XMLS)" : "Compare Flash (XMLS)");
+            item.setStrValue(file);
+            return item;
+        }
+
+        // START with these items; returns the console.
+        static string Run(BriteFen.MainForm main, params TestItem[] items)
+        {
+            var program = Gui.Get<testprogram.TestProgram>(main, "m_TestProgram");
+            program.clearTestList();
+            foreach (var item in items)
+                program.addAfterTestItem(-1, item);
+            Gui.Click(main, "button_Start");
+            return Gui.Get<RichTextBox>(main, "richTextBox_Console").Text;
+        }
+
+        [Fact]
+        public void FirmwareProgrammedComparesWithItsFileAndNotWithAnother()
+        {
+            Gui.Run(() =>
+            {
+                var main = OpenDevice();
+                string console = Run(main, Firmware(0, Data("fw_a.bin")), Firmware(1, Data("fw_a.bin")));
+                Assert.Contains(">>ProgFlash, Program Firmware, PASS, 0000", console);
+                Assert.Contains(">>ProgFlash, Compare Firmware, PASS, 0000", console);
+                Assert.Contains("Checksum(H)=4B82 (4B82)", console);
+                Assert.Contains(">> PASS <<", console);
+
+                console = Run(main, Firmware(1, Data("fw_b.bin")));
+                Assert.Contains(">>ProgFlash, Compare Firmware, FAIL, 0993, Checksum Mismatch", console);
+                Assert.Contains(">> FAIL <<", console);
+            });
+        }
+
+        [Fact]
+        public void ParametersProgrammedToPFlashCompareAndAChangedValueFails()
+        {
+            string dir = TempDir();
+            Gui.Run(() =>
+            {
+                var main = OpenDevice();
+                string console = Run(main, Parameters(0, Data("params.xmls")), Parameters(1, Data("params.xmls")));
+                Assert.Contains(">>SetupConfig, Program Flash (XMLS), PASS, 0000", console);
+                Assert.Contains(">>SetupConfig, Compare Flash (XMLS), PASS, 0000", console);
+                Assert.Contains("20261210", Gui.Get<TextBox>(main, "textBox_XmlID1").Text);
+                Assert.Contains("105", Gui.Get<TextBox>(main, "textBox_XmlID2").Text);
+
+                // the same parameters as plain XML, one value changed
+                string plain = new SetupConfig(0u).decrypt_XMLSFile_Crypto(Data("params.xmls"));
+                string changed = Path.Combine(dir, "changed.xml");
+                File.WriteAllText(changed, File.ReadAllText(plain).Replace("Value=\"350\"", "Value=\"351\""));
+                File.Delete(plain);
+                console = Run(main, Parameters(1, changed));
+                Assert.Contains("Touch threshold=350 (351)", console);
+                Assert.Contains(">>SetupConfig, Compare Flash (XMLS), FAIL, 0993, Compare Parameter Error", console);
+            });
+        }
+
+        [Fact]
+        public void UnreadableFilesFailBeforeTheDeviceIsTouched()
+        {
+            string dir = TempDir();
+            string broken = Path.Combine(dir, "broken.xmls");
+            File.WriteAllBytes(broken, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16 });
+            // a typed image whose signature at its end is not the MISR of the image
+            byte[] image = File.ReadAllBytes(Data("fw_a.bin"));
+            image[100] ^= 0x55;
+            string corrupt = Path.Combine(dir, "corrupt.bin");
+            File.WriteAllBytes(corrupt, image);
+            Gui.Run(() =>
+            {
+                var main = OpenDevice();
+                string console = Run(main, Firmware(0, Path.Combine(dir, "missing.bin")));
+                Assert.Contains(">>ProgFlash, Program Firmware, FAIL, 0990, Firmware file unreadable", console);
+                console = Run(main, Firmware(0, corrupt));
+                Assert.Contains(">>ProgFlash, Program Firmware, FAIL, 0990, Firmware file unreadable", console);
+                console = Run(main, Parameters(0, broken));
+                Assert.Contains(">>SetupConfig, Program Flash (XMLS), FAIL, 0990, XMLS file unreadable", console);
+                Assert.Empty(Directory.GetFiles(dir, "*.dec"));
+            });
+        }
+
+        static unsafe byte* Packet(flash.Flash f, string name)
+        {
+            return (byte*)Pointer.Unbox(typeof(flash.Flash).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
+        }
+
+        [Fact]
+        public unsafe void DeviceRejectsAPacketWhoseChecksumIsNotTheMisrOfItsBytes()
+        {
+            Gui.Run(() =>
+            {
+                var main = OpenDevice();
+                var device = Gui.Get<ct_device.SelsatiaDevice>(main, "m_SelsatiaDevice");
+                flash.Flash f = device.m_Flash;
+                byte* tx = Packet(f, "sHost2Dev");
+                byte* rx = Packet(f, "sDev2Host");
+
+                // a write of 3 bytes near the end of the flash, its checksum spoiled: status 1 for command 2
+                f.SetDefaultTxPacket();
+                tx[3] = 2;
+                tx[5] = 3;
+                tx[7] = 0xF0;
+                tx[8] = 0xFF;
+                tx[9] = 0x03;
+                tx[13] = 0xA5;
+                tx[1] = (byte)(f.CalcChecksumPkt((flash.stHost2DevFlashPacket*)tx) ^ 1);
+                Assert.True(device.m_HidCustom.send_bytes_synchronous(tx, 266));
+                Assert.Equal(0, f.RxPacket(device.m_HidCustom, device.m_HidTouch, 2));
+                Assert.Equal(1, rx[7] | rx[8] << 8);
+
+                // the same packet as TxPacket signs it is taken
+                Assert.Equal(0, f.TxPacket(device.m_HidCustom));
+                Assert.Equal(0, f.RxPacket(device.m_HidCustom, device.m_HidTouch, 2));
+                Assert.Equal(0, rx[7] | rx[8] << 8);
+            });
+        }
+    }
+}

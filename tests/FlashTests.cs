@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using testprogram.testitem;
 using Xunit;
@@ -82,15 +81,31 @@ namespace SelsaTiaGUI.Tests
         [Fact]
         public void ParametersProgrammedToPFlashCompareAndAChangedValueFails()
         {
+            // a device of its own (a copy of device.ini): the others keep their parameters
             string dir = TempDir();
+            string ini = Path.Combine(dir, "device.ini");
+            File.Copy(Path.Combine(Data(""), "..", "..", "stubs", "win32", "device.ini"), ini);
+            Environment.SetEnvironmentVariable("SELSATIA_DEVICE_INI", ini);
+            try
+            {
+                ProgramAndCompareParameters(dir);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SELSATIA_DEVICE_INI", null);
+            }
+        }
+
+        static void ProgramAndCompareParameters(string dir)
+        {
             Gui.Run(() =>
             {
                 var main = OpenDevice();
                 string console = Run(main, Parameters(0, Data("params.xmls")), Parameters(1, Data("params.xmls")));
                 Assert.Contains(">>SetupConfig, Program Flash (XMLS), PASS, 0000", console);
                 Assert.Contains(">>SetupConfig, Compare Flash (XMLS), PASS, 0000", console);
-                Assert.Contains("20261210", Gui.Get<TextBox>(main, "textBox_XmlID1").Text);
-                Assert.Contains("105", Gui.Get<TextBox>(main, "textBox_XmlID2").Text);
+                Assert.Equal("20261210", Gui.Get<TextBox>(main, "textBox_XmlID1").Text);
+                Assert.Equal("00000105", Gui.Get<TextBox>(main, "textBox_XmlID2").Text);
 
                 // the same parameters as plain XML, one value changed
                 string plain = new SetupConfig(0u).decrypt_XMLSFile_Crypto(Data("params.xmls"));
@@ -127,9 +142,18 @@ namespace SelsaTiaGUI.Tests
             });
         }
 
-        static unsafe byte* Packet(flash.Flash f, string name)
+        // Sends the packet and a status request; returns the status the device answers for the packet's command.
+        static unsafe int Send(ct_device.SelsatiaDevice device, flash.stHost2DevFlashPacket* p)
         {
-            return (byte*)Pointer.Unbox(typeof(flash.Flash).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
+            var status = new flash.stHost2DevFlashPacket { opcode = 4 };
+            var answer = new flash.stDev2HostFlashPacket();
+            Assert.True(device.m_HidCustom.send_bytes_synchronous((byte*)p, 266));
+            Assert.True(device.m_HidCustom.send_bytes_synchronous((byte*)&status, 266));
+            // what else waits in the input queue (image samples) fails the answer's checksum
+            do
+                Assert.True(device.m_HidCustom.read_bytes((byte*)&answer, 25));
+            while (device.m_Flash.CalcChecksumPkt(&answer) != (uint)(answer.checksum | answer.checksum_remain << 8) || answer.stat != p->opcode);
+            return answer.value | answer.value2 << 8;
         }
 
         [Fact]
@@ -139,27 +163,20 @@ namespace SelsaTiaGUI.Tests
             {
                 var main = OpenDevice();
                 var device = Gui.Get<ct_device.SelsatiaDevice>(main, "m_SelsatiaDevice");
-                flash.Flash f = device.m_Flash;
-                byte* tx = Packet(f, "sHost2Dev");
-                byte* rx = Packet(f, "sDev2Host");
-
-                // a write of 3 bytes near the end of the flash, its checksum spoiled: status 1 for command 2
-                f.SetDefaultTxPacket();
-                tx[3] = 2;
-                tx[5] = 3;
-                tx[7] = 0xF0;
-                tx[8] = 0xFF;
-                tx[9] = 0x03;
-                tx[13] = 0xA5;
-                tx[1] = (byte)(f.CalcChecksumPkt((flash.stHost2DevFlashPacket*)tx) ^ 1);
-                Assert.True(device.m_HidCustom.send_bytes_synchronous(tx, 266));
-                Assert.Equal(0, f.RxPacket(device.m_HidCustom, device.m_HidTouch, 2));
-                Assert.Equal(1, rx[7] | rx[8] << 8);
-
-                // the same packet as TxPacket signs it is taken
-                Assert.Equal(0, f.TxPacket(device.m_HidCustom));
-                Assert.Equal(0, f.RxPacket(device.m_HidCustom, device.m_HidTouch, 2));
-                Assert.Equal(0, rx[7] | rx[8] << 8);
+                // a write of 3 bytes near the end of the flash
+                var write = new flash.stHost2DevFlashPacket { opcode = 2, reqByte = 3, addrByte = 0xF0, addrByte2 = 0xFF, addrByte3 = 0x03, reqDataByte1 = 0xA5 };
+                uint sum = device.m_Flash.CalcChecksumPkt(&write);
+                write.checksum = (byte)(sum ^ 1);
+                write.checksum_remain = (byte)(sum >> 8);
+                Assert.Equal(1, Send(device, &write));
+                write.checksum = (byte)sum;
+                Assert.Equal(0, Send(device, &write));
+                // past the end of the flash
+                write.addrByte3 = 0x04;
+                sum = device.m_Flash.CalcChecksumPkt(&write);
+                write.checksum = (byte)sum;
+                write.checksum_remain = (byte)(sum >> 8);
+                Assert.Equal(2, Send(device, &write));
             });
         }
     }

@@ -2,6 +2,7 @@
  * the custom interface (protocol: device.c, "== Flash =="). */
 #include <string.h>
 #include "win32.h"
+#include "device_core.h"
 
 #define FLASH_SIZE 0x40000
 
@@ -99,10 +100,14 @@ int flash_output_report(const uint8_t *report, int len)
         break;
     case 7: /* store RAM to PFlash (GD25Q) */
     case 8: /* store RAM to PFlash */
+        pthread_mutex_lock(&dev_lock);
         memcpy(dev_pflash, dev_ram, sizeof dev_pflash);
+        pthread_mutex_unlock(&dev_lock);
         break;
     case 9: /* restore RAM from PFlash */
+        pthread_mutex_lock(&dev_lock);
         memcpy(dev_ram, dev_pflash, sizeof dev_ram);
+        pthread_mutex_unlock(&dev_lock);
         break;
     default:
         last_status = 3;

@@ -185,8 +185,9 @@ namespace testprogram.testitem
             {
                 parameters = null;
             }
-            if (fileName != null && fileName != m_StrValue && File.Exists(fileName))
-                File.Delete(fileName);
+            // the decrypted copy that decrypt_XMLSFile_Crypto writes beside an XMLS file
+            if (File.Exists(m_StrValue + ".dec"))
+                File.Delete(m_StrValue + ".dec");
 
             if (parameters == null || parameters.Length == 0)
             {
@@ -222,37 +223,19 @@ namespace testprogram.testitem
             doc.Save(p_FileName);
         }
 
-        // Random access read (report 0xF3) of p_NbBytes at p_Address, 56 bytes at a time.
+        // Random access read of p_NbBytes at p_Address, 56 bytes at a time.
         private byte[] readRandomAccessBytes(uint p_Address, int p_NbBytes)
         {
             byte[] data = new byte[p_NbBytes];
-            byte[] outBuf;
-            byte[] inBuf;
-            int done = 0;
-            int n;
-            uint address;
+            byte[] part;
+            int done;
 
-            if (m_SelsatiaDevice.m_HidParams.isDeviceAttached() == false)
-                return null;
-
-            while (done < p_NbBytes)
+            for (done = 0; done < p_NbBytes; done += part.Length)
             {
-                n = Math.Min(56, p_NbBytes - done);
-                address = p_Address + (uint)done;
-                outBuf = new byte[m_SelsatiaDevice.m_HidParams.getFeatureByteLength()];
-                outBuf[0] = 0xF3;
-                outBuf[1] = (byte)(0x80 | n);
-                outBuf[2] = (byte)(address >> 24);
-                outBuf[3] = (byte)(address >> 16);
-                outBuf[4] = (byte)(address >> 8);
-                outBuf[5] = (byte)address;
-                if (m_SelsatiaDevice.m_HidParams.hid_set_feature(outBuf) == false)
+                part = new byte[Math.Min(56, p_NbBytes - done)];
+                if (m_SelsatiaDevice.readRandomAccessParameter(p_Address + (uint)done, part) == false)
                     return null;
-                inBuf = m_SelsatiaDevice.m_HidParams.hid_get_feature(0xF3);
-                if (inBuf == null || inBuf.Length < 6 + n || inBuf[0] != 0xF3 || inBuf[1] != n)
-                    return null;
-                Array.Copy(inBuf, 6, data, done, n);
-                done += n;
+                Array.Copy(part, 0, data, done, part.Length);
             }
             return data;
         }

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
-using ct_ccg_device;
 using ct_device;
 
 namespace testprogram.testitem

@@ -128,6 +128,23 @@ namespace SelsaTiaGUI.Tests
         }
 
         [Fact]
+        public void ProgramPidVidLandsInTheDeviceAndCompareFollowsIt()
+        {
+            string file = WriteProgram(Item(new testprogram.testitem.SetupPIDVID(0, 0, "Program PID/VID"), 0x2222, 0x1111, "0"),
+                Item(new testprogram.testitem.SetupPIDVID(1, 0, "Compare PID/VID"), 0x2222, 0x1111, ""),
+                Item(new testprogram.testitem.SetupPIDVID(1, 0, "Compare PID/VID"), 0x7660, 0x0A45, ""));
+            DeviceTests.WithDevice(1, plug =>
+            {
+                var main = Gui.Start(file);
+                string console = Run(main, true);
+                Assert.Contains(">>SetupPIDVID, Program PID/VID, PASS, ", console);
+                Assert.Contains(">>SetupPIDVID, Compare PID/VID, PASS, ", console);
+                Assert.Contains("PID(H)=2222 (7660)", console);
+                Assert.Contains(">>SetupPIDVID, Compare PID/VID, FAIL, 1002, PID/VID Mismatch, ", console);
+            });
+        }
+
+        [Fact]
         public void AMissingOrCorruptProgramFileLoadsNoItems()
         {
             string corrupt = TempFile("bad.clth.enc");

@@ -281,7 +281,8 @@ namespace UsbHid
             }
         }
 
-        // one output report, padded to the output length
+        // one output report, padded to the output length; its answer is read after it: what was
+        // queued before (e.g. image samples) is dropped
         public unsafe bool send_bytes_synchronous(byte* buffer, int length)
         {
             uint bytesWritten = 0;
@@ -290,6 +291,11 @@ namespace UsbHid
             if (deviceAttached == false)
             {
                 return false;
+            }
+
+            lock (m_InputReports)
+            {
+                m_InputReports.Clear();
             }
 
             Array.Clear(outputBuffer, 0, outBufLen);

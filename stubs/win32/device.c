@@ -65,8 +65,8 @@
  *   flash answers: see Flash below.
  * The program (usbHidCommunication) keeps them too, in order, up to 512 (oldest dropped):
  * usbWorkerThread ReadFile's them, read_bytes takes the oldest (waiting up to 100 ms). What stays
- * there (e.g. image samples of OPEN's readout) is read first: a reader that wants a fresh answer
- * reads the queue empty first.
+ * there (e.g. image samples of OPEN's readout) is read first; send_bytes_synchronous (a flash
+ * packet) drops what was queued before it, so its answer is the next report.
  *
  * Touch reports (raw input, WM_INPUT to the window given to RegisterRawInputDevices):
  *   [0] 0x01, then 10 touches of 5 bytes: [(n << 3) | tip] (n = touch number 1..10, 0 = none),

@@ -10,7 +10,7 @@ namespace SelsaTiaGUI.Tests
     // against the stand-in's flash, PFlash and parameter memory.
     public class FlashTests
     {
-        static string Data(string name)
+        internal static string Data(string name)
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(dir, "tests", "data")))

@@ -145,6 +145,21 @@ namespace SelsaTiaGUI.Tests
         }
 
         [Fact]
+        public void AUtoolItemRunsAsAOneItemProgram()
+        {
+            DeviceTests.WithDevice(1, plug =>
+            {
+                var main = Gui.Start();
+                Program(main).addUtoolItem(0, 0, FlashTests.Data("fw_a.bin"));
+                Assert.Contains(">> PASS <<", Run(main, false));
+                Program(main).addUtoolItem(0, 10, FlashTests.Data("fw_b.bin"));
+                Assert.Equal("Compare Firmware", Program(main).getTestItem(0).getTestName());
+                Assert.Contains(">> FAIL <<", Run(main, false));
+                Assert.True(Shows(main, "pictureBox_fail"));
+            });
+        }
+
+        [Fact]
         public void AMissingOrCorruptProgramFileLoadsNoItems()
         {
             string corrupt = TempFile("bad.clth.enc");

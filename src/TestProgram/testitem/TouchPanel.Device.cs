@@ -1,11 +1,87 @@
 using System;
+using ct_device;
 
 namespace testprogram.testitem
 {
-    public partial class TouchPanel
-    {
-        private int GetXYData() { throw new NotImplementedException("issue 7"); }
-        private int Ctrl_AutoCal(bool p_Flash) { throw new NotImplementedException("issue 7"); }
-        private int Ctrl_DxDy(short p_Dx, short p_Dy) { throw new NotImplementedException("issue 7"); }
-    }
+	public partial class TouchPanel
+	{
+		// Parameter memory of the touch controller (16 bit): X0, Xn, Y0, Yn the edges as reported,
+		// DX, DY (1/USER_DEFINE_FACTOR_RANGE of the range), CALIBRATION_A[3], CALIBRATION_B[3], AUTOCAL_GEN_CONF
+		private const ushort RAM_X0					= 0x0100;
+		private const ushort RAM_DX					= 0x0108;
+		private const ushort RAM_DY					= 0x010A;
+		private const ushort RAM_CALIBRATION_A		= 0x0110;
+		private const ushort RAM_CALIBRATION_B		= 0x0116;
+		private const ushort RAM_AUTOCAL_GEN_CONF	= 0x011E;
+
+		// Write a 16 bits parameter and read it back
+		private bool Ctrl_WriteParameter(string p_Name, ushort p_Address, short p_Value)
+		{
+			short	l_Value;
+			RandomAccessParameter l_Param = new RandomAccessParameter(p_Name, p_Name, "Touch", "", p_Address, 1, 2, "0x"+((UInt16)p_Value).ToString("X4"));
+			if (!m_SelsatiaDevice.writeRandomAccessParameter(l_Param) || !m_SelsatiaDevice.readRandomAccessParameter(p_Address, out l_Value) || l_Value != p_Value)
+			{
+				m_Console		= m_Console + "Write "+p_Name+" to device RAM fail."+Environment.NewLine;
+				m_ErrorCode		= 1008;
+				m_ErrorMsg		= "Write RAM Error";
+				return false;
+			}
+			m_Console		= m_Console + p_Name+"="+l_Value+Environment.NewLine;
+			m_LogContent	= m_LogContent + p_Name+"="+l_Value+Environment.NewLine;
+			return true;
+		}
+
+		// Get X/Y/Calib Value: LowLimit 0: X0, Xn, Y0, Yn, 1: CALIBRATION_A[n], CALIBRATION_B[n], 2: both
+		private int GetXYData()
+		{
+			string[]	l_Names = { "X0", "Xn", "Y0", "Yn", "CALIBRATION_A[0]", "CALIBRATION_A[1]", "CALIBRATION_A[2]", "CALIBRATION_B[0]", "CALIBRATION_B[1]", "CALIBRATION_B[2]" };
+			ushort[]	l_Address = { RAM_X0, RAM_X0+2, RAM_X0+4, RAM_X0+6, RAM_CALIBRATION_A, RAM_CALIBRATION_A+2, RAM_CALIBRATION_A+4, RAM_CALIBRATION_B, RAM_CALIBRATION_B+2, RAM_CALIBRATION_B+4 };
+			short		l_Value;
+			string		strMsg = "";
+			Module1.ConsoleShow( "TouchPanel::GetXYData()");
+			m_SelsatiaDevice.openRandomAccessParameters();
+			for (int i=0; i<l_Names.Length; i++)
+			{
+				if ((i<4 && (int)m_LowLimit==1) || (i>=4 && (int)m_LowLimit==0))
+				{
+					continue;
+				}
+				if (!m_SelsatiaDevice.readRandomAccessParameter(l_Address[i], out l_Value))
+				{
+					m_Console		= m_Console + "Read "+l_Names[i]+" from device RAM fail."+Environment.NewLine;
+					m_ErrorCode		= 1008;
+					m_ErrorMsg		= "Read RAM Error";
+					return 999;
+				}
+				strMsg = strMsg + l_Names[i]+"="+l_Value+Environment.NewLine;
+			}
+			m_Console		= m_Console + strMsg;
+			m_LogContent	= m_LogContent + strMsg;
+			return(100);
+		}
+
+		// AUTOCAL_GEN_CONF on (before the calibration) or off (after it)
+		private int Ctrl_AutoCal(bool p_Flash)
+		{
+			Module1.ConsoleShow( "TouchPanel::Ctrl_AutoCal()");
+			m_SelsatiaDevice.openRandomAccessParameters();
+			if (!Ctrl_WriteParameter("AUTOCAL_GEN_CONF", RAM_AUTOCAL_GEN_CONF, (short)(p_Flash ? 1 : 0)))
+			{
+				return 999;
+			}
+			return(100);
+		}
+
+		// DX, DY to the device
+		private int Ctrl_DxDy(short p_Dx, short p_Dy)
+		{
+			Module1.ConsoleShow( "TouchPanel::Ctrl_DxDy()");
+			m_SelsatiaDevice.openRandomAccessParameters();
+			if (!Ctrl_WriteParameter("DX", RAM_DX, p_Dx) || !Ctrl_WriteParameter("DY", RAM_DY, p_Dy))
+			{
+				return 999;
+			}
+			return(100);
+		}
+	}
 }

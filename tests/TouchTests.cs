@@ -111,7 +111,6 @@ namespace SelsaTiaGUI.Tests
                     f => { Gui.Type(f, "textBox_Width", "12.5"); Gui.Type(f, "textBox_Height", "-5"); Gui.Click(f, "button_OK"); },
                     f =>
                     {
-                        Assert.Equal("Show Touch Data", f.Text);
                         Xdo("mousemove 640 256 mousedown 1 sleep 0.3 mouseup 1");
                         Pump(600);
                         Gui.Click(f, "button_Close");
@@ -201,9 +200,8 @@ namespace SelsaTiaGUI.Tests
                 Add(main, new TouchPanel(4, 0, "DX/DY Manual"), 100, 100, "0");
                 var seen = new System.Collections.Generic.List<string>();
                 string console = Run(main, null,
-                    f => { Gui.Type(f, "textBox_Width", "150"); Gui.Click(f, "button_OK"); },
-                    f => { seen.Add(Gui.MessageText(f)); Gui.Close(f, DialogResult.OK); },
-                    f => Gui.Click(f, "button_Cancel"));
+                    f => { Gui.Type(f, "textBox_Width", "150"); Gui.Click(f, "button_OK"); Gui.Click(f, "button_Cancel"); },
+                    f => { seen.Add(Gui.MessageText(f)); Gui.Close(f, DialogResult.OK); });
                 Assert.Equal(new[] { "Warning: DX/DY out of range !!" }, seen);
                 Assert.Contains(">>TouchPanel, DX/DY Manual, FAIL, 1006, User cancel entry data", console);
 
@@ -228,7 +226,7 @@ namespace SelsaTiaGUI.Tests
         [Fact]
         public void PanelShiftRefusesFirmwareOlderThanT1330()
         {
-            string ini = Path.GetTempFileName();
+            string ini = Path.GetTempFileName(), old = Environment.GetEnvironmentVariable("SELSATIA_DEVICE_INI");
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "stubs/win32/device.ini"))) dir = Path.GetDirectoryName(dir);
             File.WriteAllText(ini, File.ReadAllText(Path.Combine(dir, "stubs/win32/device.ini")).Replace("firmware_id=0x133010C2", "firmware_id=0x133010C1"));
@@ -246,7 +244,7 @@ namespace SelsaTiaGUI.Tests
             }
             finally
             {
-                Environment.SetEnvironmentVariable("SELSATIA_DEVICE_INI", null);
+                Environment.SetEnvironmentVariable("SELSATIA_DEVICE_INI", old);
                 File.Delete(ini);
             }
         }

@@ -178,6 +178,7 @@ namespace testprogram.testitem
             short[] l_A = new short[3];
             short[] l_B = new short[3];
             short l_Enable;
+            Byte[] l_Data = new Byte[CALIBRATION_EN + 2 - CALIBRATION_A];
             double a0, a1, b0, b1, l_Det;
             Point[] l_Corners;
             int[] l_Index = { 0, 1, 3, 2 };    // DX0..DX3 of PSEdgeForm: spots 0, 1, 3, 2
@@ -188,19 +189,19 @@ namespace testprogram.testitem
             m_TP_Width = Module1.GetSystemMetrics(0);
             m_TP_Height = Module1.GetSystemMetrics(1);
             m_SelsatiaDevice.openRandomAccessParameters();
-            if (!m_SelsatiaDevice.readRandomAccessParameter(CALIBRATION_EN, out l_Enable)
-                || !m_SelsatiaDevice.readRandomAccessParameter(CALIBRATION_A, out l_A[0])
-                || !m_SelsatiaDevice.readRandomAccessParameter((ushort)(CALIBRATION_A + 2), out l_A[1])
-                || !m_SelsatiaDevice.readRandomAccessParameter((ushort)(CALIBRATION_A + 4), out l_A[2])
-                || !m_SelsatiaDevice.readRandomAccessParameter(CALIBRATION_B, out l_B[0])
-                || !m_SelsatiaDevice.readRandomAccessParameter((ushort)(CALIBRATION_B + 2), out l_B[1])
-                || !m_SelsatiaDevice.readRandomAccessParameter((ushort)(CALIBRATION_B + 4), out l_B[2]))
+            if (!m_SelsatiaDevice.readRandomAccessParameter(CALIBRATION_A, l_Data))
             {
                 m_Console += "Read device RAM fail." + Environment.NewLine;
                 m_ErrorCode = 1008;
                 m_ErrorMsg = "Read RAM Error";
                 return 999;
             }
+            for (int i = 0; i < 3; i++)
+            {
+                l_A[i] = (short)((l_Data[2 * i] << 8) | l_Data[2 * i + 1]);
+                l_B[i] = (short)((l_Data[6 + 2 * i] << 8) | l_Data[6 + 2 * i + 1]);
+            }
+            l_Enable = (short)((l_Data[12] << 8) | l_Data[13]);
             if (l_Enable == 0)
             {
                 // no calibration: the identity

@@ -27,7 +27,7 @@ namespace BriteFen
 
         private void DxDyEntry_VisibleChanged(object sender, EventArgs e)
         {
-            short l_Dx, l_Dy;
+            Byte[] l_Data = new Byte[4];
             if (!this.Visible)
                 return;
             Input_Width = 999999.0;
@@ -35,8 +35,9 @@ namespace BriteFen
             this.label_Width.Text = "DX (mm) [" + Min_Width + " ~ " + Max_Width + "]";
             this.label_Height.Text = "DY (mm) [" + Min_Height + " ~ " + Max_Height + "]";
             m_SelsatiaDevice.openRandomAccessParameters();
-            if (m_SelsatiaDevice.readRandomAccessParameter(0x0108, out l_Dx) && m_SelsatiaDevice.readRandomAccessParameter(0x010A, out l_Dy))
-                this.label_Device.Text = "Device DX=" + l_Dx + ", DY=" + l_Dy + " (1/" + (int)VelvoTec.ctlDorvoliaPlatform2.USER_DEFINE_FACTOR_RANGE + ")";
+            // DX, DY of the device (0x0108, 0x010A)
+            if (m_SelsatiaDevice.readRandomAccessParameter(0x0108, l_Data))
+                this.label_Device.Text = "Device DX=" + (short)((l_Data[0] << 8) | l_Data[1]) + ", DY=" + (short)((l_Data[2] << 8) | l_Data[3]) + " (1/" + (int)VelvoTec.ctlDorvoliaPlatform2.USER_DEFINE_FACTOR_RANGE + ")";
             else
                 this.label_Device.Text = "Device DX/DY: read fail";
         }

@@ -196,7 +196,7 @@ namespace BriteFen
             // 
             // timer_Frame
             // 
-            this.timer_Frame.Interval = 100;
+            this.timer_Frame.Interval = 500;
             this.timer_Frame.Tick += new System.EventHandler(this.timer_Frame_Tick);
             // 
             // ShowTouchData

@@ -17,9 +17,13 @@ namespace testprogram.testitem
 		// Write a 16 bits parameter and read it back
 		private bool Ctrl_WriteParameter(string p_Name, ushort p_Address, short p_Value)
 		{
+			Byte[]	l_Data = new Byte[2];
 			short	l_Value;
+			bool	l_Done;
 			RandomAccessParameter l_Param = new RandomAccessParameter(p_Name, p_Name, "Touch", "", p_Address, 1, 2, "0x"+((UInt16)p_Value).ToString("X4"));
-			if (!m_SelsatiaDevice.writeRandomAccessParameter(l_Param) || !m_SelsatiaDevice.readRandomAccessParameter(p_Address, out l_Value) || l_Value != p_Value)
+			l_Done	= m_SelsatiaDevice.writeRandomAccessParameter(l_Param) && m_SelsatiaDevice.readRandomAccessParameter(p_Address, l_Data);
+			l_Value	= (short)((l_Data[0]<<8) | l_Data[1]);
+			if (!l_Done || l_Value != p_Value)
 			{
 				m_Console		= m_Console + "Write "+p_Name+" to device RAM fail."+Environment.NewLine;
 				m_ErrorCode		= 1008;
@@ -36,24 +40,26 @@ namespace testprogram.testitem
 		{
 			string[]	l_Names = { "X0", "Xn", "Y0", "Yn", "CALIBRATION_A[0]", "CALIBRATION_A[1]", "CALIBRATION_A[2]", "CALIBRATION_B[0]", "CALIBRATION_B[1]", "CALIBRATION_B[2]" };
 			ushort[]	l_Address = { RAM_X0, RAM_X0+2, RAM_X0+4, RAM_X0+6, RAM_CALIBRATION_A, RAM_CALIBRATION_A+2, RAM_CALIBRATION_A+4, RAM_CALIBRATION_B, RAM_CALIBRATION_B+2, RAM_CALIBRATION_B+4 };
-			short		l_Value;
+			Byte[]		l_Data = new Byte[RAM_CALIBRATION_B+6-RAM_X0];
+			int			l_Index;
 			string		strMsg = "";
 			Module1.ConsoleShow( "TouchPanel::GetXYData()");
 			m_SelsatiaDevice.openRandomAccessParameters();
+			if (!m_SelsatiaDevice.readRandomAccessParameter(RAM_X0, l_Data))
+			{
+				m_Console		= m_Console + "Read X/Y/Calib values from device RAM fail."+Environment.NewLine;
+				m_ErrorCode		= 1008;
+				m_ErrorMsg		= "Read RAM Error";
+				return 999;
+			}
 			for (int i=0; i<l_Names.Length; i++)
 			{
 				if ((i<4 && (int)m_LowLimit==1) || (i>=4 && (int)m_LowLimit==0))
 				{
 					continue;
 				}
-				if (!m_SelsatiaDevice.readRandomAccessParameter(l_Address[i], out l_Value))
-				{
-					m_Console		= m_Console + "Read "+l_Names[i]+" from device RAM fail."+Environment.NewLine;
-					m_ErrorCode		= 1008;
-					m_ErrorMsg		= "Read RAM Error";
-					return 999;
-				}
-				strMsg = strMsg + l_Names[i]+"="+l_Value+Environment.NewLine;
+				l_Index	= l_Address[i]-RAM_X0;
+				strMsg	= strMsg + l_Names[i]+"="+(short)((l_Data[l_Index]<<8) | l_Data[l_Index+1])+Environment.NewLine;
 			}
 			m_Console		= m_Console + strMsg;
 			m_LogContent	= m_LogContent + strMsg;

@@ -10,9 +10,9 @@ namespace testprogram.testitem
     {
         // Parameter memory of the calibration: CALIBRATION_A[3], CALIBRATION_B[3] (16 bit: [0], [1]
         // factors, 4096 = 1.0, [2] offset in 0..32767 units), and CALIBRATION_EN (0: not applied)
-        private const ushort CALIBRATION_A = 0x0110;
-        private const ushort CALIBRATION_B = 0x0116;
-        private const ushort CALIBRATION_EN = 0x011C;
+        private const ushort CALIBRATION_A = 0x0210;
+        private const ushort CALIBRATION_B = 0x0216;
+        private const ushort CALIBRATION_EN = 0x021C;
 
         // Spots as l_Point gives them (0: 3, 1: 5, 2: 9, 4: the four edge corners), in 0..32767 units
         private Point[] getSpots(UInt16 p_Point)

@@ -117,12 +117,12 @@
  *   (p * 32767 + size / 2) / size of the screen, and one report with tip 0 when the button goes up.
  *   Scan time = 100 us ticks (16 bit). The thread starts with the first DSP command.
  *   Parameter memory of the touch part (16 bit, big endian, through 0xF3):
- *     0x0100 X0, 0x0102 Xn, 0x0104 Y0, 0x0106 Yn  edges as reported: the report of the raw left,
+ *     0x0200 X0, 0x0202 Xn, 0x0204 Y0, 0x0206 Yn  edges as reported: the report of the raw left,
  *            right (at mid height), top, bottom (at mid width) edge; kept by the device, read only.
- *     0x0108 DX, 0x010A DY (signed)   shift in 1/4096 of the range (USER_DEFINE_FACTOR_RANGE).
- *     0x0110 CALIBRATION_A[0..2], 0x0116 CALIBRATION_B[0..2] (signed): [0], [1] factors,
- *            4096 = 1.0, [2] offset in 0..32767 units; applied while 0x011C CALIBRATION_EN != 0.
- *     0x011E AUTOCAL_GEN_CONF.
+ *     0x0208 DX, 0x020A DY (signed)   shift in 1/4096 of the range (USER_DEFINE_FACTOR_RANGE).
+ *     0x0210 CALIBRATION_A[0..2], 0x0216 CALIBRATION_B[0..2] (signed): [0], [1] factors,
+ *            4096 = 1.0, [2] offset in 0..32767 units; applied while 0x021C CALIBRATION_EN != 0.
+ *     0x021E AUTOCAL_GEN_CONF.
  *   Report = clamp(0..32767) of: x' = (A0 x + A1 y) / 4096 + A2, y' = (B0 x + B1 y) / 4096 + B2
  *   (when enabled), then + 8 DX, + 8 DY.
  *   DSP command 2 starts the auto-calibration: no touches are reported until command 0 or 1

@@ -9,12 +9,12 @@
 #include "win32.h"
 #include "device_core.h"
 
-#define RAM_X0 0x0100          /* X0, XN, Y0, YN: the edges as reported (kept by the device) */
-#define RAM_DX 0x0108          /* DX, DY: 1/4096 of the range */
-#define RAM_CAL_A 0x0110       /* CALIBRATION_A[3], CALIBRATION_B[3] */
-#define RAM_CAL_B 0x0116
-#define RAM_CAL_EN 0x011C
-#define RAM_AUTOCAL_GEN_CONF 0x011E
+#define RAM_X0 0x0200          /* X0, XN, Y0, YN: the edges as reported (kept by the device) */
+#define RAM_DX 0x0208          /* DX, DY: 1/4096 of the range */
+#define RAM_CAL_A 0x0210       /* CALIBRATION_A[3], CALIBRATION_B[3] */
+#define RAM_CAL_B 0x0216
+#define RAM_CAL_EN 0x021C
+#define RAM_AUTOCAL_GEN_CONF 0x021E
 
 static volatile int calibrating, stopping;
 static pthread_t thread;

@@ -35,8 +35,8 @@ namespace BriteFen
             this.label_Width.Text = "DX (mm) [" + Min_Width + " ~ " + Max_Width + "]";
             this.label_Height.Text = "DY (mm) [" + Min_Height + " ~ " + Max_Height + "]";
             m_SelsatiaDevice.openRandomAccessParameters();
-            // DX, DY of the device (0x0108, 0x010A)
-            if (m_SelsatiaDevice.readRandomAccessParameter(0x0108, l_Data))
+            // DX, DY of the device (0x0208, 0x020A)
+            if (m_SelsatiaDevice.readRandomAccessParameter(0x0208, l_Data))
                 this.label_Device.Text = "Device DX=" + (short)((l_Data[0] << 8) | l_Data[1]) + ", DY=" + (short)((l_Data[2] << 8) | l_Data[3]) + " (1/" + (int)VelvoTec.ctlDorvoliaPlatform2.USER_DEFINE_FACTOR_RANGE + ")";
             else
                 this.label_Device.Text = "Device DX/DY: read fail";

@@ -7,12 +7,12 @@ namespace testprogram.testitem
 	{
 		// Parameter memory of the touch controller (16 bit): X0, Xn, Y0, Yn the edges as reported,
 		// DX, DY (1/USER_DEFINE_FACTOR_RANGE of the range), CALIBRATION_A[3], CALIBRATION_B[3], AUTOCAL_GEN_CONF
-		private const ushort RAM_X0					= 0x0100;
-		private const ushort RAM_DX					= 0x0108;
-		private const ushort RAM_DY					= 0x010A;
-		private const ushort RAM_CALIBRATION_A		= 0x0110;
-		private const ushort RAM_CALIBRATION_B		= 0x0116;
-		private const ushort RAM_AUTOCAL_GEN_CONF	= 0x011E;
+		private const ushort RAM_X0					= 0x0200;
+		private const ushort RAM_DX					= 0x0208;
+		private const ushort RAM_DY					= 0x020A;
+		private const ushort RAM_CALIBRATION_A		= 0x0210;
+		private const ushort RAM_CALIBRATION_B		= 0x0216;
+		private const ushort RAM_AUTOCAL_GEN_CONF	= 0x021E;
 
 		// Write a 16 bits parameter and read it back
 		private bool Ctrl_WriteParameter(string p_Name, ushort p_Address, short p_Value)

@@ -76,6 +76,9 @@ namespace SelsaTiaGUI.Tests
                 var draw = Add(main, new DrawBar(0, 0, "Draw Test"), 2, 1, "1;0;5");
                 Assert.Contains(">>DrawBar, Draw Test, FAIL, 1007, Draw Test Timeout", Run(main, null));
 
+                // touches nobody reads before the test are old: they do not delay the strokes
+                Xdo("mousemove 5 1000 mousedown 1 sleep 1 mouseup 1");
+                Pump(300);
                 // two bars: rows 1 and 3 of five; a stroke along each
                 draw.setHighLimit(20);
                 bool started = false;

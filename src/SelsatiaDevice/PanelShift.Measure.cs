@@ -51,6 +51,7 @@ namespace testprogram.testitem
         private int MeasureSpot()
         {
             UInt16 l_Point;
+            TouchesContainer l_Old;
             int l_Count;
             double l_SumX, l_SumY;
             int l_FactorA1, l_FactorB0;
@@ -84,6 +85,10 @@ namespace testprogram.testitem
                 m_FullScreen.Show();
                 m_FullScreen.BringToFront();
                 Application.DoEvents();
+                // the touches queued before are old: read them all first
+                l_Old = new TouchesContainer(m_SelsatiaDevice.nTouchesMax);
+                while (m_SelsatiaDevice.ControllerGetTouches(l_Old)) { }
+                l_Old.Dispose();
             }
 
             for (m_SpotIndex = 0; m_SpotIndex < m_TargetedXY.Length; m_SpotIndex++)

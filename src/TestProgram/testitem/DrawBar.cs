@@ -154,6 +154,7 @@ namespace testprogram.testitem
         private int DrawTest()
         {
             int l_Result;
+            TouchesContainer l_Old;
             int l_ScreenW = Module1.GetSystemMetrics(0);
             int l_ScreenH = Module1.GetSystemMetrics(1);
             Module1.ConsoleShow("DrawBar::DrawTest()");
@@ -184,6 +185,10 @@ namespace testprogram.testitem
                 }
             }
 
+            // the touches queued before are old: read them all first
+            l_Old = new TouchesContainer(m_SelsatiaDevice.nTouchesMax);
+            while (m_SelsatiaDevice.ControllerGetTouches(l_Old)) { }
+            l_Old.Dispose();
             m_SelsatiaDevice.m_HidTouch.EventNewData += new EventHandler(CatchTouch);
             int l_Start = Module1.clock();
             int l_End = l_Start + (int)(m_HighLimit * 1000);

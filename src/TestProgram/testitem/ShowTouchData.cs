@@ -38,6 +38,7 @@ namespace BriteFen
 
         public void PreSetEnv()
         {
+            TouchesContainer l_Old;
             Module1.ConsoleShow("ShowTouchData::PreSetEnv()");
             m_finger_X_End = new int[10];
             m_finger_Y_End = new int[10];
@@ -57,6 +58,10 @@ namespace BriteFen
 
             // image readout on while shown
             m_SelsatiaDevice.ControllerSendCommand(m_SelsatiaDevice.m_HidTouch, 5, 1);
+            // the touches queued before are old: read them all first
+            l_Old = new TouchesContainer(m_SelsatiaDevice.nTouchesMax);
+            while (m_SelsatiaDevice.ControllerGetTouches(l_Old)) { }
+            l_Old.Dispose();
             m_SelsatiaDevice.m_HidTouch.EventNewData += new EventHandler(CatchTouch);
             this.timer_Frame.Start();
         }

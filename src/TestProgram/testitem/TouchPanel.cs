@@ -431,7 +431,7 @@ namespace testprogram.testitem
 			ShowTouchData_wnd.m_Display = true;
 			ShowTouchData_wnd.m_ShowData = (int)m_LowLimit;
 			ShowTouchData_wnd.m_ShowType = (int)m_HighLimit;
-			ShowTouchData_wnd.m_ShowRange = Convert.ToInt32(m_StrValue);
+			ShowTouchData_wnd.m_ShowRange = Module1.SafeParseInt(m_StrValue, 0);
 			ShowTouchData_wnd.PreSetEnv();
 			ShowTouchData_wnd.ShowDialog();
 			// LowLimit PassOrFail

@@ -62,20 +62,12 @@ namespace SelsaTiaGUI.Tests
         static bool Connected(Form main) { return Text(main, "textBox_Status") == "DUT (VID=0x0A45, PID=0x7660) is connected !"; }
         static bool Unloaded(Form main) { return Text(main, "textBox_Status") == "Unload device !" && Gui.Get<Button>(main, "StartAlgo").Text == "OPEN"; }
 
-        static BriteFen.MainForm Opened()
-        {
-            var main = Gui.Start();
-            Gui.Click(main, "StartAlgo");
-            Assert.True(Connected(main));
-            return main;
-        }
-
         [Fact]
         public void OpenShowsTheIdsOfDeviceIniAndCloseClearsThem()
         {
             WithDevice(1, plug =>
             {
-                var main = Opened();
+                var main = Gui.Opened();
                 Assert.Equal("F/W ID : T1.3.30 (r194)", Text(main, "textBox_Model"));
                 Assert.Equal("0BADCAFE", Text(main, "textBox_SN"));
                 Assert.Equal("00008651", Text(main, "textBox_HWID"));
@@ -105,7 +97,7 @@ namespace SelsaTiaGUI.Tests
         {
             WithDevice(1, plug =>
             {
-                var main = Opened();
+                var main = Gui.Opened();
                 var device = Device(main);
                 plug(0);
                 Assert.True(Until(() => Unloaded(main), 3000));
@@ -145,7 +137,7 @@ namespace SelsaTiaGUI.Tests
         {
             WithDevice(1, plug =>
             {
-                var main = Opened();
+                var main = Gui.Opened();
                 var device = Device(main);
                 var hid = new usbHidCommunication(0, 2, 8, 65, 0);
                 Assert.False(hid.findTargetDevice(0x0A45, 0x1111, 0x2222));
@@ -188,7 +180,7 @@ namespace SelsaTiaGUI.Tests
         {
             WithDevice(1, plug =>
             {
-                var main = Opened();
+                var main = Gui.Opened();
                 var device = Device(main);
                 device.openRandomAccessParameters();
                 Assert.True(device.writeRandomAccessParameter(new RandomAccessParameter("XMLS_ID1", "", "", "", 0x20, 1, 4, "0xCAFE0001")));
@@ -238,7 +230,7 @@ namespace SelsaTiaGUI.Tests
         {
             WithDevice(1, plug =>
             {
-                var main = Opened();
+                var main = Gui.Opened();
                 var device = Device(main);
                 byte* report = stackalloc byte[65];
                 while (device.m_HidCustom.read_bytes(report, 65))
@@ -267,7 +259,7 @@ namespace SelsaTiaGUI.Tests
         {
             WithDevice(1, plug =>
             {
-                var main = Opened();
+                var main = Gui.Opened();
                 var device = Device(main);
                 int events = 0;
                 device.m_HidTouch.EventNewData += (s, e) => events++;

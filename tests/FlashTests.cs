@@ -18,22 +18,6 @@ namespace SelsaTiaGUI.Tests
             return Path.Combine(dir, "tests", "data", name);
         }
 
-        static string TempDir()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "selsatia-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
-
-        static BriteFen.MainForm OpenDevice()
-        {
-            var main = Gui.Start();
-            Gui.Click(main, "StartAlgo");
-            Gui.Pump();
-            Assert.Contains("is connected", Gui.Get<TextBox>(main, "textBox_Status").Text);
-            return main;
-        }
-
         // The items as Configuration makes them (PTool_ItemList's constructors, UpdateItemDetail's values).
         static ProgFlash Firmware(uint subType, string file)
         {
@@ -65,7 +49,7 @@ namespace SelsaTiaGUI.Tests
         {
             Gui.Run(() =>
             {
-                var main = OpenDevice();
+                var main = Gui.Opened();
                 string console = Run(main, Firmware(0, Data("fw_a.bin")), Firmware(1, Data("fw_a.bin")));
                 Assert.Contains(">>ProgFlash, Program Firmware, PASS, 0000", console);
                 Assert.Contains(">>ProgFlash, Compare Firmware, PASS, 0000", console);
@@ -82,7 +66,7 @@ namespace SelsaTiaGUI.Tests
         public void ParametersProgrammedToPFlashCompareAndAChangedValueFails()
         {
             // a device of its own (a copy of device.ini): the others keep their parameters
-            string dir = TempDir();
+            string dir = Gui.TempDir();
             string ini = Path.Combine(dir, "device.ini");
             File.Copy(Path.Combine(Data(""), "..", "..", "stubs", "win32", "device.ini"), ini);
             Environment.SetEnvironmentVariable("SELSATIA_DEVICE_INI", ini);
@@ -100,7 +84,7 @@ namespace SelsaTiaGUI.Tests
         {
             Gui.Run(() =>
             {
-                var main = OpenDevice();
+                var main = Gui.Opened();
                 string console = Run(main, Parameters(0, Data("params.xmls")), Parameters(1, Data("params.xmls")));
                 Assert.Contains(">>SetupConfig, Program Flash (XMLS), PASS, 0000", console);
                 Assert.Contains(">>SetupConfig, Compare Flash (XMLS), PASS, 0000", console);
@@ -121,7 +105,7 @@ namespace SelsaTiaGUI.Tests
         [Fact]
         public void UnreadableFilesFailBeforeTheDeviceIsTouched()
         {
-            string dir = TempDir();
+            string dir = Gui.TempDir();
             string broken = Path.Combine(dir, "broken.xmls");
             File.WriteAllBytes(broken, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16 });
             // a typed image whose signature at its end is not the MISR of the image
@@ -131,7 +115,7 @@ namespace SelsaTiaGUI.Tests
             File.WriteAllBytes(corrupt, image);
             Gui.Run(() =>
             {
-                var main = OpenDevice();
+                var main = Gui.Opened();
                 string console = Run(main, Firmware(0, Path.Combine(dir, "missing.bin")));
                 Assert.Contains(">>ProgFlash, Program Firmware, FAIL, 0990, Firmware file unreadable", console);
                 console = Run(main, Firmware(0, corrupt));
@@ -161,7 +145,7 @@ namespace SelsaTiaGUI.Tests
         {
             Gui.Run(() =>
             {
-                var main = OpenDevice();
+                var main = Gui.Opened();
                 var device = Gui.Get<ct_device.SelsatiaDevice>(main, "m_SelsatiaDevice");
                 // a write of 3 bytes near the end of the flash
                 var write = new flash.stHost2DevFlashPacket { opcode = 2, reqByte = 3, addrByte = 0xF0, addrByte2 = 0xFF, addrByte3 = 0x03, reqDataByte1 = 0xA5 };

@@ -98,6 +98,32 @@ namespace SelsaTiaGUI.Tests
 
         public static void Close(Form f, DialogResult result) { f.DialogResult = result; }
 
+        public static string TempDir()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "selsatia-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        // An item with the values Configuration's grid gives it.
+        public static T Item<T>(T item, double low, double high, string value) where T : testprogram.testitem.TestItem
+        {
+            item.setLowLimit(low);
+            item.setHighLimit(high);
+            item.setStrValue(value);
+            return item;
+        }
+
+        // The main window with the device opened (OPEN).
+        public static BriteFen.MainForm Opened(string program = "")
+        {
+            var main = Start(program);
+            Click(main, "StartAlgo");
+            Pump();
+            Xunit.Assert.Contains("is connected", Get<TextBox>(main, "textBox_Status").Text);
+            return main;
+        }
+
         public static BriteFen.MainForm Start(string program = "")
         {
             var form = new BriteFen.MainForm(program, "", "");

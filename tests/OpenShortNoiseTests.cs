@@ -51,20 +51,12 @@ namespace SelsaTiaGUI.Tests
 
         static OpenShort OS(uint subType, double low, double high, string str)
         {
-            var item = new OpenShort(subType, 0, "Open Short");
-            item.setLowLimit(low);
-            item.setHighLimit(high);
-            item.setStrValue(str);
-            return item;
+            return Gui.Item(new OpenShort(subType, 0, "Open Short"), low, high, str);
         }
 
         static NoiseTest Noise(uint subType, double low, double high, string mode = "0")
         {
-            var item = new NoiseTest(subType, 0, "Noise Test");
-            item.setLowLimit(low);
-            item.setHighLimit(high);
-            item.setStrValue(mode);
-            return item;
+            return Gui.Item(new NoiseTest(subType, 0, "Noise Test"), low, high, mode);
         }
 
         // START with these items as the only program; the console it leaves.

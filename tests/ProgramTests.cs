@@ -9,13 +9,6 @@ namespace SelsaTiaGUI.Tests
     // Jobs 6, 7, 7a, 7b, 7h and 9: test programs edited in Configuration, loaded and run by START.
     public class ProgramTests
     {
-        static string TempFile(string name)
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "selsatia-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return Path.Combine(dir, name);
-        }
-
         // PTool_Params: adds the item at index of PTool_ItemList's list.
         static void AddItem(Form param, int index)
         {
@@ -57,7 +50,7 @@ namespace SelsaTiaGUI.Tests
             var program = new testprogram.TestProgram();
             foreach (var item in items)
                 program.addAfterTestItem(-1, item);
-            string plain = TempFile("prog.clth");
+            string plain = Path.Combine(Gui.TempDir(), "prog.clth");
             using (var fs = new FileStream(plain, FileMode.Create))
                 program.saveProgram(fs);
             Module1.Encrypt_file(plain);
@@ -65,16 +58,8 @@ namespace SelsaTiaGUI.Tests
             return plain + ".enc";
         }
 
-        static T Item<T>(T item, double low, double high, string value) where T : testprogram.testitem.TestItem
-        {
-            item.setLowLimit(low);
-            item.setHighLimit(high);
-            item.setStrValue(value);
-            return item;
-        }
-
-        static testprogram.testitem.TestItem Connect(int pid) { return Item(new testprogram.testitem.ConnectDevice(0, 0, "Connect"), pid, 0x0A45, ""); }
-        static testprogram.testitem.TestItem CheckFwid(string fwid) { return Item(new testprogram.testitem.DeviceInfo(15, 0, "Check FWID"), 0, 0, "00008651" + fwid + "0000002000000012"); }
+        static testprogram.testitem.TestItem Connect(int pid) { return Gui.Item(new testprogram.testitem.ConnectDevice(0, 0, "Connect"), pid, 0x0A45, ""); }
+        static testprogram.testitem.TestItem CheckFwid(string fwid) { return Gui.Item(new testprogram.testitem.DeviceInfo(15, 0, "Check FWID"), 0, 0, "00008651" + fwid + "0000002000000012"); }
 
         // Opens the device and runs the program with START; the console's text.
         static string Run(BriteFen.MainForm main, bool continueOnFail)
@@ -130,9 +115,9 @@ namespace SelsaTiaGUI.Tests
         [Fact]
         public void ProgramPidVidLandsInTheDeviceAndCompareFollowsIt()
         {
-            string file = WriteProgram(Item(new testprogram.testitem.SetupPIDVID(0, 0, "Program PID/VID"), 0x2222, 0x1111, "0"),
-                Item(new testprogram.testitem.SetupPIDVID(1, 0, "Compare PID/VID"), 0x2222, 0x1111, ""),
-                Item(new testprogram.testitem.SetupPIDVID(1, 0, "Compare PID/VID"), 0x7660, 0x0A45, ""));
+            string file = WriteProgram(Gui.Item(new testprogram.testitem.SetupPIDVID(0, 0, "Program PID/VID"), 0x2222, 0x1111, "0"),
+                Gui.Item(new testprogram.testitem.SetupPIDVID(1, 0, "Compare PID/VID"), 0x2222, 0x1111, ""),
+                Gui.Item(new testprogram.testitem.SetupPIDVID(1, 0, "Compare PID/VID"), 0x7660, 0x0A45, ""));
             DeviceTests.WithDevice(1, plug =>
             {
                 var main = Gui.Start(file);
@@ -162,14 +147,14 @@ namespace SelsaTiaGUI.Tests
         [Fact]
         public void AMissingOrCorruptProgramFileLoadsNoItems()
         {
-            string corrupt = TempFile("bad.clth.enc");
+            string corrupt = Path.Combine(Gui.TempDir(), "bad.clth.enc");
             File.WriteAllBytes(corrupt, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16 });
-            string text = TempFile("text.clth");
+            string text = Path.Combine(Gui.TempDir(), "text.clth");
             File.WriteAllText(text, "not a program");
             Module1.Encrypt_file(text);
             Gui.Run(() =>
             {
-                Assert.Equal(0, Program(Gui.Start(TempFile("none.clth.enc"))).getItemCount());
+                Assert.Equal(0, Program(Gui.Start(Path.Combine(Gui.TempDir(), "none.clth.enc"))).getItemCount());
                 Assert.Equal(0, Program(Gui.Start(corrupt)).getItemCount());
                 BriteFen.MainForm main = null;
                 var seen = Gui.Answer(() => main = Gui.Start(text + ".enc"), f => Gui.Close(f, DialogResult.OK));
@@ -181,7 +166,7 @@ namespace SelsaTiaGUI.Tests
         [Fact]
         public void ConfigurationSavesAProgramThatOpensAgainUnchanged()
         {
-            string file = TempFile("prog.clth.enc");
+            string file = Path.Combine(Gui.TempDir(), "prog.clth.enc");
             Gui.Run(() =>
             {
                 var main = Gui.Start(file);

@@ -30,10 +30,7 @@ namespace SelsaTiaGUI.Tests
         static BriteFen.MainForm Open()
         {
             Xdo("mouseup 1 mousemove 5 1000");
-            var main = Gui.Start();
-            Gui.Click(main, "StartAlgo");
-            Assert.Contains("is connected", Gui.Get<TextBox>(main, "textBox_Status").Text);
-            return main;
+            return Gui.Opened();
         }
 
         static T Add<T>(BriteFen.MainForm main, T item, double low, double high, string str) where T : TestItem

@@ -235,15 +235,5 @@ namespace testprogram.testitem
             FullProgress();
             raise_EventStopRun(this, EventArgs.Empty);
         }
-
-        // Reboots the DUT as the "Reset Device" item does.
-        private bool RebootDUT()
-        {
-            ConnectDevice reset = new ConnectDevice(2, m_Position, "Reset Device", m_SelsatiaDevice);
-            reset.DefProgress(m_progressBar, m_richTextBox);
-            reset.Execute();
-            m_Console = m_Console + reset.getConsole();
-            return reset.getState() == t_TState.PASS;
-        }
     }
 }

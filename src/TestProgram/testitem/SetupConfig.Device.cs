@@ -336,15 +336,5 @@ namespace testprogram.testitem
             }
             return p.Value;
         }
-
-        // Reboots the DUT as the "Reset Device" item does.
-        private bool RebootDUT()
-        {
-            ConnectDevice reset = new ConnectDevice(2, m_Position, "Reset Device", m_SelsatiaDevice);
-            reset.DefProgress(m_progressBar, m_richTextBox);
-            reset.Execute();
-            m_Console = m_Console + reset.getConsole();
-            return reset.getState() == t_TState.PASS;
-        }
     }
 }

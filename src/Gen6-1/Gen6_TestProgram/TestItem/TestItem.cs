@@ -167,6 +167,15 @@ namespace testprogram.testitem
         {
             EventStopRun?.Invoke(sender, e);
         }
+        // Reboots the DUT as the "Reset Device" item does.
+        protected bool RebootDUT()
+        {
+            ConnectDevice reset = new ConnectDevice(2, m_Position, "Reset Device", m_SelsatiaDevice);
+            reset.DefProgress(m_progressBar, m_richTextBox);
+            reset.Execute();
+            m_Console = m_Console + reset.getConsole();
+            return reset.getState() == t_TState.PASS;
+        }
         public bool CheckDevice(bool p_isSilent)
         {
             bool CheckDevice;

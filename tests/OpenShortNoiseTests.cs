@@ -143,7 +143,7 @@ namespace SelsaTiaGUI.Tests
                 File.WriteAllLines(Golden, lines.Select(l => l.StartsWith("CS_AVG=") ? "CS_AVG=" + string.Join(",", Enumerable.Repeat("3000", 96)) : l));
                 console = Start(main, OS(10, 10, 10, "8;0;0"));
                 Assert.Contains(">>OpenShort_Adv, Open Short - Avg, FAIL, 3100, Open/Short Out Of Limit", console);
-                Assert.Matches(@"CS00 = 2\d{3} \(2990 ~ 3010\) FAIL", console);
+                Assert.Matches(@"CS00 = (19|20)\d\d \(2990 ~ 3010\) FAIL", console);
                 Assert.Contains("50 channels tested, 32 failed", console);
             });
             File.Delete(Golden);

@@ -130,6 +130,23 @@ namespace SelsaTiaGUI.Tests
         }
 
         [Fact]
+        public void ProgramPidVidWithRebootRunsTheNextItemsOnTheDeviceUnderItsNewPidVid()
+        {
+            string file = WriteProgram(Gui.Item(new testprogram.testitem.SetupPIDVID(0, 0, "Program PID/VID"), 0x2222, 0x1111, "1"),
+                Gui.Item(new testprogram.testitem.SetupPIDVID(1, 0, "Compare PID/VID"), 0x2222, 0x1111, ""),
+                new testprogram.testitem.DeviceInfo(107, 0, "Get HW/SN/FW"));
+            DeviceTests.WithDevice(1, plug =>
+            {
+                var main = Gui.Start(file);
+                string console = Run(main, false);
+                Assert.Contains(">>SetupPIDVID, Program PID/VID, PASS, ", console);
+                Assert.Contains(">>SetupPIDVID, Compare PID/VID, PASS, ", console);
+                Assert.Contains(">>DeviceInfo, Get HW/SN/FW, PASS, ", console);
+                Assert.Equal("DUT (VID=0x1111, PID=0x2222) is connected !", Gui.Get<TextBox>(main, "textBox_Status").Text);
+            });
+        }
+
+        [Fact]
         public void AUtoolItemRunsAsAOneItemProgram()
         {
             DeviceTests.WithDevice(1, plug =>

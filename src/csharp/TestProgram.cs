@@ -315,6 +315,15 @@ namespace testprogram
                     break;
                 }
             }
+            // a Program PID/VID item that rebooted the device (StrValue "1"): it is found under the PID/VID written
+            foreach (TestItem titem in m_TestList)
+            {
+                if (titem is SetupPIDVID && titem.SubType == 0 && titem.getStrValue() == "1" && titem.getState() == t_TState.PASS)
+                {
+                    m_DefinedPID = titem.getLowLimit();
+                    m_DefinedVID = titem.getHighLimit();
+                }
+            }
         }
         public void StartLot(string p_LotDescription)
         {

@@ -6,7 +6,7 @@ namespace testprogram.testitem
 	public partial class SetupPIDVID
 	{
 		// VID (HighLimit) and PID (LowLimit) into the parameters at 0x0010 / 0x0012, stored in flash;
-		// StrValue "1": the device reboots on them.
+		// StrValue "1": the device reboots on them (TestProgram.getPIDVID: the program looks for it there).
 		private int UpdatePidVid()
 		{
 			RandomAccessParameter vid = new RandomAccessParameter("USB_VID", "", "USB", "", 0x0010, 1, 2, "0x" + ((uint)m_HighLimit).ToString("X4"));
@@ -31,8 +31,13 @@ namespace testprogram.testitem
 			}
 			else if (m_StrValue == "1")
 			{
-				m_SelsatiaDevice.ControllerSendCommand(m_SelsatiaDevice.m_HidTouch, (int)VelvoTec.ctlDorvoliaPlatformBoot.enCTSITRON_CMD_WDT, (int)VelvoTec.ctlDorvoliaPlatformBoot.enCTSITRON_DATA_WDT);
-				m_SelsatiaDevice.DebugInterfaceOpen = false;
+				m_TestState = t_TState.PASS;	// programmed: the reconnection looks for the new PID/VID
+				if (RebootDUT() == false)
+				{
+					result = 999;
+					m_ErrorCode = 999;
+					m_ErrorMsg = "Timeout to Reboot Device";
+				}
 			}
 			return result;
 		}

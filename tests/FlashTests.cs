@@ -103,6 +103,32 @@ namespace SelsaTiaGUI.Tests
         }
 
         [Fact]
+        public void CompareWithBypassCalibDataLeavesOutTheCalibrationAPanelShiftStored()
+        {
+            string file = Path.Combine(Gui.TempDir(), "calib.xml");
+            File.WriteAllText(file, "<Parameters><Parameter Name=\"Touch threshold\" Group=\"Touch\" Address=\"0x0440\" Type=\"2\" Size=\"2\" Value=\"350\" />" +
+                "<Parameter Name=\"CALIBRATION_A[2]\" Group=\"Touch\" Address=\"0x0214\" Type=\"1\" Size=\"2\" Value=\"0x0000\" /></Parameters>");
+            DeviceTests.WithDevice(1, plug =>
+            {
+                var main = Gui.Opened();
+                Gui.Get<CheckBox>(main, "checkBox_Continue").Checked = true;
+                var bypass = Parameters(1, file);
+                bypass.setLowLimit(1);
+                string console = null;
+                Gui.Answer(() => console = Run(main, Parameters(0, file), new PanelShift(3, 0, "Panel Shift"), bypass, Parameters(1, file)), f =>
+                {
+                    for (int i = 0; i < 4; i++) Gui.Get<TextBox[]>(f, "textBox_DX")[i].Text = "-8";
+                    Gui.Click(f, "button_OK");
+                });
+                Assert.Contains(">>PanelShift, Panel Shift, PASS", console);
+                Assert.Contains(">>SetupConfig, Compare Flash (XMLS), PASS, 0000", console);
+                // 8 pixels of 1280: an offset of 205
+                Assert.Contains("CALIBRATION_A[2]=0x00CD (0x0000)", console);
+                Assert.Contains(">>SetupConfig, Compare Flash (XMLS), FAIL, 0993, Compare Parameter Error", console);
+            });
+        }
+
+        [Fact]
         public void UnreadableFilesFailBeforeTheDeviceIsTouched()
         {
             string dir = Gui.TempDir();

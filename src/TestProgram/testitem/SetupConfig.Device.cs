@@ -15,6 +15,9 @@ namespace testprogram.testitem
     //   </Parameters>
     // Type is the UIType of writeRandomAccessParameter (1 hex, 2 integer, 3 boolean, 4 string, 6 base64;
     // 0 read only and 5 are neither written nor compared), Size its NbBytes; each Group is a tab page.
+    // Calibration data, whatever its Group: the parameters within 0x0208 .. 0x021F that the touch items'
+    // calibration writes (DX, DY, CALIBRATION_A[3], CALIBRATION_B[3], CALIBRATION_EN, AUTOCAL_GEN_CONF);
+    // Compare with "Bypass Calib Data" (LowLimit 1) leaves them out.
     public partial class SetupConfig
     {
         public int UpdateConfig(bool UpdateAll, bool p_ToFlash)
@@ -111,7 +114,7 @@ namespace testprogram.testitem
             {
                 fileValues[i] = parameters[i].Value;
                 deviceValues[i] = parameters[i].Value;
-                if (parameters[i].UIType == 0 || parameters[i].UIType == 5)
+                if (parameters[i].UIType == 0 || parameters[i].UIType == 5 || (m_LowLimit == 1 && parameters[i].Address < 0x0220 && parameters[i].Address + parameters[i].NbBytes > 0x0208))
                     continue;
                 data = readRandomAccessBytes(parameters[i].Address, parameters[i].NbBytes);
                 if (data == null)

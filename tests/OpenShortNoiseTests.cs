@@ -16,20 +16,20 @@ namespace SelsaTiaGUI.Tests
         static readonly string Golden = Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), "ptool_golden_limit.ini");
 
         // A temp device.ini (as stubs/win32's) with these cells, for the device opened next.
-        static string PanelIni(string open, string shorted)
+        static string PanelIni(string open, string shorted, string cs)
         {
             string ini = Path.Combine(Path.GetTempPath(), "selsatia_adc_" + Guid.NewGuid().ToString("N") + ".ini");
             File.WriteAllText(ini, "[device]\nattached=1\nvid=0x0A45\npid=0x7660\npid_dbg=0x7661\nfirmware_id=0x133010C2\n" +
-                "hardware_id=0x00008650\nserial=0x12345678\ntouches=10\ncs=32\ncd=18\nadc_baseline=2000\nadc_noise=8\n" +
+                "hardware_id=0x00008650\nserial=0x12345678\ntouches=10\ncs=" + cs + "\ncd=18\nadc_baseline=2000\nadc_noise=8\n" +
                 "open_cells=" + open + "\nshort_cells=" + shorted + "\n");
             Environment.SetEnvironmentVariable("SELSATIA_DEVICE_INI", ini);
             return ini;
         }
 
         // Runs body with the main window open on a device of these cells.
-        static void OnPanel(string open, string shorted, Action<MainForm> body)
+        static void OnPanel(string open, string shorted, Action<MainForm> body, string cs = "32")
         {
-            string ini = PanelIni(open, shorted);
+            string ini = PanelIni(open, shorted, cs);
             try
             {
                 Gui.Run(() =>
@@ -147,6 +147,14 @@ namespace SelsaTiaGUI.Tests
                 Assert.Contains("50 channels tested, 32 failed", console);
             });
             File.Delete(Golden);
+
+            // a panel of no channels gives no frames: no file, no PASS
+            OnPanel("", "", main =>
+            {
+                Gui.Click(main, "button_Golden");
+                Assert.DoesNotContain(">> PASS <<", Gui.Get<RichTextBox>(main, "richTextBox_Console").Text);
+                Assert.False(File.Exists(Golden));
+            }, "0");
         }
 
         [Fact]

@@ -240,19 +240,22 @@ namespace testprogram.testitem
         {
             Module1.ConsoleShow("NoiseTest::NoiseGolden()");
 
-            ReadLevels(false);
+            if (!ReadLevels(false))
+                return false;
             m_CS_Golden = m_CS_Level;
             m_Console = m_Console + "Noise golden : " + NOISE_SAMPLES + " frames of CS " + m_Width + " x CD " + m_Height + Environment.NewLine;
             return true;
         }
         public ushort get_CS_Golden(int p_Type, int p_Index) { return m_CS_Golden[p_Type, p_Index]; }
 
-        // Min and Max ADC level of every CS channel (all its CD cells) over NOISE_SAMPLES frames, read with the image readout on
-        private void ReadLevels(bool p_Progress)
+        // Min and Max ADC level of every CS channel (all its CD cells) over NOISE_SAMPLES frames, read with the image readout on;
+        // false when a frame did not come
+        private bool ReadLevels(bool p_Progress)
         {
             ushort[] l_Image = new ushort[MAX_CS * MAX_CD];
             int n, cs, cd;
             ushort l_Value;
+            bool l_Came = true;
             Module1.ConsoleShow("NoiseTest::ReadLevels()");
 
             m_Width = m_SelsatiaDevice.FrameWidth;
@@ -264,7 +267,7 @@ namespace testprogram.testitem
             m_SelsatiaDevice.ControllerSendCommand(m_SelsatiaDevice.m_HidTouch, 5, 1);
             for (n = 0; n < NOISE_SAMPLES; n++)
             {
-                m_SelsatiaDevice.ControllerGetImg(l_Image);
+                l_Came = m_SelsatiaDevice.ControllerGetImg(l_Image) && l_Came;
                 for (cd = 0; cd < m_Height; cd++)
                 {
                     for (cs = 0; cs < m_Width; cs++)
@@ -280,6 +283,7 @@ namespace testprogram.testitem
                 }
             }
             m_SelsatiaDevice.ControllerSendCommand(m_SelsatiaDevice.m_HidTouch, 5, 0);
+            return l_Came;
         }
 
         private uint getErrorCode()

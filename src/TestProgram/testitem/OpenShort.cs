@@ -305,7 +305,8 @@ namespace testprogram.testitem
             int l_Type, i, j;
             Module1.ConsoleShow("OpenShort::OpenShortGolden()");
 
-            ReadFrames(GOLDEN_SAMPLES, false);
+            if (!ReadFrames(GOLDEN_SAMPLES, false))
+                return false;
             m_CS_Golden = new ushort[2, MAX_CS];
             m_CD_Golden = new ushort[2, MAX_CD];
             m_Raw_Golden = new ushort[2, MAX_CS, MAX_CD];
@@ -380,11 +381,12 @@ namespace testprogram.testitem
             return true;
         }
 
-        // Reads p_Samples frames with the image readout on, summing every cell
-        private void ReadFrames(int p_Samples, bool p_Progress)
+        // Reads p_Samples frames with the image readout on, summing every cell; false when a frame did not come
+        private bool ReadFrames(int p_Samples, bool p_Progress)
         {
             ushort[] l_Image = new ushort[MAX_CS * MAX_CD];
             int n, i;
+            bool l_Came = true;
             Module1.ConsoleShow("OpenShort::ReadFrames()");
 
             m_Width = m_SelsatiaDevice.FrameWidth;
@@ -396,7 +398,7 @@ namespace testprogram.testitem
             m_SelsatiaDevice.ControllerSendCommand(m_SelsatiaDevice.m_HidTouch, 5, 1);
             for (n = 0; n < p_Samples; n++)
             {
-                m_SelsatiaDevice.ControllerGetImg(l_Image);
+                l_Came = m_SelsatiaDevice.ControllerGetImg(l_Image) && l_Came;
                 for (i = 0; i < m_Width * m_Height; i++)
                 {
                     m_CellSum[i] += l_Image[i];
@@ -408,6 +410,7 @@ namespace testprogram.testitem
                 }
             }
             m_SelsatiaDevice.ControllerSendCommand(m_SelsatiaDevice.m_HidTouch, 5, 0);
+            return l_Came;
         }
 
         // Average (p_Type 0) or standard deviation (1) of count samples

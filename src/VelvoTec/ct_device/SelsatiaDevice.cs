@@ -501,17 +501,18 @@ namespace ct_device
 			Array.Copy(m_Image, touchImg, m_Image.Length);
 		}
 		/// GET image ADC
-		public void ControllerGetImg(UInt16[] touchImg)
+		public bool ControllerGetImg(UInt16[] touchImg)
 		{
 			if (!updateImageData())
 			{
-				return;
+				return false;
 			}
 
 			if (touchImg != null)
 			{
 				Array.Copy(m_Image, touchImg, m_Image.Length);
 			}
+			return true;
 		}
 
 		/// hid Usage Id 0x04 DSP Config

@@ -9,36 +9,6 @@ namespace testprogram.testitem
 {
     public partial class DrawBar : TestItem
     {
-        public DrawBar(TestItem p_TestItem) :
-            base(p_TestItem)
-        {
-            bool isDone = false;
-            try
-            {
-                SetupDesc(p_TestItem.SubType);
-                isDone = true;
-            }
-            finally
-            {
-                if (!isDone)
-                    base.Dispose(true);
-            }
-        }
-        public DrawBar(uint p_SubType, TestItem p_TestItem) :
-            base(p_SubType, p_TestItem)
-        {
-            bool isDone = false;
-            try
-            {
-                SetupDesc(p_SubType);
-                isDone = true;
-            }
-            finally
-            {
-                if (!isDone)
-                    base.Dispose(true);
-            }
-        }
         public DrawBar(uint p_SubType, int p_Position, string p_TestName, ct_device.SelsatiaDevice p_SelsatiaDevice) :
             base(p_SubType, p_Position, p_TestName, p_SelsatiaDevice)
         {
@@ -56,21 +26,6 @@ namespace testprogram.testitem
         }
         public DrawBar(uint p_SubType, int p_Position, string p_TestName) :
             base(p_SubType, p_Position, p_TestName)
-        {
-            bool isDone = false;
-            try
-            {
-                SetupDesc(p_SubType);
-                isDone = true;
-            }
-            finally
-            {
-                if (!isDone)
-                    base.Dispose(true);
-            }
-        }
-        public DrawBar(uint p_SubType, int p_Position) :
-            base(p_SubType, p_Position)
         {
             bool isDone = false;
             try

@@ -17,36 +17,6 @@ namespace testprogram.testitem
         private int m_Width;
         private int m_Height;
 
-        public NoiseTest(TestItem p_TestItem) :
-            base(p_TestItem)
-        {
-            bool isDone = false;
-            try
-            {
-                SetupDesc(p_TestItem.SubType);
-                isDone = true;
-            }
-            finally
-            {
-                if (!isDone)
-                    base.Dispose(true);
-            }
-        }
-        public NoiseTest(uint p_SubType, TestItem p_TestItem) :
-            base(p_SubType, p_TestItem)
-        {
-            bool isDone = false;
-            try
-            {
-                SetupDesc(p_SubType);
-                isDone = true;
-            }
-            finally
-            {
-                if (!isDone)
-                    base.Dispose(true);
-            }
-        }
         public NoiseTest(uint p_SubType, int p_Position, string p_TestName, ct_device.SelsatiaDevice p_SelsatiaDevice) :
             base(p_SubType, p_Position, p_TestName, p_SelsatiaDevice)
         {
@@ -64,21 +34,6 @@ namespace testprogram.testitem
         }
         public NoiseTest(uint p_SubType, int p_Position, string p_TestName) :
             base(p_SubType, p_Position, p_TestName)
-        {
-            bool isDone = false;
-            try
-            {
-                SetupDesc(p_SubType);
-                isDone = true;
-            }
-            finally
-            {
-                if (!isDone)
-                    base.Dispose(true);
-            }
-        }
-        public NoiseTest(uint p_SubType, int p_Position) :
-            base(p_SubType, p_Position)
         {
             bool isDone = false;
             try

@@ -29,36 +29,6 @@ namespace testprogram.testitem
         private int m_ScreenW;
         private int m_ScreenH;
 
-        public OpenShort(TestItem p_TestItem) :
-            base(p_TestItem)
-        {
-            bool isDone = false;
-            try
-            {
-                SetupDesc(p_TestItem.SubType);
-                isDone = true;
-            }
-            finally
-            {
-                if (!isDone)
-                    base.Dispose(true);
-            }
-        }
-        public OpenShort(uint p_SubType, TestItem p_TestItem) :
-            base(p_SubType, p_TestItem)
-        {
-            bool isDone = false;
-            try
-            {
-                SetupDesc(p_SubType);
-                isDone = true;
-            }
-            finally
-            {
-                if (!isDone)
-                    base.Dispose(true);
-            }
-        }
         public OpenShort(uint p_SubType, int p_Position, string p_TestName, ct_device.SelsatiaDevice p_SelsatiaDevice) :
             base(p_SubType, p_Position, p_TestName, p_SelsatiaDevice)
         {
@@ -76,21 +46,6 @@ namespace testprogram.testitem
         }
         public OpenShort(uint p_SubType, int p_Position, string p_TestName) :
             base(p_SubType, p_Position, p_TestName)
-        {
-            bool isDone = false;
-            try
-            {
-                SetupDesc(p_SubType);
-                isDone = true;
-            }
-            finally
-            {
-                if (!isDone)
-                    base.Dispose(true);
-            }
-        }
-        public OpenShort(uint p_SubType, int p_Position) :
-            base(p_SubType, p_Position)
         {
             bool isDone = false;
             try

@@ -5,36 +5,6 @@ namespace testprogram.testitem
 {
     public partial class ProgFlash : TestItem
     {
-        public ProgFlash(TestItem p_TestItem) :
-            base(p_TestItem)
-        {
-            bool isDone = false;
-            try
-            {
-                SetupDesc(p_TestItem.SubType);
-                isDone = true;
-            }
-            finally
-            {
-                if (!isDone)
-                    base.Dispose(true);
-            }
-        }
-        public ProgFlash(uint p_SubType, TestItem p_TestItem) :
-            base(p_SubType, p_TestItem)
-        {
-            bool isDone = false;
-            try
-            {
-                SetupDesc(p_SubType);
-                isDone = true;
-            }
-            finally
-            {
-                if (!isDone)
-                    base.Dispose(true);
-            }
-        }
         public ProgFlash(uint p_SubType, int p_Position, string p_TestName, ct_device.SelsatiaDevice p_SelsatiaDevice) :
             base(p_SubType, p_Position, p_TestName, p_SelsatiaDevice)
         {
@@ -52,21 +22,6 @@ namespace testprogram.testitem
         }
         public ProgFlash(uint p_SubType, int p_Position, string p_TestName) :
             base(p_SubType, p_Position, p_TestName)
-        {
-            bool isDone = false;
-            try
-            {
-                SetupDesc(p_SubType);
-                isDone = true;
-            }
-            finally
-            {
-                if (!isDone)
-                    base.Dispose(true);
-            }
-        }
-        public ProgFlash(uint p_SubType, int p_Position) :
-            base(p_SubType, p_Position)
         {
             bool isDone = false;
             try

@@ -563,8 +563,3 @@ void dev_output(int iface, const uint8_t *report, int len)
     if (iface == 1)
         flash_output_report(report, len);
 }
-
-/* Parts of the stand-in that other files fill; these weak defaults do nothing. */
-__attribute__((weak)) int flash_output_report(const uint8_t *report, int len) { (void)report; (void)len; return 0; }
-__attribute__((weak)) void adc_command(int command, int value) { (void)command; (void)value; }
-__attribute__((weak)) void touch_command(int command, int value) { (void)command; (void)value; }

@@ -1,9 +1,8 @@
-/* Stand-in for kernel32.dll: time, sleep and INI files, doing the real work on Linux. */
+/* Stand-in for kernel32.dll: sleep and INI files, doing the real work on Linux. */
 #include <ctype.h>
 #include <stdio.h>
 #include <string.h>
 #include <strings.h>
-#include <time.h>
 #include <unistd.h>
 #include "win32.h"
 
@@ -27,20 +26,6 @@ int utf8_to_wide(const char *src, WCHAR *dst, int size)
 void Sleep(DWORD ms)
 {
     usleep((useconds_t)ms * 1000);
-}
-
-BOOL QueryPerformanceFrequency(int64_t *frequency)
-{
-    *frequency = 1000000000LL;
-    return 1;
-}
-
-BOOL QueryPerformanceCounter(int64_t *counter)
-{
-    struct timespec ts;
-    clock_gettime(CLOCK_MONOTONIC, &ts);
-    *counter = (int64_t)ts.tv_sec * 1000000000LL + ts.tv_nsec;
-    return 1;
 }
 
 static char *trim(char *s)

@@ -17,8 +17,8 @@ int GetSystemMetrics(int index)
     return index == 0 ? width : index == 1 ? height : 0;
 }
 
-/* ---- Messages: PostMessage as an X11 ClientMessage that Mono's message loop takes for a posted
- * message (DESIGN.md 2); device notifications and raw input over it. ---- */
+/* ---- Messages: an X11 ClientMessage that Mono's message loop takes for a posted message
+ * (DESIGN.md 2); device notifications and raw input over it. ---- */
 #include <pthread.h>
 #include <string.h>
 #include "device_core.h"
@@ -109,11 +109,6 @@ static int post(unsigned long hwnd, long msg, long wparam, long lparam)
     return ok;
 }
 
-BOOL PostMessageW(void *hwnd, uint32_t msg, uintptr_t wparam, intptr_t lparam)
-{
-    return post((unsigned long)(uintptr_t)hwnd, (long)msg, (long)wparam, (long)lparam);
-}
-
 void *RegisterDeviceNotificationW(void *hwnd, const DEV_BROADCAST_HDR *filter, DWORD flags)
 {
     unsigned long window = (unsigned long)(uintptr_t)hwnd;
@@ -169,7 +164,7 @@ BOOL RegisterRawInputDevices(const RAWINPUTDEVICE *devices, uint32_t count, uint
     pthread_mutex_lock(&user_lock);
     for (i = 0; i < count; i++)
         if (devices[i].usUsagePage == 0x0D)
-            raw_window = (devices[i].dwFlags & 1) ? 0 : (unsigned long)(uintptr_t)devices[i].hwndTarget; /* RIDEV_REMOVE */
+            raw_window = (unsigned long)(uintptr_t)devices[i].hwndTarget;
     pthread_mutex_unlock(&user_lock);
     return 1;
 }
@@ -204,13 +199,13 @@ uint32_t GetRawInputData(void *raw, uint32_t command, void *data, uint32_t *size
 
     pthread_mutex_lock(&user_lock);
     if (header_size != 24 || (uintptr_t)raw < RAW_HANDLE_BASE || raw_slots[id % RAW_SLOTS].id % 0x1000000u != id
-        || (command != 0x10000003 && command != 0x10000005)) /* RID_INPUT, RID_HEADER */
+        || command != 0x10000003) /* RID_INPUT */
     {
         pthread_mutex_unlock(&user_lock);
         return (uint32_t)-1;
     }
     len = raw_slots[id % RAW_SLOTS].len;
-    total = command == 0x10000003 ? 24 + 8 + (uint32_t)len : 24;
+    total = 24 + 8 + (uint32_t)len;
     if (!data)
         *size = total;
     else if (*size < total)
@@ -219,14 +214,11 @@ uint32_t GetRawInputData(void *raw, uint32_t command, void *data, uint32_t *size
     {
         memset(out, 0, total);
         *(DWORD *)out = 2; /* RIM_TYPEHID */
-        *(DWORD *)(out + 4) = 24 + 8 + (uint32_t)len;
+        *(DWORD *)(out + 4) = total;
         *(uintptr_t *)(out + 8) = 0x5E1D0000u; /* hDevice */
-        if (command == 0x10000003)
-        {
-            *(DWORD *)(out + 24) = (uint32_t)len;
-            *(DWORD *)(out + 28) = 1;
-            memcpy(out + 32, raw_slots[id % RAW_SLOTS].data, (size_t)len);
-        }
+        *(DWORD *)(out + 24) = (uint32_t)len;
+        *(DWORD *)(out + 28) = 1;
+        memcpy(out + 32, raw_slots[id % RAW_SLOTS].data, (size_t)len);
     }
     pthread_mutex_unlock(&user_lock);
     return data ? total : 0;

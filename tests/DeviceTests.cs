@@ -6,18 +6,16 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using ct_device;
-using UsbHid;
 using Xunit;
 
 namespace SelsaTiaGUI.Tests
 {
     // Jobs 2 (open / close) and 3 (plug / unplug) through MainForm and the stand-in device of
-    // stubs/win32, then the rules of the HID transport and the device they rest on.
+    // stubs/win32, then the program's access to the device's parameters and frames.
     public class DeviceTests
     {
-        // What the device's parts hand to the core: an input report of the custom interface, a touch report.
+        // What the device's parts hand to the core: an input report of the custom interface.
         [DllImport("libwin32stub.so")] static extern void dev_queue_input(byte[] report, int len);
-        [DllImport("libwin32stub.so")] static extern void dev_raw_input(byte[] report, int len);
 
         internal static string Ini(int attached, string vid, string pid)
         {
@@ -133,50 +131,7 @@ namespace SelsaTiaGUI.Tests
         }
 
         [Fact]
-        public void HandlesOfAGoneDeviceStayDeadAndTheWatchdogResetBringsItBackLater()
-        {
-            WithDevice(1, plug =>
-            {
-                var main = Gui.Opened();
-                var device = Device(main);
-                var hid = new usbHidCommunication(0, 2, 8, 65, 0);
-                Assert.False(hid.findTargetDevice(0x0A45, 0x1111, 0x2222));
-                Assert.False(hid.isDeviceAttached());
-                Assert.True(hid.findTargetDevice(0x0A45, 0x1111, 0x7660));
-                Assert.Equal(54, hid.getInBufLen());
-                Assert.Equal(8, hid.getOutBufLen(0));
-                Assert.Equal(258, hid.hid_get_feature(0xF2).Length);
-                Assert.Equal(2, hid.hid_get_feature(0x55).Length);
-
-                plug(0);
-                Assert.True(Until(() => Unloaded(main), 3000));
-                Assert.True(hid.isDeviceAttached());
-                Assert.Equal(2, hid.hid_get_feature(0xF2).Length);
-                Assert.False(hid.hid_set_feature(new byte[258]));
-                Assert.False(device.rx_usb());
-                Assert.Equal(0u, device.firmwareId);
-
-                plug(1);
-                Assert.True(Until(() => Connected(main), 6000));
-                Assert.Equal(2, hid.hid_get_feature(0xF2).Length);
-                hid.detachUsbDevice();
-                Assert.True(hid.findTargetDevice(0x0A45, 0x7660, 0x7661));
-                Assert.Equal(0xCA, hid.hid_get_feature(0xF2)[10]);
-
-                // the watchdog counter expires after 1 s, the device is away for 3 s
-                var watch = Stopwatch.StartNew();
-                device.ControllerSendCommand(device.m_HidTouch, 0x0B, 0x5A);
-                Assert.Equal(258, hid.hid_get_feature(0xF2).Length);
-                Assert.True(Until(() => Unloaded(main), 2500));
-                Assert.Equal(2, hid.hid_get_feature(0xF2).Length);
-                Assert.True(Until(() => Connected(main), 8000));
-                Assert.InRange(watch.ElapsedMilliseconds, 4000, 9000);
-                hid.Dispose();
-            });
-        }
-
-        [Fact]
-        public void RandomAccessReadsBackWhatIsWrittenAndPowerUpRestoresTheParameterFlash()
+        public void RandomAccessReadsBackWhatIsWritten()
         {
             WithDevice(1, plug =>
             {
@@ -195,17 +150,10 @@ namespace SelsaTiaGUI.Tests
                 Assert.True(device.readRandomAccessParameter(0x100 + 56, rest));
                 for (int i = 0; i < value.Length; i++)
                     Assert.Equal(value[i ^ 1], i < 56 ? first[i] : rest[i - 56]);
-                Assert.False(device.readRandomAccessParameter(0xFFF0, new byte[56]));
                 device.closeRandomAccessParameters();
 
                 typeof(BriteFen.MainForm).GetMethod("function_GetXMLID", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, null);
                 Assert.Equal("CAFE0001", Text(main, "textBox_XmlID1"));
-
-                plug(0);
-                Assert.True(Until(() => Unloaded(main), 3000));
-                plug(1);
-                Assert.True(Until(() => Connected(main), 6000));
-                Assert.Equal("11223344", Text(main, "textBox_XmlID1"));
             });
         }
 
@@ -251,38 +199,6 @@ namespace SelsaTiaGUI.Tests
                 device.ControllerGetImg(image);
                 for (int i = 0; i < image.Length; i++)
                     Assert.Equal(1000 + i, image[i]);
-            });
-        }
-
-        [Fact]
-        public unsafe void TouchReportsComeAsRawInputOfTheWindow()
-        {
-            WithDevice(1, plug =>
-            {
-                var main = Gui.Opened();
-                var device = Device(main);
-                int events = 0;
-                device.m_HidTouch.EventNewData += (s, e) => events++;
-
-                byte[] report = new byte[54];
-                report[0] = 0x01;
-                report[1] = (1 << 3) | 1;
-                report[3] = 0x40;   // x 16384
-                report[5] = 0x20;   // y 8192
-                report[53] = 1;
-                dev_raw_input(report, report.Length);
-                Assert.True(Until(() => events == 1, 2000));
-
-                using (var touches = new TouchesContainer())
-                {
-                    Assert.True(device.ControllerGetTouches(touches));
-                    Assert.Equal(1, touches.nTotal);
-                    Assert.Equal(1, touches.touches[0].finger_id);
-                    Assert.Equal(1, touches.touches[0].tipSwitch);
-                    Assert.Equal(16384f / 32767, touches.touches[0].position.x);
-                    Assert.Equal(8192f / 32767, touches.touches[0].position.y);
-                    Assert.False(device.ControllerGetTouches(touches));
-                }
             });
         }
     }

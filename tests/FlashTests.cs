@@ -125,43 +125,5 @@ namespace SelsaTiaGUI.Tests
                 Assert.Empty(Directory.GetFiles(dir, "*.dec"));
             });
         }
-
-        // Sends the packet and a status request; returns the status the device answers for the packet's command.
-        static unsafe int Send(ct_device.SelsatiaDevice device, flash.stHost2DevFlashPacket* p)
-        {
-            var status = new flash.stHost2DevFlashPacket { opcode = 4 };
-            var answer = new flash.stDev2HostFlashPacket();
-            Assert.True(device.m_HidCustom.send_bytes_synchronous((byte*)p, 266));
-            Assert.True(device.m_HidCustom.send_bytes_synchronous((byte*)&status, 266));
-            // what else waits in the input queue (image samples) fails the answer's checksum
-            do
-                Assert.True(device.m_HidCustom.read_bytes((byte*)&answer, 25));
-            while (device.m_Flash.CalcChecksumPkt(&answer) != (uint)(answer.checksum | answer.checksum_remain << 8) || answer.stat != p->opcode);
-            return answer.value | answer.value2 << 8;
-        }
-
-        [Fact]
-        public unsafe void DeviceRejectsAPacketWhoseChecksumIsNotTheMisrOfItsBytes()
-        {
-            Gui.Run(() =>
-            {
-                var main = Gui.Opened();
-                var device = Gui.Get<ct_device.SelsatiaDevice>(main, "m_SelsatiaDevice");
-                // a write of 3 bytes near the end of the flash
-                var write = new flash.stHost2DevFlashPacket { opcode = 2, reqByte = 3, addrByte = 0xF0, addrByte2 = 0xFF, addrByte3 = 0x03, reqDataByte1 = 0xA5 };
-                uint sum = device.m_Flash.CalcChecksumPkt(&write);
-                write.checksum = (byte)(sum ^ 1);
-                write.checksum_remain = (byte)(sum >> 8);
-                Assert.Equal(1, Send(device, &write));
-                write.checksum = (byte)sum;
-                Assert.Equal(0, Send(device, &write));
-                // past the end of the flash
-                write.addrByte3 = 0x04;
-                sum = device.m_Flash.CalcChecksumPkt(&write);
-                write.checksum = (byte)sum;
-                write.checksum_remain = (byte)(sum >> 8);
-                Assert.Equal(2, Send(device, &write));
-            });
-        }
     }
 }

@@ -64,6 +64,25 @@ namespace SelsaTiaGUI.Tests
             return double.Parse(Regex.Match(console, Regex.Escape(name) + "=(-?[0-9.]+)").Groups[1].Value);
         }
 
+        // Runs body on a device of its own (a fresh parameter memory): device.ini as edit changes it.
+        static void WithDevice(Func<string, string> edit, Action body)
+        {
+            string ini = Path.GetTempFileName(), old = Environment.GetEnvironmentVariable("SELSATIA_DEVICE_INI");
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "stubs/win32/device.ini"))) dir = Path.GetDirectoryName(dir);
+            File.WriteAllText(ini, edit(File.ReadAllText(Path.Combine(dir, "stubs/win32/device.ini"))));
+            Environment.SetEnvironmentVariable("SELSATIA_DEVICE_INI", ini);
+            try
+            {
+                Gui.Run(body);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SELSATIA_DEVICE_INI", old);
+                File.Delete(ini);
+            }
+        }
+
         [Fact]
         public void DrawTestPassesWhenTheBarsAreStrokedAndFailsOnTimeout()
         {
@@ -99,7 +118,7 @@ namespace SelsaTiaGUI.Tests
         [Fact]
         public void TouchPanelItemsShowTheDeviceDataAndWriteItToTheConsole()
         {
-            Gui.Run(() =>
+            WithDevice(ini => ini, () =>
             {
                 var main = Open();
                 Add(main, new TouchPanel(0, 0, "Calibration"), 1, 0, "0");
@@ -127,11 +146,13 @@ namespace SelsaTiaGUI.Tests
                 Assert.Contains("Xn=32767", console);
                 Assert.Contains("Y0=0", console);
                 Assert.Contains("Yn=29495", console);
-                Assert.Contains("CALIBRATION_A[0]=", console);
+                // no calibration written to this device's parameter memory
+                Assert.Contains("CALIBRATION_A[0]=0", console);
                 // the touch at (640, 256) as the device reports it: moved by DX/DY
                 Assert.Contains("X_coord[1]=" + (16384 + 4096) + ", Y_coord[1]=" + (8192 - 3272), console);
                 Assert.True(Value(console, "Timestamp(32 bits)") > 0);
-                Assert.Contains("Processing_Max=", console);
+                // the frames of device.ini: adc_baseline 2000, adc_noise 8
+                Assert.InRange(Value(console, "Processing_Max"), 1992, 2008);
                 Assert.DoesNotContain("FAIL", console);
 
                 // back to no DX/DY
@@ -226,27 +247,14 @@ namespace SelsaTiaGUI.Tests
         [Fact]
         public void PanelShiftRefusesFirmwareOlderThanT1330()
         {
-            string ini = Path.GetTempFileName(), old = Environment.GetEnvironmentVariable("SELSATIA_DEVICE_INI");
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "stubs/win32/device.ini"))) dir = Path.GetDirectoryName(dir);
-            File.WriteAllText(ini, File.ReadAllText(Path.Combine(dir, "stubs/win32/device.ini")).Replace("firmware_id=0x133010C2", "firmware_id=0x133010C1"));
-            Environment.SetEnvironmentVariable("SELSATIA_DEVICE_INI", ini);
-            try
+            WithDevice(ini => ini.Replace("firmware_id=0x133010C2", "firmware_id=0x133010C1"), () =>
             {
-                Gui.Run(() =>
-                {
-                    var main = Open();
-                    Add(main, new PanelShift(0, 0, "Measure Spots"), 0, 0, "0");
-                    string console = Run(main, null);
-                    Assert.Contains("Please upgrade your firmware to 1.3.30 r194 or greater.", console);
-                    Assert.Contains(">>PanelShift, Measure Spots, FAIL, 1002, Not support legacy model", console);
-                });
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("SELSATIA_DEVICE_INI", old);
-                File.Delete(ini);
-            }
+                var main = Open();
+                Add(main, new PanelShift(0, 0, "Measure Spots"), 0, 0, "0");
+                string console = Run(main, null);
+                Assert.Contains("Please upgrade your firmware to 1.3.30 r194 or greater.", console);
+                Assert.Contains(">>PanelShift, Measure Spots, FAIL, 1002, Not support legacy model", console);
+            });
         }
     }
 }

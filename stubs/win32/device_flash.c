@@ -44,7 +44,8 @@ int flash_output_report(const uint8_t *report, int len)
     unsigned cmd, n, addr, sum = 0, i;
     int ok;
 
-    if (!flash_ready) {
+    if (!flash_ready)
+    {
         memset(flash_mem, 0xFF, sizeof flash_mem);
         flash_ready = 1;
     }
@@ -54,12 +55,14 @@ int flash_output_report(const uint8_t *report, int len)
     n = report[5] | (report[6] << 8);
     addr = report[7] | (report[8] << 8) | (report[9] << 16);
     ok = n <= 256 && 13 + n <= (unsigned)len;
-    if (ok) {
+    if (ok)
+    {
         for (i = 0; i < 8 + n; i++)
             sum = misr(sum, report[5 + i]);
         ok = sum == (unsigned)(report[1] | (report[2] << 8));
     }
-    if (cmd == 4 && ok) {
+    if (cmd == 4 && ok)
+    {
         flash_answer();
         return 1;
     }
@@ -68,18 +71,21 @@ int flash_output_report(const uint8_t *report, int len)
     last_status = 0;
     last_data = 0;
     last_len = 0;
-    if (!ok) {
+    if (!ok)
+    {
         last_status = 1;
         if (cmd == 4)
             flash_answer();
         return 1;
     }
-    switch (cmd) {
+    switch (cmd)
+    {
     case 1: /* erase */
         memset(flash_mem, 0xFF, sizeof flash_mem);
         break;
     case 2: /* write: programming clears bits only */
-        if (addr + n > FLASH_SIZE) {
+        if (addr + n > FLASH_SIZE)
+        {
             last_status = 2;
             break;
         }
@@ -87,7 +93,8 @@ int flash_output_report(const uint8_t *report, int len)
             flash_mem[addr + i] &= report[13 + i];
         break;
     case 5: /* checksum of the first addr bytes */
-        if (addr > FLASH_SIZE) {
+        if (addr > FLASH_SIZE)
+        {
             last_status = 2;
             break;
         }

@@ -14,8 +14,6 @@ typedef uint32_t DWORD;
 void wide_to_utf8(const WCHAR *src, char *dst, int size);
 int utf8_to_wide(const char *src, WCHAR *dst, int size);
 
-#endif
-
 /* ---- the device stand-in (device.c) ---- */
 
 /* A value of device.ini's [device] section, or the default. */
@@ -37,3 +35,5 @@ void dev_reboot(int ms);
 int flash_output_report(const uint8_t *report, int len);
 void adc_command(int command, int value);
 void touch_command(int command, int value);
+
+#endif

@@ -99,6 +99,13 @@ namespace SelsaTiaGUI.Tests
                 console = Run(main, Parameters(1, changed));
                 Assert.Contains("Touch threshold=350 (351)", console);
                 Assert.Contains(">>SetupConfig, Compare Flash (XMLS), FAIL, 0993, Compare Parameter Error", console);
+
+                // a string longer than its parameter: cut to what fits between its prefix and terminator
+                string text = Path.Combine(dir, "text.xml");
+                File.WriteAllText(text, "<Parameters><Parameter Name=\"Vendor\" Group=\"Identity\" Address=\"0x0300\" Type=\"4\" Size=\"16\" Value=\"Touch Panel Ltd\" /></Parameters>");
+                console = Run(main, Parameters(0, text), Parameters(1, text));
+                Assert.Contains(">>SetupConfig, Program Flash (XMLS), PASS, 0000", console);
+                Assert.Contains(">>SetupConfig, Compare Flash (XMLS), PASS, 0000", console);
             });
         }
 

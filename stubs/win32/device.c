@@ -83,7 +83,9 @@
  * 32-bit addresses (stHost2DevFlashPacket; offsets count [0], the report id 0):
  *   [1..2] checksum, [3] opcode, [4] opcode high byte, [5..6] n = data bytes (<= 256), [7..9] address
  *   (write) or size (checksum request), [10] encrypt (1 on the first packet of an encrypted image, 2 on
- *   the next; the image is kept as written), [13..] the n data bytes; little endian.
+ *   the next; the image is kept as written), [13..] the n data bytes; little endian. A checksum request of
+ *   a type 2 or 3 image carries n = 3: the image's start offset (4096, 32768), which this device, whose
+ *   image is written from address 0, does not use.
  *   checksum = MISR over the 8 + n bytes from [5]: s = 0, then for each byte b
  *   s = (((s << 1) | ((s >> 15 ^ s >> 4 ^ s >> 2 ^ s >> 1) & 1)) ^ b) & 0xFFFF.
  * A packet whose checksum differs (or n > 256) is rejected: its command gets status 1, nothing is done.

@@ -242,7 +242,8 @@ namespace testprogram.testitem
             return data;
         }
 
-        // The file's value as writeRandomAccessParameter puts it in the device, written as deviceValue writes it.
+        // The file's value as writeRandomAccessParameter puts it in the device, written as deviceValue writes it
+        // (a number it does not write stays as the file has it, which no device value equals).
         private string fileValue(RandomAccessParameter p)
         {
             string value = p.Value;
@@ -258,33 +259,37 @@ namespace testprogram.testitem
                     if (p.NbBytes == 2)
                     {
                         UInt16 temp;
-                        UInt16.TryParse(value.Substring(2, 4), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out temp);
+                        if (!UInt16.TryParse(value.Substring(2, 4), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out temp))
+                            return value;
                         return "0x" + temp.ToString("X4");
                     }
                     else
                     {
                         UInt32 temp;
-                        UInt32.TryParse(value.Substring(2, 8), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out temp);
+                        if (!UInt32.TryParse(value.Substring(2, 8), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out temp))
+                            return value;
                         return "0x" + temp.ToString("X8");
                     }
                 case 2:
                     if (p.NbBytes == 2)
                     {
                         UInt16 temp;
-                        UInt16.TryParse(value, out temp);
+                        if (!UInt16.TryParse(value, out temp))
+                            return value;
                         return temp.ToString();
                     }
                     else
                     {
                         UInt32 temp;
-                        UInt32.TryParse(value, out temp);
+                        if (!UInt32.TryParse(value, out temp))
+                            return value;
                         return temp.ToString();
                     }
                 case 3:
                     return (value == "0x0001") ? "0x0001" : "0x0000";
                 case 4:
-                    if (Encoding.Unicode.GetByteCount(value) > p.NbBytes)
-                        value = value.Substring(0, p.NbBytes >> 1);
+                    if (Encoding.Unicode.GetByteCount(value) > p.NbBytes - 6)
+                        value = value.Substring(0, (p.NbBytes - 6) >> 1);
                     return value;
                 case 6:
                     while ((value.Length % 4) != 0)

@@ -114,6 +114,8 @@ namespace ct_device
 					parameters.Dispose();
 				}
 			}
+            if (m_HidParams != null)
+				m_HidParams.Dispose();
             if (m_Flash != null)
 			{
 				IDisposable flashPages = m_Flash;
@@ -784,13 +786,14 @@ namespace ct_device
 				case 0:
 					// READ ONLY type
 					m_bSuccess = false;
-					break;
+					return false;
 				case 1:
 					// HEX
 					if (p_RandomAccessParameter.NbBytes == 2)
 					{
 						UInt16 temp;
-						System.UInt16.TryParse(p_RandomAccessParameter.Value.Substring(2, 4), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out temp);
+						if (!System.UInt16.TryParse(p_RandomAccessParameter.Value.Substring(2, 4), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out temp))
+							return false;
 
 						// big endian
 						dataVal[0] = Convert.ToByte((temp & (UInt16.MaxValue << 8)) >> 8);
@@ -800,7 +803,8 @@ namespace ct_device
 					else
 					{
 						uint temp;
-						System.UInt32.TryParse(p_RandomAccessParameter.Value.Substring(2, 8), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out temp);
+						if (!System.UInt32.TryParse(p_RandomAccessParameter.Value.Substring(2, 8), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out temp))
+							return false;
 
 						// big endian
 						dataVal[0] = Convert.ToByte((temp & ((uint)UInt16.MaxValue << 16)) >> 24);
@@ -814,7 +818,8 @@ namespace ct_device
 					if (p_RandomAccessParameter.NbBytes == 2)
 					{
 						UInt16 temp;
-						System.UInt16.TryParse(p_RandomAccessParameter.Value, out temp);
+						if (!System.UInt16.TryParse(p_RandomAccessParameter.Value, out temp))
+							return false;
 						// big endian
 						dataVal[0] = Convert.ToByte((temp & (UInt16.MaxValue << 8)) >> 8);
 						dataVal[1] = Convert.ToByte(temp & Byte.MaxValue);
@@ -822,7 +827,8 @@ namespace ct_device
 					else
 					{
 						uint temp;
-						System.UInt32.TryParse(p_RandomAccessParameter.Value, out temp);
+						if (!System.UInt32.TryParse(p_RandomAccessParameter.Value, out temp))
+							return false;
 						// big endian
 						dataVal[0] = Convert.ToByte((temp & ((uint)UInt16.MaxValue << 16)) >> 24);
 						dataVal[1] = Convert.ToByte((temp & ((uint)Byte.MaxValue << 16)) >> 16);
@@ -848,9 +854,10 @@ namespace ct_device
 					byte[] convertedBytes;
 
 					ue = new UnicodeEncoding();
-					if (ue.GetByteCount(p_RandomAccessParameter.Value) > p_RandomAccessParameter.NbBytes)
+					// the text fits between the 4 byte prefix and the 2 byte terminator
+					if (ue.GetByteCount(p_RandomAccessParameter.Value) > p_RandomAccessParameter.NbBytes - 6)
 					{
-						String t_name = p_RandomAccessParameter.Value.Substring(0, (int)(p_RandomAccessParameter.NbBytes >> 1));
+						String t_name = p_RandomAccessParameter.Value.Substring(0, (int)((p_RandomAccessParameter.NbBytes - 6) >> 1));
 						p_RandomAccessParameter.Value = t_name;
 					}
 					convertedBytes = ue.GetBytes(p_RandomAccessParameter.Value);
@@ -862,8 +869,8 @@ namespace ct_device
 					dataVal[2] = Convert.ToByte('\0');
 					dataVal[3] = Convert.ToByte(' ');//0x20
 					Array.Copy(convertedBytes,0,dataVal,(int)useReplaceData,(int)(p_RandomAccessParameter.Value.Length * 2));
+					dataVal[p_RandomAccessParameter.Value.Length * 2 + 4] = (Byte)0;
 					dataVal[p_RandomAccessParameter.Value.Length * 2 + 5] = (Byte)0;
-					dataVal[p_RandomAccessParameter.Value.Length * 2 + 6] = (Byte)0;
 					break;
 				case 5:
 					//latency_timer

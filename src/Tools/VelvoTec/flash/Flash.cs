@@ -369,14 +369,6 @@ public unsafe partial class Flash : IDisposable
 			}
 
 
-            if (num2 != 0U)
-            {
-                this.sHost2Dev->reqByte = 3;
-                this.sHost2Dev->reqByte2 = 0;
-                (&this.sHost2Dev->reqDataByte1)[0] = (byte)(num2 & 255U);
-                (&this.sHost2Dev->reqDataByte1)[1] = (byte)(num2 >> 8 & 255U);
-                (&this.sHost2Dev->reqDataByte1)[2] = (byte)(num2 >> 16 & 255U);
-            }
             int num3 = 0;
             do
             {
@@ -397,6 +389,15 @@ public unsafe partial class Flash : IDisposable
                         this.sHost2Dev->value = (byte)(cs_fsize & 255U);
                         this.sHost2Dev->value2 = (byte)(cs_fsize >> 8 & 255U);
                         this.sHost2Dev->value3 = (byte)(cs_fsize >> 16 & 255U);
+                        // the start offset, after the packet's reset
+                        if (num2 != 0U)
+                        {
+                            this.sHost2Dev->reqByte = 3;
+                            this.sHost2Dev->reqByte2 = 0;
+                            (&this.sHost2Dev->reqDataByte1)[0] = (byte)(num2 & 255U);
+                            (&this.sHost2Dev->reqDataByte1)[1] = (byte)(num2 >> 8 & 255U);
+                            (&this.sHost2Dev->reqDataByte1)[2] = (byte)(num2 >> 16 & 255U);
+                        }
                     }
                     num = this.TxPacket(hHidCustom);
                 }
@@ -475,8 +476,16 @@ public unsafe partial class Flash : IDisposable
             if (num3 % 10 == 0)
             {
                 this.SetDefaultTxPacket();
-                this.sHost2Dev->opcode = (byte)(num2 & 255);
-                this.sHost2Dev->length = (byte)(num2 >> 8 & 255);
+                if (this.is16not32)
+                {
+                    this.sHost2Dev16->opcode = (byte)(num2 & 255);
+                    this.sHost2Dev16->length = (byte)(num2 >> 8 & 255);
+                }
+                else
+                {
+                    this.sHost2Dev->opcode = (byte)(num2 & 255);
+                    this.sHost2Dev->length = (byte)(num2 >> 8 & 255);
+                }
                 num = this.TxPacket(hHidCustom);
             }
 

@@ -27,7 +27,8 @@ namespace flash
 
     // Host to device flash packet, 32-bit addresses (sent as 266 bytes). The checksum covers
     // 8 header bytes from offset 5 and the reqByte|reqByte2 data bytes. The checksum request
-    // carries the firmware size in value/value2/value3, where a write carries the address.
+    // carries the firmware size in value/value2/value3, where a write carries the address, and for firmware
+    // types 2 and 3 the image's start offset (4096, 32768) as 3 data bytes.
     [StructLayout(LayoutKind.Explicit, Size = 269)]
     public unsafe struct stHost2DevFlashPacket
     {

@@ -493,6 +493,7 @@ unsafe internal partial class Module1
 					}
 					catch (Exception e)
 					{
+						br.Close();
 						throw new Exception ("Write failed with error: " + e.Message);
 					}
 				} while (rdlen!=0);
@@ -503,6 +504,8 @@ unsafe internal partial class Module1
 			catch(Exception e)
 			{
 				Console.WriteLine(e.Message);
+				if (fsCryptoOut != null)
+					fsCryptoOut.Close();
 				return false;
 			}
 			
@@ -633,6 +636,7 @@ unsafe internal partial class Module1
 					}
 					catch (Exception e)
 					{
+						bw.Close();
 						throw new Exception ("Read failed with error: " + e.Message);
 					}
 				} while (wrlen!=0);
@@ -644,6 +648,8 @@ unsafe internal partial class Module1
 			catch(Exception e)
 			{
 				Console.WriteLine(e.Message);
+				if (fsCryptoIn != null)
+					fsCryptoIn.Close();
 				return false;
 			}
 			
@@ -725,6 +731,7 @@ unsafe internal partial class Module1
 			}
 			catch(Exception e)
 			{
+				fsIn.Close();
 				throw new Exception ("Failed to create/open filestream with error: " + e.Message);
 			}
 
@@ -747,6 +754,8 @@ unsafe internal partial class Module1
 				}
 				catch (Exception e)
 				{
+					bw.Close();
+					br.Close();
 					throw new Exception ("Write failed with error: " + e.Message);
 				}
 			} while (rdlen!=0);

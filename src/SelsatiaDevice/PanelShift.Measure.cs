@@ -55,6 +55,7 @@ namespace testprogram.testitem
             int l_Count;
             double l_SumX, l_SumY;
             int l_FactorA1, l_FactorB0;
+            Byte[] l_Enable = null;    // CALIBRATION_EN as the measure found it, put back when it fails
             string strMsg = null;
 
             Module1.ConsoleShow("PanelShift::MeasureSpot()");
@@ -71,6 +72,8 @@ namespace testprogram.testitem
             if (l_Point != 4)
             {
                 // the touches are measured without the calibration of the device
+                l_Enable = new Byte[2];
+                m_SelsatiaDevice.readRandomAccessParameter(CALIBRATION_EN, l_Enable);
                 if (!writeParameter("CALIBRATION_EN", CALIBRATION_EN, 0))
                 {
                     m_Console += "Write to device RAM fail." + Environment.NewLine;
@@ -127,6 +130,7 @@ namespace testprogram.testitem
                 m_Console += "User cancel action, panel shift is fail." + Environment.NewLine;
                 m_ErrorCode = (uint)VelvoTec.eError.enERROR_CAL_BREAK;
                 m_ErrorMsg = "User Cancel Action";
+                if (l_Enable != null) writeParameter("CALIBRATION_EN", CALIBRATION_EN, (l_Enable[0] << 8) | l_Enable[1]);
                 return 999;
             }
             if (m_SpotIndex < m_TargetedXY.Length)
@@ -134,6 +138,7 @@ namespace testprogram.testitem
                 m_Console += "No touch received on spot " + (m_SpotIndex + 1) + "." + Environment.NewLine;
                 m_ErrorCode = 1009;
                 m_ErrorMsg = "No Touch Received";
+                if (l_Enable != null) writeParameter("CALIBRATION_EN", CALIBRATION_EN, (l_Enable[0] << 8) | l_Enable[1]);
                 return 999;
             }
             if (!computeCoefficients())
@@ -141,6 +146,7 @@ namespace testprogram.testitem
                 m_Console += "The coefficients can not be computed." + Environment.NewLine;
                 m_ErrorCode = 1010;
                 m_ErrorMsg = "Compute Coefficients Error";
+                if (l_Enable != null) writeParameter("CALIBRATION_EN", CALIBRATION_EN, (l_Enable[0] << 8) | l_Enable[1]);
                 return 999;
             }
 

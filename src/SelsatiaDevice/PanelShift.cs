@@ -593,6 +593,7 @@ namespace testprogram.testitem
                     m_TouchesReceived++;
                     m_FullScreen.trackedTouchesGfx.FillRectangle(l_Brush, (float)(l_Touch.touches->dataX * (float)m_FullScreen.TrackedTouches.Width - 1), (float)(l_Touch.touches->dataY_1 * (float)m_FullScreen.TrackedTouches.Height - 1), 3, 3);
                 }
+                l_Brush.Dispose();
             }
             finally
             {

@@ -62,9 +62,15 @@ namespace BriteFen
             {
                 string s_FileName = Module1.Dec_fileName(this.ProBatchFile);
                 FileStream fileStrm = new FileStream(s_FileName, FileMode.Open);
-                this.m_TestProgram.loadProgram(fileStrm);
-                fileStrm.Close();
-                File.Delete(s_FileName);
+                try
+                {
+                    this.m_TestProgram.loadProgram(fileStrm);
+                }
+                finally
+                {
+                    fileStrm.Close();
+                    File.Delete(s_FileName);
+                }
                 this.richTextBox_Console.Text = "Test program : " + this.m_TestProgram.getProgramName();
             }
         }

@@ -602,7 +602,7 @@ namespace BriteFen
                         (Module1.g_ProcessGoing == true && this.m_SelsatiaDevice.RebootDevice > 0))
                     {
                         IsConnect_or_NotConnect = false;
-                        for (i = 0; i < 2; i += 1)
+                        for (i = 0; i < 2 && IsConnect_or_NotConnect != true_var; i += 1)
                         {
                             updateModelStatus(2); // status_message = 2 => Opening
                             Module1.Sleep(500U);
@@ -1264,6 +1264,7 @@ namespace BriteFen
             {
                 MessageBox.Show("Warning: Fail change password !!", "Error Message", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
+            PasswordEntry_wnd.Dispose();
 
         }
 
@@ -1290,12 +1291,14 @@ namespace BriteFen
 
                 if (old_psw == PasswordForm_wnd.getPasswordText())
                 {
+                    PasswordForm_wnd.Dispose();
                     showAdvance(false);
                     return;
                 }
 
             }
 
+            PasswordForm_wnd.Dispose();
             showAdvance(true);
         }
     }

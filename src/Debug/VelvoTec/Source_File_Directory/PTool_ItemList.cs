@@ -276,6 +276,7 @@ namespace BriteFen
 			// 
 			this.numericUpDown_position.Enabled = false;
 			this.numericUpDown_position.Location = new System.Drawing.Point(202, 7);
+			this.numericUpDown_position.Maximum = new decimal(new int[] {2147483647, 0, 0, 0});
 			this.numericUpDown_position.Name = "numericUpDown_position";
 			this.numericUpDown_position.ReadOnly = true;
 			this.numericUpDown_position.Size = new System.Drawing.Size(55, 20);

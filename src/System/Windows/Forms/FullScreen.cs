@@ -55,6 +55,7 @@ public class FullScreen : Form
 		this.trackedTouchesGfx.SmoothingMode = SmoothingMode.AntiAlias;
 
 		button_escape.Top = -50;
+		m_CloseOnEsc = true;
 		if (p_CancelVisible)
 		{
 			button_escape.Top = 0;
@@ -138,6 +139,8 @@ public class FullScreen : Form
 		trackedTouchesGfx.InterpolationMode = InterpolationMode.NearestNeighbor;
 		trackedTouchesGfx.PixelOffsetMode = PixelOffsetMode.Half;
 		button_escape.Left = (int)Convert.ToInt16(this.Width / 2 - button_escape.Width / 2);
+		button_escape.Top = -50;
+		m_CloseOnEsc = true;
 		if (p_CancelVisible)
 		{
 			button_escape.Top = 0;
@@ -248,12 +251,12 @@ public class FullScreen : Form
 		Point point2 = default(Point);
 		Rectangle rectangle = default(Rectangle);
 		Point point3 = default(Point);
-		point3.X = (int)Convert.ToUInt16(p_Cross.X * this.TrackedTouches.Width / 32767 - (num / 2 + 10));
+		point3.X = p_Cross.X * this.TrackedTouches.Width / 32767 - (num / 2 + 10);
 		point3.Y = (int)Convert.ToUInt16(p_Cross.Y * this.TrackedTouches.Height / 32767);
 		point.X = (int)Convert.ToUInt16(p_Cross.X * this.TrackedTouches.Width / 32767 + (num / 2 + 10));
 		point.Y = (int)Convert.ToUInt16(p_Cross.Y * this.TrackedTouches.Height / 32767);
 		point2.X = (int)Convert.ToUInt16(p_Cross.X * this.TrackedTouches.Width / 32767);
-		point2.Y = (int)Convert.ToUInt16(p_Cross.Y * this.TrackedTouches.Height / 32767 - (num / 2 + 10));
+		point2.Y = p_Cross.Y * this.TrackedTouches.Height / 32767 - (num / 2 + 10);
 		Point point4 = default(Point);
 		point4.X = (int)Convert.ToUInt16(p_Cross.X * this.TrackedTouches.Width / 32767);
 		point4.Y = (int)Convert.ToUInt16(p_Cross.Y * this.TrackedTouches.Height / 32767 + (num / 2 + 10));
@@ -272,6 +275,9 @@ public class FullScreen : Form
 			point3.Y.ToString(),
 			")"
 		}), font, brush, Convert.ToSingle(point.X), Convert.ToSingle(point4.Y));
+		pen.Dispose();
+		font.Dispose();
+		brush.Dispose();
 	}
 
 	public void clearScreen()
@@ -306,6 +312,7 @@ public class FullScreen : Form
 		}
 		this.trackedTouchesGfx.SmoothingMode = SmoothingMode.None;
 		this.trackedTouchesGfx.DrawImage(bitmap, new Rectangle(0, 0, this.Width, this.Height), new Rectangle(0, 0, bitmap.Width, bitmap.Height), GraphicsUnit.Pixel);
+		bitmap.Dispose();
 	}
 
 	private void FullScreen_KeyDown(object sender, KeyEventArgs e)
@@ -330,6 +337,7 @@ public class FullScreen : Form
 				{
 					components.Dispose();
 				}
+				this.trackedTouchesGfx?.Dispose();
 			}
 			finally
 			{

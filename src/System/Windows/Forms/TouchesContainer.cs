@@ -33,7 +33,7 @@ public class TouchesContainer : IDisposable
 	public unsafe void Assign(TouchesContainer p_TouchesContainer)
 	{
 		this.m_nTotal = p_TouchesContainer.m_nTotal;
-		for (int num = 0; num < (int)this.m_nMax; num++)
+		for (int num = 0; num < (int)this.m_nMax && num < (int)p_TouchesContainer.m_nMax; num++)
 		{
 			byte* target = (byte*)this.m_Touches + num * 16;
 			byte* source = (byte*)p_TouchesContainer.m_Touches + num * 16;
@@ -52,10 +52,12 @@ public class TouchesContainer : IDisposable
         if (p_nMax > 0)
 		{
             this.m_Touches = (OneTouch*)Module1.AllocateBlock((uint)(p_nMax * 16));
+            this.m_nMax = p_nMax;
 		}
 		else
 		{
             this.m_Touches = (OneTouch*)Module1.AllocateBlock(160u);
+            this.m_nMax = 10;
         }
     }
 

@@ -69,6 +69,8 @@ namespace BriteFen
             button_delItem.Enabled = false;
             button_moveDown.Enabled = false;
             button_moveUp.Enabled = false;
+            foreach (Control page in new ArrayList(tabControl1.Controls))
+                using (page.Font) page.Dispose();
             tabControl1.Controls.Clear();
             button_Update.Enabled = false;
         }
@@ -86,10 +88,16 @@ namespace BriteFen
             {
                 s_FileName = Module1.Dec_fileName(m_FileName);
                 fileStrm = new FileStream(s_FileName, System.IO.FileMode.Open);
-                m_TestProgram.loadProgram(fileStrm);
-                fileStrm.Close();
-                Module1.Sleep(100);
-                File.Delete(s_FileName);
+                try
+                {
+                    m_TestProgram.loadProgram(fileStrm);
+                }
+                finally
+                {
+                    fileStrm.Close();
+                    Module1.Sleep(100);
+                    File.Delete(s_FileName);
+                }
             }
             textBox_FileName.Text = m_TestProgram.getProgramName();
             refreshWindow();
@@ -350,6 +358,8 @@ namespace BriteFen
                         dgvItemMin,
                         dgvItemMax
                     };
+                // the rows stay in their order: Update reads them by index
+                foreach (DataGridViewColumn column in dgvTemp) column.SortMode = DataGridViewColumnSortMode.NotSortable;
                 arrayDGV[tabControl1.SelectedIndex].Columns.AddRange(dgvTemp);
                 arrayDGV[tabControl1.SelectedIndex].Location = new Point(2, 2);
                 arrayDGV[tabControl1.SelectedIndex].Name = "DGV" + tabControl1.SelectedIndex;
@@ -371,6 +381,7 @@ namespace BriteFen
         {
             OpenFileDialog openFD = null;
             String minStr = null;
+            if (e.RowIndex < 0) return;
             minStr = arrayDGV[tabControl1.SelectedIndex].Rows[e.RowIndex].Cells["Min"].Value.ToString();
             if (minStr == "xml")
             {
@@ -524,6 +535,8 @@ namespace BriteFen
             tabName = testType; tabName+=" / "; tabName+=testName;
             arrayDGV = null;
             arrayDGV = new DataGridView[10];
+            foreach (Control page in new ArrayList(tabControl1.Controls))
+                using (page.Font) page.Dispose();
             tabControl1.Controls.Clear();
             System.Windows.Forms.TabPage my_TabPage = null;
             try
@@ -805,7 +818,7 @@ namespace BriteFen
                 setItemDetail("Test Finger", valStr, "1", "10");
                 //Rows[3] -> Test Time(sec)
                 TTimes = (Int32)m_FocusItem.getHighLimit();
-                if (TTimes > 60) TTimes = 60;
+                if (TTimes > 300) TTimes = 300;
                 else if (TTimes < 1) TTimes = 1;
                 valStr = TTimes.ToString();
                 setItemDetail("Test Time(sec)", valStr, "1", "300");

@@ -156,6 +156,7 @@ namespace SelsaTiaGUI.Tests
                 console = Run(main, Parameters(0, broken));
                 Assert.Contains(">>SetupConfig, Program Flash (XMLS), FAIL, 0990, XMLS file unreadable", console);
                 Assert.Empty(Directory.GetFiles(dir, "*.dec"));
+                Assert.Null(new SetupConfig(0u).decrypt_XMLSFile_Crypto(broken));
             });
         }
     }

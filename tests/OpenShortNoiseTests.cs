@@ -154,6 +154,10 @@ namespace SelsaTiaGUI.Tests
                 Gui.Click(main, "button_Golden");
                 Assert.DoesNotContain(">> PASS <<", Gui.Get<RichTextBox>(main, "richTextBox_Console").Text);
                 Assert.False(File.Exists(Golden));
+                // nor do the items judge a frame that did not come
+                string console = Start(main, OS(0, 1950, 2050, "4;0;0"), Noise(0, 1992, 0));
+                Assert.Contains(">>OpenShort, Open Short - Avg, FAIL, 3000, Read Image Error", console);
+                Assert.Contains(">>NoiseTest, ADC Level - Min, FAIL, 4000, Read Image Error", console);
             }, "0");
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -181,6 +182,19 @@ namespace SelsaTiaGUI.Tests
         }
 
         [Fact]
+        public void ItemsAreFoundByTheirPositionAfterARemoveAndAMove()
+        {
+            var program = new testprogram.TestProgram();
+            foreach (string name in new[] { "A", "B", "C" })
+                program.addAfterTestItem(-1, new testprogram.testitem.DeviceInfo(107, 0, name));
+            program.removeTestItem(1);
+            program.addBeforeTestItem(1, new testprogram.testitem.DeviceInfo(107, 0, "X"));
+            Assert.Equal(new[] { "A", "X", "C" }, program.getTestList().Select(i => i.getTestName()).ToArray());
+            program.moveUpTestItem(program.getTestItem(2));
+            Assert.Equal("C", program.getTestItem(1).getTestName());
+        }
+
+        [Fact]
         public void ConfigurationSavesAProgramThatOpensAgainUnchanged()
         {
             string file = Path.Combine(Gui.TempDir(), "prog.clth.enc");
@@ -192,15 +206,21 @@ namespace SelsaTiaGUI.Tests
                     Gui.Click(param, "button_new");
                     AddItem(param, 0);
                     AddItem(param, 3);
-                    Gui.Get<TextBox>(param, "textBox_FileName").Text = "MyProgram";
+                    Gui.Get<TextBox>(param, "textBox_FileName").Text = "My & \"Program\"";
                     EditItem(param, 0, 2, "ABCD1234");
+                    // a click and a double click on a column header: no sort, no row -1
+                    var grid = Gui.Get<DataGridView[]>(param, "arrayDGV")[0];
+                    var header = new DataGridViewCellMouseEventArgs(1, -1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                    typeof(DataGridView).GetMethod("OnColumnHeaderMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { header });
+                    param.GetType().GetMethod("dataGridView_CellDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(param, new object[] { grid, new DataGridViewCellEventArgs(1, -1) });
+                    Assert.Equal("Enable Console", grid.Rows[0].Cells["Name"].Value);
                     Gui.Click(param, "button_save");
                     param.Close();
                 }, Password);
                 Application.DoEvents();
                 Assert.True(File.Exists(file));
                 var items = Program(main).getTestList().ToList();
-                Assert.Equal("MyProgram", Program(main).getProgramName());
+                Assert.Equal("My & \"Program\"", Program(main).getProgramName());
                 // an item added with none selected goes first (PTool_ItemList's position is the count)
                 Assert.Equal(new[] { "Check FWID", "Connect" }, items.Select(i => i.getTestName()).ToArray());
                 Assert.StartsWith("ABCD1234", items[0].getStrValue());

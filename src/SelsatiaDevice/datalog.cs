@@ -70,6 +70,8 @@ namespace testprogram.datalog
             if (p_Disposing)
             {
                 // Indicate that the instance has been disposed.
+                if (m_DlogWriter != null)
+                    m_DlogWriter.Close();
                 m_DlogWriter = null;
             }
         }

@@ -49,6 +49,10 @@ namespace testprogram
         private void DisposeManagedResources()
         {
             //Dispose managed resources
+            foreach (TestItem titem in m_TestList)
+            {
+                titem.Dispose();
+            }
             IDisposable disposable = m_TestList as IDisposable;
             if (disposable != null)
             {
@@ -1020,6 +1024,7 @@ namespace testprogram
                     break;
                 }
             }
+            updatePositions();
         }
 
         public void removeTestItem(LinkedListNode<TestItem> p_Position)
@@ -1047,6 +1052,7 @@ namespace testprogram
 
             m_TestList.Remove(node.Value);
             m_TestList.AddBefore(prenode, node.Value);
+            updatePositions();
 
             return true;
 
@@ -1071,6 +1077,7 @@ namespace testprogram
 
             m_TestList.Remove(node.Value);
             m_TestList.AddAfter(nextnode, node.Value);
+            updatePositions();
 
             return true;
         }
@@ -1277,7 +1284,7 @@ namespace testprogram
 
             doc = new XmlDocument();
             doc.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?>"
-              + "<TestProgram name=\"" + this.getProgramName() + "\">"
+              + "<TestProgram name=\"" + System.Security.SecurityElement.Escape(this.getProgramName()) + "\">"
               + "</TestProgram>");
             xmlElementTestType = doc.DocumentElement;
             newElem = doc.CreateElement("Title"); //create an element called "Title"
@@ -1491,6 +1498,9 @@ namespace testprogram
 
             if (noise.CheckDevice() == false)
             {
+                noise.Dispose();
+                openshort.Dispose();
+                m_ProgramState = tPState.FAILED;
                 return false;
             }
 
@@ -1498,6 +1508,8 @@ namespace testprogram
             if (retStatus == false)
             {
                 noise.Dispose();
+                openshort.Dispose();
+                m_ProgramState = tPState.FAILED;
                 return false;
             }
 
@@ -1508,6 +1520,7 @@ namespace testprogram
             {
                 noise.Dispose();
                 openshort.Dispose();
+                m_ProgramState = tPState.FAILED;
                 return false;
             }
 

@@ -209,9 +209,9 @@ namespace testprogram.testitem
         public unsafe void CatchTouch(object Sender, EventArgs e)
         {
             TouchesContainer l_Touch = null;
-            Pen l_Pen = new Pen(Color.Yellow, m_Thickness);
             if (m_FullScreen.IsDisposed)
                 return;
+            Pen l_Pen = new Pen(Color.Yellow, m_Thickness);
             try
             {
                 l_Touch = new TouchesContainer(m_SelsatiaDevice.nTouchesMax);

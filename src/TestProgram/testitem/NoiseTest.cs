@@ -140,7 +140,16 @@ namespace testprogram.testitem
                     m_CS_Golden[l_Type, cs] = (ushort)Module1.SafeParseInt(l_Golden[cs], 0);
             }
 
-            ReadLevels(true);
+            if (!ReadLevels(true))
+            {
+                m_Console = m_Console + "No frame received from the device." + Environment.NewLine;
+                m_ErrorCode = getErrorCode();
+                m_ErrorMsg = "Read Image Error";
+                m_TestState = t_TState.FAIL;
+                FullProgress();
+                raise_EventStopRun(this, EventArgs.Empty);
+                return;
+            }
 
             for (cs = 0; cs < m_Width; cs++)
             {

@@ -158,7 +158,16 @@ namespace testprogram.testitem
                 return;
             }
 
-            ReadFrames(l_Samples, true);
+            if (!ReadFrames(l_Samples, true))
+            {
+                m_Console = m_Console + "No frame received from the device." + Environment.NewLine;
+                m_ErrorCode = getErrorCode();
+                m_ErrorMsg = "Read Image Error";
+                m_TestState = t_TState.FAIL;
+                FullProgress();
+                raise_EventStopRun(this, EventArgs.Empty);
+                return;
+            }
             l_FailCell = new bool[m_Width * m_Height];
 
             if (m_SubType < 20)

@@ -247,7 +247,15 @@ namespace testprogram.testitem
             Exception Msg;
 
             Reference = new FileStream(@Source, FileMode.Open);
-            Dut = new FileStream(@NewCreate, FileMode.Open);
+            try
+            {
+                Dut = new FileStream(@NewCreate, FileMode.Open);
+            }
+            catch (Exception)
+            {
+                Reference.Close();
+                throw;
+            }
 
             if (Reference.CanRead)
             {
@@ -315,6 +323,8 @@ namespace testprogram.testitem
                 {
                     Msg = Ex;
                     MessageBox.Show(Msg.Message, "Compare file", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    Reference.Close();
+                    Dut.Close();
                     return false;
 
                 }
@@ -346,7 +356,7 @@ namespace testprogram.testitem
                     iDestination = j;
             }
 
-            if (iDestination > 29)
+            if (iDestination < 0)
             {
                 return -1; // these is no more space for the tabname to move in.
             }
@@ -463,9 +473,9 @@ namespace testprogram.testitem
             string outputfile = p_EncryptedFilePath + ".dec";
 
             CryptoStream cs = null;
+            FileStream fsIn = null;
             try
             {
-                FileStream fsIn;
                 try
                 {
 
@@ -506,6 +516,7 @@ namespace testprogram.testitem
                     catch (Exception E)
                     {
                         /* read error */
+                        bwOut.Close();
                         throw new Exception("Read failed with error: " + E.Message);
                     }
                     if (readbyte == 0)
@@ -516,7 +527,11 @@ namespace testprogram.testitem
             }
             catch (Exception e)
             {
+                // no decrypted file: the caller gets no path
                 string exceptionstr = e.Message;
+                if (fsIn != null)
+                    fsIn.Close();
+                return null;
             }
 
             if (cs != null)
@@ -537,9 +552,9 @@ namespace testprogram.testitem
             string outputfile = p_OutputFilePath;
 
             CryptoStream cs = null;
+            FileStream fsIn = null;
             try
             {
-                FileStream fsIn;
                 try
                 {
                     fsIn = new FileStream(outputfile, FileMode.Create, FileAccess.Write);
@@ -582,6 +597,7 @@ namespace testprogram.testitem
                     catch (Exception E)
                     {
                         /* read error */
+                        brIn.Close();
                         throw new Exception("Write failed with error: " + E.Message);
                     }
                     if (readbyte == 0)
@@ -593,6 +609,8 @@ namespace testprogram.testitem
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                if (fsIn != null)
+                    fsIn.Close();
                 File.Delete(p_DecryptedFilePath);
                 return false;
             }

@@ -374,6 +374,7 @@ namespace testprogram.testitem
 				// Close window
 				close_window();
 			}
+			myFont.Dispose();
 			return ((int)m_Result);
 		}
 		// Open window
@@ -407,6 +408,7 @@ namespace testprogram.testitem
 			trackedTouchesGfx.DrawString("Calibrating ...", myFont, myColorYellow, (float)(touchWindowWidth / 3.0), (float)(touchWindowHeight / 3.0));
 			trackedTouchesGfx.DrawString("Don't Touch", myFont, myColorRed, (float)(touchWindowWidth / 3.0), (float)(touchWindowHeight / 3.0 + 200));
 			showmessage = true;
+			myFont.Dispose();
 		}
 		// Close window
 		public void close_window()
@@ -610,6 +612,9 @@ namespace testprogram.testitem
 			if(p_isDisposing)
 			{
 				try {
+					if (trackedTouchesGfx != null) trackedTouchesGfx.Dispose();
+					if (ShowTouchData_wnd != null) ShowTouchData_wnd.Dispose();
+					if (DxDyEntry_wnd != null) DxDyEntry_wnd.Dispose();
 				}
 				finally {
 					// Always call base class Dispose method last.

@@ -785,7 +785,6 @@ namespace ct_device
 				{
 				case 0:
 					// READ ONLY type
-					m_bSuccess = false;
 					return false;
 				case 1:
 					// HEX

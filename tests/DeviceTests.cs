@@ -10,7 +10,7 @@ using Xunit;
 
 namespace SelsaTiaGUI.Tests
 {
-    // Jobs 2 (open / close) and 3 (plug / unplug) through MainForm and the stand-in device of
+    // Open / close and plug / unplug through MainForm and the stand-in device of
     // stubs/win32, then the program's access to the device's parameters and frames.
     public class DeviceTests
     {

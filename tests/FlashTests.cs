@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SelsaTiaGUI.Tests
 {
-    // Jobs 7e (Program / Compare Firmware) and 7f (Program / Compare Flash XMLS): items run by START
+    // Program / Compare Firmware and Program / Compare Flash (XMLS): items run by START
     // against the stand-in's flash, PFlash and parameter memory.
     public class FlashTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace SelsaTiaGUI.Tests
 {
-    // Jobs 7c, 7d and 8: Open/Short and Noise items and the golden file, on the stand-in's ADC frames
+    // Open/Short and Noise items and the golden file, on the stand-in's ADC frames
     // (device.ini: 32 x 18 channels, baseline 2000, noise 8; an open cell reads 500, a shorted one 3500).
     public class OpenShortNoiseTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace SelsaTiaGUI.Tests
 {
-    // Jobs 6, 7, 7a, 7b, 7h and 9: test programs edited in Configuration, loaded and run by START.
+    // Test programs edited in Configuration, loaded and run by START.
     public class ProgramTests
     {
         // PTool_Params: adds the item at index of PTool_ItemList's list.

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace SelsaTiaGUI.Tests
 {
-    // Touch jobs (Draw Test, TouchPanel items, Panel Shift) with the X pointer as the stand-in's panel.
+    // Touch items (Draw Test, TouchPanel items, Panel Shift) with the X pointer as the stand-in's panel.
     public class TouchTests
     {
         const int W = 1280, H = 1024;   // the Xvfb screen of tests/run.sh

@@ -17,8 +17,8 @@ int GetSystemMetrics(int index)
     return index == 0 ? width : index == 1 ? height : 0;
 }
 
-/* ---- Messages: an X11 ClientMessage that Mono's message loop takes for a posted message
- * (DESIGN.md 2); device notifications and raw input over it. ---- */
+/* ---- Messages: an X11 ClientMessage that Mono's message loop takes for a posted message;
+ * device notifications and raw input over it. ---- */
 #include <pthread.h>
 #include <string.h>
 #include "device_core.h"

@@ -131,7 +131,7 @@ namespace BriteFen
                  m_TestProgram.EventStartRun -= new EventHandler(this.CatchStartPToolRun);
                  m_TestProgram.EventStopRun -= new EventHandler(this.CatchStopPToolRun);
             }
-            this.m_SelsatiaDevice.m_HidCustom.AbordThread();
+            this.m_SelsatiaDevice.m_HidCustom.AbortThread();
             this.m_SelsatiaDevice.m_HidCustom.detachUsbDevice();
 
             if (!Module1.DSP_Stopped)
@@ -658,13 +658,13 @@ namespace BriteFen
                     this.m_XMLConfigPath = "";
                     if (this.m_SelsatiaDevice.m_HidCustom.isDeviceAttached() == true_var)
                     {
-                        this.m_SelsatiaDevice.m_HidCustom.AbordThread();
+                        this.m_SelsatiaDevice.m_HidCustom.AbortThread();
                         this.m_SelsatiaDevice.m_HidCustom.detachUsbDevice();
                     }
                     if (this.m_SelsatiaDevice.m_HidTouch.isDeviceAttached() == true_var)
                     {
                         this.m_SelsatiaDevice.closeRandomAccessParameters();
-                        this.m_SelsatiaDevice.m_HidTouch.AbordThread();
+                        this.m_SelsatiaDevice.m_HidTouch.AbortThread();
                         this.m_SelsatiaDevice.m_HidTouch.detachUsbDevice();
                     }
                     this.m_SelsatiaDevice.firmwareId = 0U;

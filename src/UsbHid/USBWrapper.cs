@@ -240,7 +240,7 @@ namespace UsbHid
 
         }
 
-        public void AbordThread()
+        public void AbortThread()
         {
             if (threadRunning == true)
             {

@@ -43,7 +43,7 @@ namespace UsbHid
         private unsafe static void CloseHandle(void* handle) { Module1.CloseHandle(handle); }
         private unsafe static void WaitForSingleObject(void* handle, uint milliseconds) { Module1.WaitForSingleObject(handle, milliseconds); }
         private unsafe static void delete(void* block) { Module1.delete(block); }
-        private void usbHidCommunication_Dispose() { AbordThread(); detachUsbDevice(); }
+        private void usbHidCommunication_Dispose() { AbortThread(); detachUsbDevice(); }
 
         #region Attach
         // Finds interface iInterface (of the nInterface ones) of the device with this VID and PID (or debug PID),

@@ -173,7 +173,7 @@ namespace testprogram.testitem
             }
             if (m_SubType == 3)
             {
-                if (m_SelsatiaDevice.PFlashOperation(flash.SetupConfigOpCode.OPCODE_WRTIE_PFLASH) != 0)
+                if (m_SelsatiaDevice.PFlashOperation(flash.SetupConfigOpCode.OPCODE_WRITE_PFLASH) != 0)
                 {
                     m_Console += "Write to flash fail." + Environment.NewLine;
                     m_ErrorCode = 1011;

@@ -63,7 +63,7 @@ namespace testprogram.testitem
             if (p_ToFlash)
             {
                 SetRichText("Store RAM to PFlash ...", true);
-                if (m_SelsatiaDevice.PFlashOperation(flash.SetupConfigOpCode.OPCODE_WRTIE_PFLASH) != 0)
+                if (m_SelsatiaDevice.PFlashOperation(flash.SetupConfigOpCode.OPCODE_WRITE_PFLASH) != 0)
                 {
                     m_ErrorCode = 994;
                     m_ErrorMsg = "Write PFlash Error";

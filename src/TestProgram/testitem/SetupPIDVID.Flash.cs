@@ -17,7 +17,7 @@ namespace testprogram.testitem
 
 			m_SelsatiaDevice.openRandomAccessParameters();
 			if (m_SelsatiaDevice.writeRandomAccessParameter(vid) && m_SelsatiaDevice.writeRandomAccessParameter(pid)
-				&& m_SelsatiaDevice.PFlashOperation(flash.SetupConfigOpCode.OPCODE_WRTIE_PFLASH) == 0)
+				&& m_SelsatiaDevice.PFlashOperation(flash.SetupConfigOpCode.OPCODE_WRITE_PFLASH) == 0)
 			{
 				result = 100;
 			}

@@ -597,7 +597,7 @@ namespace ct_device
 
 			if (m_HidParams != null)
 			{
-				m_HidParams.AbordThread();
+				m_HidParams.AbortThread();
 				m_HidParams.detachUsbDevice();
 			}
 		}

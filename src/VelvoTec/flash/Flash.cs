@@ -460,7 +460,7 @@ public unsafe partial class Flash : IDisposable
 
         switch (p_Operation)
         {
-            case SetupConfigOpCode.OPCODE_WRTIE_PFLASH:
+            case SetupConfigOpCode.OPCODE_WRITE_PFLASH:
                 num2 = 8;
                 break;
             case SetupConfigOpCode.OPCODE_WRITE_GD25Q:

@@ -21,7 +21,7 @@ namespace flash
     public enum SetupConfigOpCode
     {
         OPCODE_RESTORE_PFLASH = 0,
-        OPCODE_WRTIE_PFLASH,
+        OPCODE_WRITE_PFLASH,
         OPCODE_WRITE_GD25Q
     }
 

@@ -138,7 +138,7 @@ public class FullScreen : Form
 		trackedTouchesGfx.SmoothingMode = SmoothingMode.None;
 		trackedTouchesGfx.InterpolationMode = InterpolationMode.NearestNeighbor;
 		trackedTouchesGfx.PixelOffsetMode = PixelOffsetMode.Half;
-		button_escape.Left = (int)Convert.ToInt16(this.Width / 2 - button_escape.Width / 2);
+		button_escape.Left = Convert.ToInt16(this.Width / 2 - button_escape.Width / 2);
 		button_escape.Top = -50;
 		m_CloseOnEsc = true;
 		if (p_CancelVisible)
@@ -172,8 +172,7 @@ public class FullScreen : Form
 
 	public void InitializeComponent()
 	{
-		ComponentResourceManager componentResourceManager = null;
-		componentResourceManager = new ComponentResourceManager(typeof(FullScreen));
+		ComponentResourceManager componentResourceManager = new ComponentResourceManager(typeof(FullScreen));
 		this.button_reset = new Button();
 		this.button_escape = new Button();
 		this.TrackedTouches = new Panel();
@@ -243,8 +242,6 @@ public class FullScreen : Form
 		Pen pen = null;
 		Brush brush = null;
 		Font font = null;
-		brush = null;
-		num = 40;
 		pen = new Pen(Brushes.White);
 		pen.Width = 1f;
 		Point point = default(Point);
@@ -292,21 +289,20 @@ public class FullScreen : Form
 
 	private void DrawGrid()
 	{
-		int num = (this.touchPanelHeight == 0) ? 1 : this.touchPanelHeight;
-		int num2 = (this.touchPanelWidth == 0) ? 1 : this.touchPanelWidth;
-		Bitmap bitmap = null;
-		bitmap = new Bitmap(num2, num);
-		for (int num3 = 0; num3 < num; num3++)
+		int rows = (this.touchPanelHeight == 0) ? 1 : this.touchPanelHeight;
+		int columns = (this.touchPanelWidth == 0) ? 1 : this.touchPanelWidth;
+		Bitmap bitmap = new Bitmap(columns, rows);
+		for (int row = 0; row < rows; row++)
 		{
-			for (int num4 = 0; num4 < num2; num4++)
+			for (int column = 0; column < columns; column++)
 			{
-				if (num3 % 2 * (num4 % 2) + (num3 + 1) % 2 * ((num4 + 1) % 2) == 1)
+				if (row % 2 * (column % 2) + (row + 1) % 2 * ((column + 1) % 2) == 1)
 				{
-					bitmap.SetPixel(num4, num3, Color.FromArgb(255, 40, 40, 40));
+					bitmap.SetPixel(column, row, Color.FromArgb(255, 40, 40, 40));
 				}
                 else
 				{
-					bitmap.SetPixel(num4, num3, Color.FromArgb(255, 100, 100, 100));
+					bitmap.SetPixel(column, row, Color.FromArgb(255, 100, 100, 100));
 				}
 			}
 		}

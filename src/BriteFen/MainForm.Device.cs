@@ -11,7 +11,6 @@ namespace BriteFen
         // ("Customer PID/VID"), the preferences file or the defaults give.
         private unsafe bool connectDevice(bool p_ShowMessage)
         {
-            const bool true_var = true;
             ushort usbvid;
             ushort usbpid;
             ushort usbpid_DBG;
@@ -40,7 +39,7 @@ namespace BriteFen
                 commonApplicationData += "\\SelsaTia GUI";
                 filePath = commonApplicationData + "\\my_preferences";
 
-                if (File.Exists(filePath) == true_var)
+                if (File.Exists(filePath))
                 {
                     streamReader = new StreamReader(filePath);
                     usbpid = (ushort)Convert.ToUInt32(streamReader.ReadLine());
@@ -54,7 +53,7 @@ namespace BriteFen
             this.m_SelsatiaDevice.m_Parameters.setMyUsbPid_DBG(usbpid_DBG);
 
             // arrival and removal of HID interfaces come as WM_DEVICECHANGE
-            if (this.connect_first_time == true_var)
+            if (this.connect_first_time)
             {
                 _DEV_BROADCAST_DEVICEINTERFACE_W notificationFilter;
                 notificationFilter.dbcc_size = (uint)sizeof(_DEV_BROADCAST_DEVICEINTERFACE_W);
@@ -69,13 +68,13 @@ namespace BriteFen
             this.m_SelsatiaDevice.m_HidTouch.findTargetDevice(usbvid, usbpid, usbpid_DBG);
             this.m_SelsatiaDevice.m_HidCustom.findTargetDevice(usbvid, usbpid, usbpid_DBG);
 
-            if (this.m_SelsatiaDevice.m_HidTouch.isDeviceAttached() == true_var &&
-                this.m_SelsatiaDevice.m_HidCustom.isDeviceAttached() == true_var)
+            if (this.m_SelsatiaDevice.m_HidTouch.isDeviceAttached() &&
+                this.m_SelsatiaDevice.m_HidCustom.isDeviceAttached())
             {
                 return true;
             }
 
-            if (p_ShowMessage == true_var)
+            if (p_ShowMessage)
             {
                 MessageBox.Show("No SelsaTia device connected (VID=0x" + usbvid.ToString("X4") + ", PID=0x" + usbpid.ToString("X4") + ") !", "Error Message", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }

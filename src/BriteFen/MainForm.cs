@@ -107,7 +107,7 @@ namespace BriteFen
         public event EventHandler EventStopPToolMode;
 
 
-        private void Dispose_rt(bool e)
+        private void DisposeResources(bool disposing)
         {
             if (this.p_FilePath != null)
             {
@@ -144,8 +144,7 @@ namespace BriteFen
             this.m_SelsatiaDevice.Dispose();
 
             if (this.components == null) return;
-            IDisposable e0 = this.components;
-            if (e0 != null) { e0.Dispose(); }
+            this.components.Dispose();
         }
         protected void InitializeComponent()
         {
@@ -533,22 +532,15 @@ namespace BriteFen
             bool isUsbDeviceNotification;
             int i;
             int j;
-            IntPtr i8;
-            bool IsConnect_or_NotConnect;
-
-            const bool true_var = true;
+            bool isConnected;
 
             if (m.Msg == 0x00FF) // const int WM_INPUT = 0x00FF;
             {
-                if (this.m_SelsatiaDevice.m_HidCustom.isDeviceAttached() == true_var)
+                if (this.m_SelsatiaDevice.m_HidCustom.isDeviceAttached())
                 {
-                    if (this.m_SelsatiaDevice.m_HidTouch.isDeviceAttached() == true_var)
+                    if (this.m_SelsatiaDevice.m_HidTouch.isDeviceAttached())
                     {
-                        IntPtr LParam;
-                        LParam = m.LParam;
-                        void* raw_data;
-                        raw_data = LParam.ToPointer ();
-                        this.m_SelsatiaDevice.m_HidTouch.GetIF0Data(raw_data);
+                        this.m_SelsatiaDevice.m_HidTouch.GetIF0Data(m.LParam.ToPointer());
                     }
                 }
             }
@@ -598,11 +590,11 @@ namespace BriteFen
                 if (isUsbDeviceNotification)
                 {
                     // Device Connected
-                    if (this.m_SelsatiaDevice.m_HidCustom.isDeviceAttached() != true_var || this.m_SelsatiaDevice.m_HidTouch.isDeviceAttached() != true_var ||
+                    if (!this.m_SelsatiaDevice.m_HidCustom.isDeviceAttached() || !this.m_SelsatiaDevice.m_HidTouch.isDeviceAttached() ||
                         (Module1.g_ProcessGoing == true && this.m_SelsatiaDevice.RebootDevice > 0))
                     {
-                        IsConnect_or_NotConnect = false;
-                        for (i = 0; i < 2 && IsConnect_or_NotConnect != true_var; i += 1)
+                        isConnected = false;
+                        for (i = 0; i < 2 && !isConnected; i += 1)
                         {
                             updateModelStatus(2); // status_message = 2 => Opening
                             Module1.Sleep(500U);
@@ -613,13 +605,12 @@ namespace BriteFen
                                 updateModelStatus(2); // status_message = 2 => Opening
                                 Module1.Sleep(500U);                                
                             }
-                            IsConnect_or_NotConnect = connectDevice(false);
+                            isConnected = connectDevice(false);
                         }
-                        if (IsConnect_or_NotConnect == true_var)
+                        if (isConnected)
                         {
                             Module1.DSP_Stopped = false;
-                            i8 = this.Handle;
-                            this.m_SelsatiaDevice.m_HidTouch.RegisterIF0(i8);
+                            this.m_SelsatiaDevice.m_HidTouch.RegisterIF0(this.Handle);
                             this.m_SelsatiaDevice.ControllerSendCommand(this.m_SelsatiaDevice.m_HidTouch, 0, 0xFF);
                             Module1.Sleep(100U);
                             this.m_SelsatiaDevice.ControllerSendCommand(this.m_SelsatiaDevice.m_HidTouch, 5, 1);
@@ -650,18 +641,17 @@ namespace BriteFen
                     updateModelStatus(1); // status_message = 1 => Closing
                     Module1.DSP_Stopped = true;
                     DeviceParameters_wnd.destroyConfig();
-                    const bool false_var = false;
                     if (this.i_OpenFileDialog != null)
                     {
                         this.i_OpenFileDialog.Dispose();
                     };
                     this.m_XMLConfigPath = "";
-                    if (this.m_SelsatiaDevice.m_HidCustom.isDeviceAttached() == true_var)
+                    if (this.m_SelsatiaDevice.m_HidCustom.isDeviceAttached())
                     {
                         this.m_SelsatiaDevice.m_HidCustom.AbortThread();
                         this.m_SelsatiaDevice.m_HidCustom.detachUsbDevice();
                     }
-                    if (this.m_SelsatiaDevice.m_HidTouch.isDeviceAttached() == true_var)
+                    if (this.m_SelsatiaDevice.m_HidTouch.isDeviceAttached())
                     {
                         this.m_SelsatiaDevice.closeRandomAccessParameters();
                         this.m_SelsatiaDevice.m_HidTouch.AbortThread();
@@ -670,9 +660,9 @@ namespace BriteFen
                     this.m_SelsatiaDevice.firmwareId = 0U;
                     this.m_SelsatiaDevice.hardwareId = 0U;
                     this.m_SelsatiaDevice.serialNo = 0U;
-                    this.m_SelsatiaDevice.m_Flash.isLegacy = false_var;
-                    this.m_SelsatiaDevice.m_Flash.is16not32 = false_var;
-                    this.m_SelsatiaDevice.DebugInterfaceOpen = false_var;
+                    this.m_SelsatiaDevice.m_Flash.isLegacy = false;
+                    this.m_SelsatiaDevice.m_Flash.is16not32 = false;
+                    this.m_SelsatiaDevice.DebugInterfaceOpen = false;
                     // status_message = 0 => Open
                     updateModelStatus(0);
                     this.StartAlgo.Text = "OPEN";
@@ -713,9 +703,7 @@ namespace BriteFen
                     }
                 }
 
-                IntPtr i3;
-                i3 = this.Handle;
-                this.m_SelsatiaDevice.m_HidTouch.RegisterIF0(i3);
+                this.m_SelsatiaDevice.m_HidTouch.RegisterIF0(this.Handle);
                 this.m_SelsatiaDevice.ControllerSendCommand(this.m_SelsatiaDevice.m_HidTouch, 0, 0xFF); // Reset Streaming Dis/Enable Count
                 Module1.Sleep(100U);
                 this.m_SelsatiaDevice.ControllerSendCommand(this.m_SelsatiaDevice.m_HidTouch, 5, 1); // Enable Image Readout/Algo
@@ -756,13 +744,9 @@ namespace BriteFen
         private void writePidVidToFile([MarshalAs(UnmanagedType.U1)] bool seconddev)
         {
 
-            const bool true_var = true;
             string filePath = null;
             StreamWriter streamWriter;
             string folder = null;
-
-            filePath = null;
-            streamWriter = null;
 
             string commonApplicationData = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
             commonApplicationData += "\\AlraVel";
@@ -772,7 +756,7 @@ namespace BriteFen
 
             streamWriter = new StreamWriter(filePath);
 
-            if (seconddev == true_var)
+            if (seconddev)
             {
                 streamWriter.WriteLine(this.m_SelsatiaDevice.m_Parameters.getMyUsbPid_DBG());
             }
@@ -800,27 +784,27 @@ namespace BriteFen
         private void MainForm_Deactivate(object sender, System.EventArgs e)
         {
         }
-        private void MainForm_Resize(object sender, System.EventArgs __unnamed001)
+        private void MainForm_Resize(object sender, System.EventArgs e)
         {
         }
 
         //Create event StartPToolMode
-        protected void raise_EventStartPToolMode(object value0, EventArgs value1)
+        protected void raise_EventStartPToolMode(object sender, EventArgs e)
         {
-            var _del = this.EventStartPToolMode;
-            if (_del != null)
+            var handler = this.EventStartPToolMode;
+            if (handler != null)
             {
-                _del(value0, value1);
+                handler(sender, e);
             }
         }
 
         //Create event StopPToolMode
-        protected void raise_EventStopPToolMode(object value0, EventArgs value1)
+        protected void raise_EventStopPToolMode(object sender, EventArgs e)
         {
-            var _del = this.EventStopPToolMode;
-            if (_del != null)
+            var handler = this.EventStopPToolMode;
+            if (handler != null)
             {
-                _del(value0, value1);
+                handler(sender, e);
             }
         }
 
@@ -838,8 +822,6 @@ namespace BriteFen
         
         private void button_Start_Click(object sender, EventArgs e)
         {
-            const bool true_var = true;
-
             this.m_SelsatiaDevice.RebootDevice = 0;
 
             Module1.g_ProcessGoing = true;
@@ -853,7 +835,7 @@ namespace BriteFen
 
             refreshWindow(9);
 
-            if(checkBox_Continue.Checked == true_var)
+            if(checkBox_Continue.Checked)
             {
                 Module1.p_RunBatch_NoStop = true;
             }else
@@ -935,9 +917,6 @@ namespace BriteFen
             uint modelid;
             string info = null;
             string msg = null;
-
-            versionID = null;
-            msg = null;
             
             if (status == 1)
             {
@@ -993,16 +972,10 @@ namespace BriteFen
                     info = "F/W ID : ";
                     info += versionID;
 
-                    ushort usbpid = 0;
-                    ushort usbvid = 0;
-                    usbvid = (ushort)this.m_SelsatiaDevice.m_Parameters.getMyUsbVid();
-                    usbpid = (ushort)this.m_SelsatiaDevice.m_Parameters.getMyUsbPid();
-                    ushort pid = 0;
-                    ushort vid = 0;
-                    pid = usbpid;
-                    vid = usbvid;
+                    ushort usbvid = (ushort)this.m_SelsatiaDevice.m_Parameters.getMyUsbVid();
+                    ushort usbpid = (ushort)this.m_SelsatiaDevice.m_Parameters.getMyUsbPid();
 
-                    msg = "DUT (VID=0x" + vid.ToString("X4") + ", PID=0x" + pid.ToString("X4") + ") is connected !";
+                    msg = "DUT (VID=0x" + usbvid.ToString("X4") + ", PID=0x" + usbpid.ToString("X4") + ") is connected !";
                 }
                 #endregion
 
@@ -1071,14 +1044,12 @@ namespace BriteFen
             uint result;
             string version;
 
-            version = null;
             result = (uint)Module1.E_DUT.DUT_E_UNKNOW;
             version = get_fwIdString();
             if (version.Length > 0)
             {
-                int num = 0;
-                num = version.IndexOf('(');
-                version = version.Substring(0, num).Trim().ToUpper();
+                int revisionStart = version.IndexOf('(');
+                version = version.Substring(0, revisionStart).Trim().ToUpper();
 
                 if (version == "T1.3.12")
                 {
@@ -1134,19 +1105,17 @@ namespace BriteFen
             string result;
             result = "";
 
-            string ss;
-            ss = null;
             if (this.m_SelsatiaDevice.firmwareId != 0U)
             {
-                ss = this.m_SelsatiaDevice.firmwareId.ToString("X8");
+                string hexId = this.m_SelsatiaDevice.firmwareId.ToString("X8");
                 uint fwBits;
                 #region BIT_12_15_controlFW
 
-                if (ss[4].CompareTo('1') == 0)   // get bit 12~15 T:Switched-Mode S:Resistance
+                if (hexId[4].CompareTo('1') == 0)   // get bit 12~15 T:Switched-Mode S:Resistance
                 {
                     result = "T";
                 }
-                else if (ss[4].CompareTo('2') == 0)
+                else if (hexId[4].CompareTo('2') == 0)
                 {
                     result = "S";
                 }
@@ -1155,10 +1124,10 @@ namespace BriteFen
                     result = "X";
                 }
                 /// dotify
-                result += ss[0].ToString();
-                result += ("." + ss[1].ToString());
-                result += ("." + ss[2].ToString());
-                result += ss[3].ToString();
+                result += hexId[0].ToString();
+                result += ("." + hexId[1].ToString());
+                result += ("." + hexId[2].ToString());
+                result += hexId[3].ToString();
 
                 fwBits = this.m_SelsatiaDevice.firmwareId & 0xFFF; // get bit 0~11
                 result += (" (r" + fwBits.ToString() + ")");
@@ -1205,13 +1174,13 @@ namespace BriteFen
         }
         #endregion
         #region Dispose
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool e)
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (e)
+            if (disposing)
             {
                 try
                 {
-                    this.Dispose_rt(true);
+                    this.DisposeResources(true);
                 }
                 finally
                 {
@@ -1248,11 +1217,9 @@ namespace BriteFen
 
             if (dr == DialogResult.OK)
             {
-                this.m_SelsatiaDevice.m_DefinedPSW = null;
                 this.m_SelsatiaDevice.m_DefinedPSW = new byte[8];
-                old_psw = PasswordEntry_wnd.getPasswordText();
 
-                pbuf = old_psw.ToCharArray(0, 8);
+                pbuf = PasswordEntry_wnd.getPasswordText().ToCharArray(0, 8);
                 for (i = 0; i < 8; i += 1)
                 {
                     this.m_SelsatiaDevice.m_DefinedPSW[i] = (byte)pbuf[i];

@@ -25,8 +25,7 @@ namespace BriteFen
 
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager componentResourceManager = null;
-            componentResourceManager = new System.ComponentModel.ComponentResourceManager(typeof(PleaseWait));
+            System.ComponentModel.ComponentResourceManager componentResourceManager = new System.ComponentModel.ComponentResourceManager(typeof(PleaseWait));
             label1 = new Label();
             progressBar1 = new ProgressBar();
             SuspendLayout();

@@ -123,7 +123,6 @@ namespace BriteFen
             listView1.Refresh();
             if (m_TestProgram.getItemCount() == 0)
                 return;
-            testList = new LinkedList<testprogram.testitem.TestItem>();
             testList = m_TestProgram.getTestList();
             Int32 pos;
             foreach (testprogram.testitem.TestItem item in testList)
@@ -140,28 +139,28 @@ namespace BriteFen
         private void button_addItem_Click(object sender, EventArgs e)
         {
             int i;
-            String pas = null;
-            PasswordForm pasWin = null;
+            String password = null;
+            PasswordForm passwordForm = null;
             IEnumerator en = null;
            
             #region Password
             if(b_BypassPassword == false)
             {
-                sbyte cpas;
+                sbyte passwordByte;
                 DialogResult result;
-                pasWin = new PasswordForm();
-                pasWin.setTitle("Enter PASSWORD ...", 8);
-                result = pasWin.ShowDialog();
+                passwordForm = new PasswordForm();
+                passwordForm.setTitle("Enter PASSWORD ...", 8);
+                result = passwordForm.ShowDialog();
                 this.BringToFront(); Application.DoEvents();
                 if (result == DialogResult.OK)
                 {
-                    pas = "";
+                    password = "";
                     for (i = 0; i < 8; ++i)
                     {
-                        cpas = (sbyte)m_SelsatiaDevice.m_DefinedPSW[i];
-                        pas += Convert.ToChar((int)cpas);
+                        passwordByte = (sbyte)m_SelsatiaDevice.m_DefinedPSW[i];
+                        password += Convert.ToChar((int)passwordByte);
                     }
-                    if (pas != pasWin.getPasswordText())
+                    if (password != passwordForm.getPasswordText())
                     {
                         MessageBox.Show("Warning: Wrong password !!", "Error Message", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                         return;
@@ -268,9 +267,7 @@ namespace BriteFen
         {
             int i;
             IEnumerator en = null;
-            ListView.SelectedIndexCollection cIC = null;
-            cIC = listView1.SelectedIndices;
-            en = cIC.GetEnumerator();
+            en = listView1.SelectedIndices.GetEnumerator();
             if (!en.MoveNext())
             {
                 if(button_Update.Enabled == true) return;
@@ -313,7 +310,7 @@ namespace BriteFen
             DataGridViewTextBoxColumn dgvItemValue = null;
             DataGridViewTextBoxColumn dgvItemMin = null;
             DataGridViewTextBoxColumn dgvItemMax = null;
-            DataGridViewColumn[] dgvTemp = null;
+            DataGridViewColumn[] dgvColumns = null;
             int i;
             if (arrayDGV[tabControl1.SelectedIndex] == null)
             {
@@ -351,7 +348,7 @@ namespace BriteFen
                 dgvItemMax.ReadOnly = true;
                 dgvItemMax.Visible = true;
                 dgvItemMax.Width = 60;
-                dgvTemp = new DataGridViewColumn[]
+                dgvColumns = new DataGridViewColumn[]
                     {
                         dgvItemName,
                         dgvItemValue,
@@ -359,8 +356,8 @@ namespace BriteFen
                         dgvItemMax
                     };
                 // the rows stay in their order: Update reads them by index
-                foreach (DataGridViewColumn column in dgvTemp) column.SortMode = DataGridViewColumnSortMode.NotSortable;
-                arrayDGV[tabControl1.SelectedIndex].Columns.AddRange(dgvTemp);
+                foreach (DataGridViewColumn column in dgvColumns) column.SortMode = DataGridViewColumnSortMode.NotSortable;
+                arrayDGV[tabControl1.SelectedIndex].Columns.AddRange(dgvColumns);
                 arrayDGV[tabControl1.SelectedIndex].Location = new Point(2, 2);
                 arrayDGV[tabControl1.SelectedIndex].Name = "DGV" + tabControl1.SelectedIndex;
                 arrayDGV[tabControl1.SelectedIndex].Size = new Size(580, 375);
@@ -434,20 +431,20 @@ namespace BriteFen
         }
         private void dataGridView_CellEndEdit(object sender, DataGridViewCellEventArgs e)
         {
-            String minStr = null; String maxStr = null; String valueStr = null;
+            String valueStr = null; String minStr = null; String maxStr = null;
             String strTmp = null;
-            minStr = arrayDGV[tabControl1.SelectedIndex].Rows[e.RowIndex].Cells["Value"].Value.ToString();
-            maxStr = arrayDGV[tabControl1.SelectedIndex].Rows[e.RowIndex].Cells["Min"].Value.ToString();
-            valueStr = arrayDGV[tabControl1.SelectedIndex].Rows[e.RowIndex].Cells["Max"].Value.ToString();
-            if ((maxStr == "False") || (valueStr == "True"))
+            valueStr = arrayDGV[tabControl1.SelectedIndex].Rows[e.RowIndex].Cells["Value"].Value.ToString();
+            minStr = arrayDGV[tabControl1.SelectedIndex].Rows[e.RowIndex].Cells["Min"].Value.ToString();
+            maxStr = arrayDGV[tabControl1.SelectedIndex].Rows[e.RowIndex].Cells["Max"].Value.ToString();
+            if ((minStr == "False") || (maxStr == "True"))
             {
                 button_Update.Enabled = true;
-                if ((minStr.ToLower() == "false") || (minStr.ToLower() == "f") || (minStr == "0"))
+                if ((valueStr.ToLower() == "false") || (valueStr.ToLower() == "f") || (valueStr == "0"))
                 {
                     arrayDGV[tabControl1.SelectedIndex].Rows[e.RowIndex].Cells["Value"].Value = "False";
                     arrayDGV[tabControl1.SelectedIndex].RefreshEdit();
                 }
-                else if ((minStr.ToLower() == "true") || (minStr.ToLower() == "t") || (minStr == "1"))
+                else if ((valueStr.ToLower() == "true") || (valueStr.ToLower() == "t") || (valueStr == "1"))
                 {
                     arrayDGV[tabControl1.SelectedIndex].Rows[e.RowIndex].Cells["Value"].Value = "True";
                     arrayDGV[tabControl1.SelectedIndex].RefreshEdit();
@@ -459,29 +456,29 @@ namespace BriteFen
                 }
                 return;
             }
-            if ((valueStr == "FFFF") || (valueStr == "FFFFFFFF"))
+            if ((maxStr == "FFFF") || (maxStr == "FFFFFFFF"))
             {
                 UInt32 sOffset, eOffset, cOffset;
                 button_Update.Enabled = true;
-                sOffset = Module1.HexStr0x2Int(maxStr);
-                eOffset = Module1.HexStr0x2Int(valueStr);
-                cOffset = Module1.HexStr0x2Int(minStr);
+                sOffset = Module1.HexStr0x2Int(minStr);
+                eOffset = Module1.HexStr0x2Int(maxStr);
+                cOffset = Module1.HexStr0x2Int(valueStr);
                 if (cOffset > eOffset) cOffset = eOffset;
                 else if (cOffset < sOffset) cOffset = sOffset;
-                if (valueStr == "FFFF") { strTmp = cOffset.ToString("X4").ToUpper(); }
+                if (maxStr == "FFFF") { strTmp = cOffset.ToString("X4").ToUpper(); }
                 else { strTmp = cOffset.ToString("X8").ToUpper(); }
                 arrayDGV[tabControl1.SelectedIndex].Rows[e.RowIndex].Cells["Value"].Value = strTmp;
                 arrayDGV[tabControl1.SelectedIndex].RefreshEdit();
                 return;
             }
-            if ((maxStr.LastIndexOf(".00") >= 0) || (valueStr.LastIndexOf(".00") >= 0))
+            if ((minStr.LastIndexOf(".00") >= 0) || (maxStr.LastIndexOf(".00") >= 0))
             {
                 double cVal, sVal, eVal;
                 button_Update.Enabled = true;
-                if (Module1.IsDouble(minStr) == true) cVal = Convert.ToDouble(minStr);
+                if (Module1.IsDouble(valueStr) == true) cVal = Convert.ToDouble(valueStr);
                 else cVal = 0;
-                sVal = Convert.ToDouble(maxStr);
-                eVal = Convert.ToDouble(valueStr);
+                sVal = Convert.ToDouble(minStr);
+                eVal = Convert.ToDouble(maxStr);
                 if (cVal < sVal) cVal = sVal;
                 else if (cVal > eVal) cVal = eVal;
                 strTmp = cVal.ToString("F2");
@@ -489,14 +486,14 @@ namespace BriteFen
                 arrayDGV[tabControl1.SelectedIndex].RefreshEdit();
                 return;
             }
-            if ((valueStr != "xmls") && (valueStr != "ZZZZZZZZ") && (valueStr != "-") && (valueStr != "FFFF") && (valueStr != "FFFFFFFF") && (valueStr.LastIndexOf(".00") < 0))
+            if ((maxStr != "xmls") && (maxStr != "ZZZZZZZZ") && (maxStr != "-") && (maxStr != "FFFF") && (maxStr != "FFFFFFFF") && (maxStr.LastIndexOf(".00") < 0))
             {
                 int cVal, sVal, eVal;
                 button_Update.Enabled = true;
-                if (Module1.IsDigital(minStr) == true) cVal = Convert.ToInt32(minStr);
+                if (Module1.IsDigital(valueStr) == true) cVal = Convert.ToInt32(valueStr);
                 else cVal = 0;
-                sVal = Convert.ToInt32(maxStr);
-                eVal = Convert.ToInt32(valueStr);
+                sVal = Convert.ToInt32(minStr);
+                eVal = Convert.ToInt32(maxStr);
                 if (cVal < sVal) cVal = sVal;
                 else if (cVal > eVal) cVal = eVal;
                 strTmp = cVal.ToString();
@@ -504,7 +501,7 @@ namespace BriteFen
                 arrayDGV[tabControl1.SelectedIndex].RefreshEdit();
                 return;
             }
-            if ((maxStr == "xml") || (maxStr == "bin") || (maxStr == "txt") || (maxStr == "00000000"))
+            if ((minStr == "xml") || (minStr == "bin") || (minStr == "txt") || (minStr == "00000000"))
             {
                 button_Update.Enabled = true;
                 return;
@@ -533,7 +530,6 @@ namespace BriteFen
             testType = m_FocusItem.getXmlTestType();
             testName = m_FocusItem.getXmlTestName();
             tabName = testType; tabName+=" / "; tabName+=testName;
-            arrayDGV = null;
             arrayDGV = new DataGridView[10];
             foreach (Control page in new ArrayList(tabControl1.Controls))
                 using (page.Font) page.Dispose();
@@ -560,7 +556,7 @@ namespace BriteFen
             if (m_FocusItem.getEnLog() == true) valStr = "True";
             else valStr = "False";
             setItemDetail("Enable Log", valStr, "False", "True");
-            char[] charSr;
+            char[] separators;
             if (getTestIndex(testType, testName) == 1000)
             {
                 //Rows[2] -> Vendor ID (HEX)
@@ -587,8 +583,8 @@ namespace BriteFen
                 Int32 len;
                 Int32 PIDValue, BRTValue;
                 len = valStr.Length;
-                charSr = new char[] { ';' };
-                vStr = valStr.Split(charSr);
+                separators = new char[] { ';' };
+                vStr = valStr.Split(separators);
                 if ((vStr.Length > 0) && (vStr[0].Length > 0)) PIDValue = (Int32)Convert.ToUInt32(vStr[0]);
                 else PIDValue = 0;
                 if ((vStr.Length > 1) && (vStr[1].Length > 0)) BRTValue = (Int32)Convert.ToUInt32(vStr[1]);
@@ -642,7 +638,7 @@ namespace BriteFen
                 (getTestIndex(testType, testName) == 3200) || (getTestIndex(testType, testName) == 3201)
                 )
             {
-                Int32 lowLimit, highLimit, smpSize, CMode, STRes;
+                Int32 lowLimit, highLimit, smpSize, channelMode, showResult;
                 //Rows[2] -> Low Limit
                 lowLimit = (Int32)m_FocusItem.getLowLimit();
                 if (lowLimit > 65535) lowLimit = 65535;
@@ -671,8 +667,8 @@ namespace BriteFen
                 Int32 strLen;
                 valStr = m_FocusItem.getStrValue();
                 strLen = valStr.Length;
-                charSr = new char[] { ';' };
-                vStr = valStr.Split(charSr);
+                separators = new char[] { ';' };
+                vStr = valStr.Split(separators);
                 if (vStr.Length > 0)
                 {
                     if (!Int32.TryParse(vStr[0], out smpSize)) smpSize = 0;
@@ -680,33 +676,33 @@ namespace BriteFen
                 else { smpSize = 0; }
                 if (vStr.Length > 1)
                 {
-                    if (!Int32.TryParse(vStr[1], out CMode)) CMode = 0;
+                    if (!Int32.TryParse(vStr[1], out channelMode)) channelMode = 0;
                 }
-                else { CMode = 0; }
+                else { channelMode = 0; }
                 if (vStr.Length > 2)
                 {
-                    if (!Int32.TryParse(vStr[2], out STRes)) STRes = 0;
+                    if (!Int32.TryParse(vStr[2], out showResult)) showResult = 0;
                 }
-                else { STRes = 0; }
+                else { showResult = 0; }
                 if (strLen <= 0) 
                 {
-                    smpSize = 0; CMode = 0; STRes = 0;
+                    smpSize = 0; channelMode = 0; showResult = 0;
                     m_FocusItem.setStrValue("0;0;0");
                 }
                 if (smpSize < 1) smpSize = 1;
                 else if (smpSize > 32) smpSize = 32;
                 valStr = smpSize.ToString();
                 setItemDetail("Sample Size", valStr, "1", "32");
-                if (CMode > 0) valStr = "1";
+                if (channelMode > 0) valStr = "1";
                 else valStr = "0";
                 setItemDetail("Channel Mode (0:IC, 1:TP)", valStr, "0", "1");
-                if (STRes > 0) valStr = "True";
+                if (showResult > 0) valStr = "True";
                 else valStr = "False";
                 setItemDetail("Show Result Matrix", valStr, "False", "True");
             }
             if ((getTestIndex(testType, testName) == 4000) || (getTestIndex(testType, testName) == 4100))
             {
-                Int32 lowLimit, CMode;
+                Int32 lowLimit, channelMode;
                 //Rows[2] -> Low Limit
                 lowLimit = (Int32)m_FocusItem.getLowLimit();
                 if (lowLimit > 65535) lowLimit = 65535;
@@ -715,15 +711,15 @@ namespace BriteFen
                 setItemDetail("Low Limit", valStr, "0", "65535");
                 //Rows[3] -> Channel Mode (0:IC, 1:TP)
                 valStr = m_FocusItem.getStrValue();
-                if (valStr.Length > 0) CMode = Convert.ToInt32(valStr);
-                else CMode = 0;
-                if (CMode > 0) valStr = "1";
+                if (valStr.Length > 0) channelMode = Convert.ToInt32(valStr);
+                else channelMode = 0;
+                if (channelMode > 0) valStr = "1";
                 else valStr = "0";
                 setItemDetail("Channel Mode (0:IC, 1:TP)", valStr, "0", "1");
             }
             if ((getTestIndex(testType, testName) == 4001) || (getTestIndex(testType, testName) == 4101))
             {
-                Int32 highLimit, CMode;
+                Int32 highLimit, channelMode;
                 //Rows[2] -> High Limit
                 highLimit = (Int32)m_FocusItem.getHighLimit();
                 if (highLimit > 65535) highLimit = 65535;
@@ -732,9 +728,9 @@ namespace BriteFen
                 setItemDetail("High Limit", valStr, "0", "65535");
                 //Rows[3] -> Channel Mode (0:IC, 1:TP)
                 valStr = m_FocusItem.getStrValue();
-                if (valStr.Length > 0) CMode = Convert.ToInt32(valStr);
-                else CMode = 0;
-                if (CMode > 0) valStr = "1";
+                if (valStr.Length > 0) channelMode = Convert.ToInt32(valStr);
+                else channelMode = 0;
+                if (channelMode > 0) valStr = "1";
                 else valStr = "0";
                 setItemDetail("Channel Mode (0:IC, 1:TP)", valStr, "0", "1");
             }
@@ -809,7 +805,7 @@ namespace BriteFen
             }
             if (getTestIndex(testType, testName) == 7000)
             {
-                Int32 fingers, TTimes, booled, thickness;
+                Int32 fingers, testTime, freeTest, thickness;
                 //Rows[2] -> Test Finger
                 fingers = (Int32)m_FocusItem.getLowLimit();
                 if (fingers > 10) fingers = 10;
@@ -817,10 +813,10 @@ namespace BriteFen
                 valStr = fingers.ToString();
                 setItemDetail("Test Finger", valStr, "1", "10");
                 //Rows[3] -> Test Time(sec)
-                TTimes = (Int32)m_FocusItem.getHighLimit();
-                if (TTimes > 300) TTimes = 300;
-                else if (TTimes < 1) TTimes = 1;
-                valStr = TTimes.ToString();
+                testTime = (Int32)m_FocusItem.getHighLimit();
+                if (testTime > 300) testTime = 300;
+                else if (testTime < 1) testTime = 1;
+                valStr = testTime.ToString();
                 setItemDetail("Test Time(sec)", valStr, "1", "300");
                 //Rows[4] -> Draw Type (0:Dot, 1:Paint)
                 //Rows[5] -> Free Test
@@ -828,8 +824,8 @@ namespace BriteFen
                 Int32 strLen;
                 valStr = m_FocusItem.getStrValue();
                 strLen = valStr.Length;
-                charSr = new char[] { ';' };
-                vStr = valStr.Split(charSr);
+                separators = new char[] { ';' };
+                vStr = valStr.Split(separators);
                 if (vStr.Length > 0)
                 {
                     if (!Int32.TryParse(vStr[0], out fingers)) fingers = 0;
@@ -837,9 +833,9 @@ namespace BriteFen
                 else { fingers = 0; }
                 if (vStr.Length > 1)
                 {
-                    if (!Int32.TryParse(vStr[1], out booled)) booled = 0;
+                    if (!Int32.TryParse(vStr[1], out freeTest)) freeTest = 0;
                 }
-                else { booled = 0; }
+                else { freeTest = 0; }
                 if (vStr.Length > 2)
                 {
                     if (!Int32.TryParse(vStr[2], out thickness)) thickness = 0;
@@ -847,13 +843,13 @@ namespace BriteFen
                 else { thickness = 0; }
                 if (strLen <= 0)
                 {
-                    fingers = 0; booled = 0; thickness = 3;
+                    fingers = 0; freeTest = 0; thickness = 3;
                     m_FocusItem.setStrValue("0;0;3");
                 }
                 if(fingers > 0) valStr = "1";
                 else valStr = "0";
                 setItemDetail("Draw Type (0:Dot, 1:Paint)", valStr, "0", "1");
-                if (booled > 0) valStr = "True";
+                if (freeTest > 0) valStr = "True";
                 else valStr = "False";
                 setItemDetail("Free Test", valStr, "False", "True");
                 if (thickness <= 0) thickness = 1;
@@ -940,11 +936,11 @@ namespace BriteFen
             {
                 Double lowLimit, highLimit;
                 //Rows[2] -> TP Size (Width)
-                lowLimit = (Double)m_FocusItem.getLowLimit();
+                lowLimit = m_FocusItem.getLowLimit();
                 valStr = lowLimit.ToString("F2");
                 setItemDetail("TP Size - Width(mm)", valStr, "1.00", "16383.00");
                 //Rows[3] -> TP Size (Height)
-                highLimit = (Double)m_FocusItem.getHighLimit();
+                highLimit = m_FocusItem.getHighLimit();
                 valStr = highLimit.ToString("F2");
                 setItemDetail("TP Size - Height(mm)", valStr, "1.00", "16383.00");
             }
@@ -952,11 +948,11 @@ namespace BriteFen
             {
                 Double lowLimit, highLimit;
                 //Rows[2] -> Low Limit
-                lowLimit = (Double)m_FocusItem.getLowLimit();
+                lowLimit = m_FocusItem.getLowLimit();
                 valStr = lowLimit.ToString("F2");
                 setItemDetail("Low Limit(mm)", valStr, "-32767.00", "32767.00");
                 //Rows[3] -> High Limit
-                highLimit = (Double)m_FocusItem.getHighLimit();
+                highLimit = m_FocusItem.getHighLimit();
                 valStr = highLimit.ToString("F2");
                 setItemDetail("Hight Limit(mm)", valStr, "-32767.00", "32767.00");
                 //Rows[4] -> Measure Spots
@@ -972,11 +968,11 @@ namespace BriteFen
             {
                 Double lowLimit, highLimit;
                 //Rows[2] -> Low Limit
-                lowLimit = (Double)m_FocusItem.getLowLimit();
+                lowLimit = m_FocusItem.getLowLimit();
                 valStr = lowLimit.ToString("F2");
                 setItemDetail("Low Limit(mm)", valStr, "-32767.00", "32767.00");
                 //Rows[3] -> High Limit
-                highLimit = (Double)m_FocusItem.getHighLimit();
+                highLimit = m_FocusItem.getHighLimit();
                 valStr = highLimit.ToString("F2");
                 setItemDetail("Hight Limit(mm)", valStr, "-32767.00", "32767.00");
                 //Rows[4] -> TXT File

@@ -172,29 +172,26 @@ unsafe internal partial class Module1
 		[System.Security.SuppressUnmanagedCodeSecurity]
 		public  extern static uint strlen(sbyte* p0);
 
-        internal static int SafeParseInt(string str, int input)
+        internal static int SafeParseInt(string str, int defaultValue)
         {
             try
             {
                 var value = Convert.ToInt32(str);
                 return value;
             }
-            catch (System.FormatException formatException)
+            catch (System.FormatException)
             {
-                System.FormatException exception = formatException;
-                return input;
+                return defaultValue;
             }
-            catch (OverflowException overflowException)
+            catch (OverflowException)
             {
-                OverflowException exception = overflowException;
-                return input;
+                return defaultValue;
             }
         }
 
         [System.STAThread]
         internal static int main(string[] args)
         {
-            int result = 0;
 			// Enabling Windows XP visual effects before any controls are created
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
@@ -209,8 +206,7 @@ unsafe internal partial class Module1
 			else 
 				Application.Run(new BriteFen.MainForm("","",""));
 
-            result = 0;
-            return result;
+            return 0;
         }
 
 		// The system sleep.
@@ -220,7 +216,7 @@ unsafe internal partial class Module1
 				Sleep(time);
 			else
 			{
-				uint newTime =(uint)(p_CpuSpeed * time * (float)AddMore);
+				uint newTime =(uint)(p_CpuSpeed * time * AddMore);
 				Sleep(newTime);
 			}
 		}
@@ -257,7 +253,6 @@ unsafe internal partial class Module1
 			uint mult;
 			uint value;
 			uint j;
-			uint result;
 			int str_len = (int)strlen(val);
 
 			value = 0;
@@ -282,8 +277,7 @@ unsafe internal partial class Module1
 				i++;
 			}
 
-			result =  value;
-			return result;
+			return value;
 		}
 
 		// Make sure the first two value is "0x"
@@ -294,7 +288,6 @@ unsafe internal partial class Module1
 			int index;
 			IntPtr ptrValue;
 
-			index = Value.IndexOf('x');
 			index = Value.IndexOf('x');
 			if (index >= 0) 
 			{
@@ -327,18 +320,16 @@ unsafe internal partial class Module1
 			string local = null;
 			int index;
 			int length;
-			int value;
 			 
 			index = source.LastIndexOf('\\'); 
 			length = source.Length;		
-			value = index;
-			if (value<0) 
+			if (index<0) 
 			{
 				return source;
 			}
 			else
 			{
-				local = source.Substring(value+1, length-value-1).Trim();
+				local = source.Substring(index+1, length-index-1).Trim();
 				return local;
 			}
 		}
@@ -425,17 +416,15 @@ unsafe internal partial class Module1
 			// Create a byte key and initial vectors.
 			byte[] bKey = new Byte[]{0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
 			byte[] bVectors = new Byte[]{0X00, 0X01, 0X02, 0X03, 0X04, 0X05, 0X06, 0X07, 0X08, 0X09};
-			string sourceFile;
 			string destFile ;
 
-			sourceFile = FileName;
 			destFile = FileName + ".enc";
 
 			//Declare the file stream objects to read (source file) and write (destination file).
 			System.IO.FileStream fsCryptoOut = null;
 
 			//Declare the CryptoStream object and the symmetric algorithim object.
-			System.Security.Cryptography.CryptoStream csCryptoUniout = null;
+			System.Security.Cryptography.CryptoStream csCryptoOut = null;
 			System.Security.Cryptography.DES sEncrypt;
 
 			if(File.Exists(FileName) == false)
@@ -458,7 +447,7 @@ unsafe internal partial class Module1
 				try
 				{
 					sEncrypt = new System.Security.Cryptography.DESCryptoServiceProvider();
-					csCryptoUniout= new System.Security.Cryptography.CryptoStream(
+					csCryptoOut= new System.Security.Cryptography.CryptoStream(
 						fsCryptoOut,
 						sEncrypt.CreateEncryptor(bKey, bVectors),
 						System.Security.Cryptography.CryptoStreamMode.Write);
@@ -484,12 +473,11 @@ unsafe internal partial class Module1
 						rdlen = br.Read(reads, 0, reads.Length);
 						if (rdlen > 0)
 						{
-							csCryptoUniout.Write(reads, 0, reads.Length);
+							csCryptoOut.Write(reads, 0, reads.Length);
 						}
 					}
-					catch (System.IO.EndOfStreamException e)
+					catch (System.IO.EndOfStreamException)
 					{
-						string st = e.Message;
 					}
 					catch (Exception e)
 					{
@@ -510,7 +498,7 @@ unsafe internal partial class Module1
 			}
 			
 			// Close the FileStream.
-			csCryptoUniout.Close();
+			csCryptoOut.Close();
 
 			return true;
 		}
@@ -518,48 +506,48 @@ unsafe internal partial class Module1
 		internal static string Dec_fileName(string FileName)
 		{
 			string destFile = null;
-			int index;
-			int index2;
-			int index3;
-			int index4;
+			int encIndex;
+			int ctsIndex;
+			int clthIndex;
+			int encpIndex;
 			string destFile2 = null;
 
-			index2 = FileName.LastIndexOf(".cts");
-			index = FileName.LastIndexOf(".enc");
-			index3 = FileName.LastIndexOf(".clth");
-			index4 = FileName.LastIndexOf(".encp");
-			if (index3 > 0)
+			ctsIndex = FileName.LastIndexOf(".cts");
+			encIndex = FileName.LastIndexOf(".enc");
+			clthIndex = FileName.LastIndexOf(".clth");
+			encpIndex = FileName.LastIndexOf(".encp");
+			if (clthIndex > 0)
 			{
-				if ((index4 > 0 && index3 < index4)
-					|| (index > 0 && index3 < index)
-					|| (index2 > 0 && index3 < index2)
-					|| (index < 0 && index2 < 0))
+				if ((encpIndex > 0 && clthIndex < encpIndex)
+					|| (encIndex > 0 && clthIndex < encIndex)
+					|| (ctsIndex > 0 && clthIndex < ctsIndex)
+					|| (encIndex < 0 && ctsIndex < 0))
 				{
-					destFile2 = FileName.Substring(0, index3 + 5);
+					destFile2 = FileName.Substring(0, clthIndex + 5);
 					destFile = destFile2;
 					return destFile;
 				}
 			}
-			if (index2 > 0)
+			if (ctsIndex > 0)
 			{
-				if (index > 0 && index2 < index || index < 0)
+				if (encIndex > 0 && ctsIndex < encIndex || encIndex < 0)
 				{
-					if (index4 > 0 && index2 < index4 || index4 < 0)
+					if (encpIndex > 0 && ctsIndex < encpIndex || encpIndex < 0)
 					{
-						destFile2 = FileName.Substring(0, index2 + 4);
+						destFile2 = FileName.Substring(0, ctsIndex + 4);
 						destFile = destFile2;
 						return destFile;
 					}
 				}
 			}
-			if (index4 > 0)
+			if (encpIndex > 0)
 			{
-				destFile2 = FileName.Substring(0, index4);
+				destFile2 = FileName.Substring(0, encpIndex);
 				destFile = destFile2 + ".clth";
 			}
-			else if (index > 0)
+			else if (encIndex > 0)
 			{
-				destFile2 = FileName.Substring(0, index);
+				destFile2 = FileName.Substring(0, encIndex);
 				destFile = destFile2 + ".clth";
 			}
 			else
@@ -584,7 +572,7 @@ unsafe internal partial class Module1
 			System.IO.FileStream fsCryptoIn = null;
 			
 			//Declare the CryptoStream object and the symmetric algorithim object.
-			System.Security.Cryptography.CryptoStream csCryptoUnin = null;
+			System.Security.Cryptography.CryptoStream csCryptoIn = null;
 			System.Security.Cryptography.DES sDecrypt = null;
 
 			if(File.Exists(FileName) == false)
@@ -607,7 +595,7 @@ unsafe internal partial class Module1
 				try
 				{
 					sDecrypt = new System.Security.Cryptography.DESCryptoServiceProvider();
-					csCryptoUnin= new System.Security.Cryptography.CryptoStream(
+					csCryptoIn= new System.Security.Cryptography.CryptoStream(
 						fsCryptoIn,
 						sDecrypt.CreateDecryptor(bKey, bVectors),
 						System.Security.Cryptography.CryptoStreamMode.Read);
@@ -628,7 +616,7 @@ unsafe internal partial class Module1
 				{
 					try 
 					{
-						wrlen = csCryptoUnin.Read(writes, 0, writes.Length);
+						wrlen = csCryptoIn.Read(writes, 0, writes.Length);
 						if (wrlen > 0)
 						{
 							bw.Write(writes, 0, writes.Length);
@@ -654,7 +642,7 @@ unsafe internal partial class Module1
 			}
 			
 			// Close the FileStream.
-			csCryptoUnin.Close();
+			csCryptoIn.Close();
 
 			return true;
 		}
@@ -735,40 +723,39 @@ unsafe internal partial class Module1
 				throw new Exception ("Failed to create/open filestream with error: " + e.Message);
 			}
 
-			BinaryWriter br = new BinaryWriter(fsOut);
-			BinaryReader bw = new BinaryReader(fsIn);
+			BinaryWriter bw = new BinaryWriter(fsOut);
+			BinaryReader br = new BinaryReader(fsIn);
 			byte[] ba = new byte [1];
 			do 
 			{
 				try 
 				{
-					rdlen = bw.Read(ba, 0, ba.Length);
+					rdlen = br.Read(ba, 0, ba.Length);
 					if (rdlen > 0)
 					{
-						br.Write(ba);
+						bw.Write(ba);
 					}
 				}
-				catch (System.IO.EndOfStreamException e)
+				catch (System.IO.EndOfStreamException)
 				{
-					string st = e.Message;
 				}
 				catch (Exception e)
 				{
-					bw.Close();
 					br.Close();
+					bw.Close();
 					throw new Exception ("Write failed with error: " + e.Message);
 				}
 			} while (rdlen!=0);
 			
-			bw.Close();
+			br.Close();
 			fsIn.Close();
 
 			// Random Value 512 byte
 			for (i=0;i<512; i++)
 			{
-				br.Write(randomvalue[i]);
+				bw.Write(randomvalue[i]);
 			}
-			br.Close();
+			bw.Close();
 			fsOut.Close();
 			
 			AdvSleep(1000, 0);

@@ -91,13 +91,12 @@ namespace UsbHid
 
         public event EventHandler EventNewData;
 
-        protected void raise_EventNewData(Object value0, EventArgs value1)
+        protected void raise_EventNewData(Object sender, EventArgs e)
         {
-            EventHandler EventNewData = null;
-            EventNewData = this.EventNewData;
+            EventHandler EventNewData = this.EventNewData;
             if ((EventNewData != null))
             {
-                EventNewData(value0, value1);
+                EventNewData(sender, e);
             }
         }
 

@@ -262,7 +262,7 @@ namespace UsbHid
 
             fixed (byte* p = report)
             {
-                Module1.memcpy(buffer, p, (uint)Math.Min((int)length, report.Length));
+                Module1.memcpy(buffer, p, (uint)Math.Min(length, report.Length));
             }
             return true;
         }

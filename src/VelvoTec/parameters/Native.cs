@@ -70,7 +70,7 @@ public unsafe struct ConfigEntryBin
 
 unsafe internal partial class Module1
 {
-    internal static uint GetLocaleSize(Native.NativeValue* s) { return s == null ? 0u : s->size; }
+    internal static uint GetStringSize(Native.NativeValue* s) { return s == null ? 0u : s->size; }
 
     internal static sbyte* GetStringData(Native.NativeValue* s) { return s->data; }
 
@@ -131,7 +131,7 @@ unsafe internal partial class Module1
         m->count = 0;
     }
 
-    internal static void DestroyVectorWrap(Native.ConfigurationMap* m, int count)
+    internal static void DestroyHash(Native.ConfigurationMap* m, int count)
     {
         ClearHash(&m->map);
         FreeMemoryBlock(m);

@@ -30,7 +30,7 @@ public unsafe class Parameters : IDisposable
             Native.ConfigurationMap* map = this.configuration_map;
             if (map != null)
             {
-                Module1.DestroyVectorWrap(map, 1);
+                Module1.DestroyHash(map, 1);
             }
         }
     }
@@ -47,7 +47,7 @@ public unsafe class Parameters : IDisposable
     {
         int okay;
         bool result;
-        if (Module1.GetLocaleSize(this.configfile) > 0U)
+        if (Module1.GetStringSize(this.configfile) > 0U)
         {
             okay = 1;
         }
@@ -62,8 +62,7 @@ public unsafe class Parameters : IDisposable
     [return: MarshalAs(UnmanagedType.U1)]
     public bool isEmpty()
     {
-        bool result = Module1.IsVectorEmpty(this.configuration);
-        return result;
+        return Module1.IsVectorEmpty(this.configuration);
     }
 
     public void setConfiguration(Native.ConfigurationNode* cfg)
@@ -75,14 +74,12 @@ public unsafe class Parameters : IDisposable
 
     public uint getMyUsbPid()
     {
-        uint result = this.myUsbPid;
-        return result;
+        return this.myUsbPid;
     }
 
     public uint getMyUsbVid()
     {
-        uint result = this.myUsbVid;
-        return result;
+        return this.myUsbVid;
     }
 
     public void setMyUsbPid(uint usbPid)
@@ -97,8 +94,7 @@ public unsafe class Parameters : IDisposable
 
     public uint getMyUsbPid_DBG()
     {
-        uint result = this.myUsbPid_DBG;
-        return result;
+        return this.myUsbPid_DBG;
     }
 
     public void setMyUsbPid_DBG(uint usbPid_DBG)
@@ -128,26 +124,26 @@ public unsafe class Parameters : IDisposable
     /* Normal private member functions */
     private void copy2binEntry(ConfigEntry* src, ConfigEntryBin* dst)
     {
-        uint num2;
-        if ((64u) < Module1.GetLocaleSize((Native.NativeValue*)src) + 1u)
+        uint nameLength;
+        if ((64u) < Module1.GetStringSize((Native.NativeValue*)src) + 1u)
         {
-            num2 = (64u);
+            nameLength = (64u);
         }
         else
         {
-            num2 = Module1.GetLocaleSize((Native.NativeValue*)src) + 1u;
+            nameLength = Module1.GetStringSize((Native.NativeValue*)src) + 1u;
         }
-        Module1.memcpy(dst, Module1.GetStringData((Native.NativeValue*)src), num2);
-        uint num;
-        if ((64u) < Module1.GetLocaleSize((Native.NativeValue*)&src->otherlevel.label) + 1u)
+        Module1.memcpy(dst, Module1.GetStringData((Native.NativeValue*)src), nameLength);
+        uint labelLength;
+        if ((64u) < Module1.GetStringSize(&src->otherlevel.label) + 1u)
         {
-            num = (64u);
+            labelLength = (64u);
         }
         else
         {
-            num = Module1.GetLocaleSize((Native.NativeValue*)&src->otherlevel.label) + 1u;
+            labelLength = Module1.GetStringSize(&src->otherlevel.label) + 1u;
         }
-        Module1.memcpy((byte*)dst + 64, Module1.GetStringData((Native.NativeValue*)&src->otherlevel.label), num);
+        Module1.memcpy((byte*)dst + 64, Module1.GetStringData(&src->otherlevel.label), labelLength);
         dst->startTime = src->startTime;
         dst->endTime = src->endTime;
         dst->looping = src->looping;

@@ -65,7 +65,6 @@ namespace testprogram
         {
             String strName = null;
             TestItem testitem = null;
-            strName = null;
 
             foreach (TestItem titem in m_TestList)
             {
@@ -107,7 +106,7 @@ namespace testprogram
             TestItem testitem = null;
 
             string buffer = null;
-            string temp = null;
+            string result = null;
             string error = null;
             string time = null;
             bool opened = false;
@@ -136,7 +135,6 @@ namespace testprogram
                 }
             }
 
-            int j = 0;
             foreach (TestItem titem in m_TestList)
             {
                 testitem = titem;
@@ -148,7 +146,7 @@ namespace testprogram
                 if (testitem.getState() != t_TState.PASS)
                 {
                     allpass = false;
-                    temp = "FAIL";
+                    result = "FAIL";
                     error = testitem.Errorcode.ToString("D4");
                     buffer = testitem.ErrorMsg;
                     m_Failed++;
@@ -159,13 +157,13 @@ namespace testprogram
                 }
                 else
                 {
-                    temp = "PASS";
+                    result = "PASS";
                     error = "0000";
                     buffer = "(null)";
                     m_Passed++;
                 }
 
-                buffer = ">>" + testitem.XML_TestType + ", " + testitem.XML_TestName + ", " + temp + ", " + error + ", " + buffer + ", " + time;
+                buffer = ">>" + testitem.XML_TestType + ", " + testitem.XML_TestName + ", " + result + ", " + error + ", " + buffer + ", " + time;
 
                 if (testitem.enLog == true)
                 {
@@ -206,8 +204,6 @@ namespace testprogram
 
                 m_richTextBox.Text = m_Console;
                 m_richTextBox.Refresh();
-
-                j = j + 1;
 
                 if (isFail == true)
                 {
@@ -273,9 +269,9 @@ namespace testprogram
         public void getPIDVID()
         {
             TestItem testitem = null;
-            string temp;
+            string testName;
 
-            string[] buff = null;
+            string[] fields = null;
             string buffer = null;
 
             char[] splitchar = { ';' };
@@ -289,28 +285,28 @@ namespace testprogram
             foreach (TestItem titem in m_TestList)
             {
                 testitem = titem;
-                temp = testitem.getTestName().ToString().ToLower();
-                if (temp.Contains("customer pid/vid") == true)
+                testName = testitem.getTestName().ToLower();
+                if (testName.Contains("customer pid/vid") == true)
                 {
 
                     m_DefinedPID = testitem.getLowLimit();
                     m_DefinedVID = testitem.getHighLimit();
 
                     buffer = testitem.getStrValue();
-                    buff = buffer.Split(splitchar);
+                    fields = buffer.Split(splitchar);
 
-                    if ((buff.Length > 0) && (buff[0].Length > 0))
+                    if ((fields.Length > 0) && (fields[0].Length > 0))
                     {
-                        m_DefinedPID_DBG = Convert.ToUInt32(buff[0]);
+                        m_DefinedPID_DBG = Convert.ToUInt32(fields[0]);
                     }
                     else
                     {
                         m_DefinedPID_DBG = 0;
                     }
 
-                    if ((buff.Length > 1) && (buff[1].Length > 0))
+                    if ((fields.Length > 1) && (fields[1].Length > 0))
                     {
-                        m_DefinedBootTime = Convert.ToUInt32(buff[1]);
+                        m_DefinedBootTime = Convert.ToUInt32(fields[1]);
                     }
                     else
                     {
@@ -331,18 +327,18 @@ namespace testprogram
         }
         public void StartLot(string p_LotDescription)
         {
-            string temp = null;
+            string logName = null;
 
             Module1.ConsoleShow("TestProgram::StartLot()");
 
-            temp = "ptool_testlog";
+            logName = "ptool_testlog";
             if (m_Datalog != null)
             {
-                m_Datalog.setFileName(temp + ".txt");
+                m_Datalog.setFileName(logName + ".txt");
             }
             else
             {
-                m_Datalog = new Datalog(temp + ".txt");
+                m_Datalog = new Datalog(logName + ".txt");
             }
 
             m_Tested = 0;
@@ -393,14 +389,10 @@ namespace testprogram
         public void updatePositions()
         {
             int k = 0;
-            TestItem testitem = null;
-            k = 0;
 
             foreach (TestItem titem in m_TestList)
             {
-                testitem = titem;
-                int i = k;
-                testitem.Position = i;
+                titem.Position = k;
                 k = k + 1;
             }
         }
@@ -1034,8 +1026,7 @@ namespace testprogram
 
         public bool moveUpTestItem(TestItem p_TestItem)
         {
-            LinkedListNode<TestItem> node = null;
-            node = m_TestList.Find(p_TestItem);
+            LinkedListNode<TestItem> node = m_TestList.Find(p_TestItem);
             if (node == null || node.Value == null)
             {
                 return false;
@@ -1046,9 +1037,7 @@ namespace testprogram
                 return false;
             }
 
-            LinkedListNode<TestItem> prenode = null;
-
-            prenode = node.Previous;
+            LinkedListNode<TestItem> prenode = node.Previous;
 
             m_TestList.Remove(node.Value);
             m_TestList.AddBefore(prenode, node.Value);
@@ -1060,8 +1049,7 @@ namespace testprogram
 
         public bool moveDownTestItem(TestItem p_TestItem)
         {
-            LinkedListNode<TestItem> node = null;
-            node = m_TestList.Find(p_TestItem);
+            LinkedListNode<TestItem> node = m_TestList.Find(p_TestItem);
             if (node == null || node.Value == null)
             {
                 return false;
@@ -1072,8 +1060,7 @@ namespace testprogram
                 return false;
             }
             
-            LinkedListNode<TestItem> nextnode = null;
-            nextnode = node.Next;
+            LinkedListNode<TestItem> nextnode = node.Next;
 
             m_TestList.Remove(node.Value);
             m_TestList.AddAfter(nextnode, node.Value);
@@ -1085,27 +1072,21 @@ namespace testprogram
         public void clearTestList()
         {
 
-            TestItem testitem = null;
-
-            if ((int)getItemCount() > 0)
+            if (getItemCount() > 0)
             {
                 m_TestList.Clear();
             }
-            testitem = new TestItem((uint)0);
 
         }
 
         public LinkedList<TestItem> getTestList()
         {
-            LinkedList<TestItem> p_TestItem = null;
-            TestItem testitem = null;
-            p_TestItem = new LinkedList<TestItem>();
+            LinkedList<TestItem> list = new LinkedList<TestItem>();
             foreach (TestItem titem in m_TestList)
             {
-                testitem = titem;
-                p_TestItem.AddLast(titem);
+                list.AddLast(titem);
             }
-            return p_TestItem;
+            return list;
         }
 
         public void setTestList(LinkedList<TestItem> p_TestList)
@@ -1116,7 +1097,6 @@ namespace testprogram
         public TestItem getTestItem(int p_Position)
         {
             TestItem testitem = null;
-            TestItem p_TestItem = null;
 
             if (m_TestList.Count > 0)
             {
@@ -1125,14 +1105,12 @@ namespace testprogram
                     testitem = titem;
                     if (testitem.Position == p_Position)
                     {
-                        p_TestItem = testitem;
-                        return p_TestItem;
+                        return testitem;
                     }
                 }
             }
             testitem = new TestItem((uint)0);
-            p_TestItem = testitem;
-            return p_TestItem;
+            return testitem;
         }
 
         public void addUtoolItem(int Mode, int SubType, string FileName)
@@ -1267,27 +1245,24 @@ namespace testprogram
             XmlElement xmlElement;
             TestItem testitem;
             XmlDocument doc = null;
-            XmlElement xmlElementTestType = null;
-            string[] buffer;
+            XmlElement root = null;
+            string[] typeNameParts;
             XmlTextWriter txtWriter;
             char[] splitchar = { '.' };
 
             testitem = null;
             xmlElement = null;
-            string exttype=null;
-            buffer = null;
+            string typeName=null;
+            typeNameParts = null;
             txtWriter = null;
 
-            XmlElement newElem = null; //instantiate newElem to create an element
-           
             Module1.ConsoleShow("TestProgram::saveProgram()");
 
             doc = new XmlDocument();
             doc.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?>"
               + "<TestProgram name=\"" + System.Security.SecurityElement.Escape(this.getProgramName()) + "\">"
               + "</TestProgram>");
-            xmlElementTestType = doc.DocumentElement;
-            newElem = doc.CreateElement("Title"); //create an element called "Title"
+            root = doc.DocumentElement;
 
 
 
@@ -1296,31 +1271,29 @@ namespace testprogram
                 testitem = item;
 
                 xmlElement = doc.CreateElement("TestItem");
-                xmlElementTestType = doc.DocumentElement;
 
-                xmlElementTestType.AppendChild(xmlElement);
-                xmlElementTestType = doc.DocumentElement;
+                root.AppendChild(xmlElement);
 
-                exttype = testitem.GetType().ToString();
-                buffer = exttype.Split(splitchar);
+                typeName = testitem.GetType().ToString();
+                typeNameParts = typeName.Split(splitchar);
 
-                if(buffer[2] == "OpenShort" || buffer[2] == "NoiseTest")
+                if(typeNameParts[2] == "OpenShort" || typeNameParts[2] == "NoiseTest")
                 {
-                    buffer[2] = testitem.getXmlTestType();
+                    typeNameParts[2] = testitem.getXmlTestType();
                 }
 
                 xmlElement = doc.CreateElement("TestType");
-                xmlElement.InnerText = buffer[2];
-                xmlElementTestType.LastChild.AppendChild(xmlElement);
+                xmlElement.InnerText = typeNameParts[2];
+                root.LastChild.AppendChild(xmlElement);
                 xmlElement = doc.CreateElement("TestName");
                 xmlElement.InnerText = testitem.getTestName();
-                xmlElementTestType.LastChild.AppendChild(xmlElement);
+                root.LastChild.AppendChild(xmlElement);
                 xmlElement = doc.CreateElement("EnableConsole");
                 xmlElement.InnerText = (testitem.enConsole).ToString();
-                xmlElementTestType.LastChild.AppendChild(xmlElement);
+                root.LastChild.AppendChild(xmlElement);
                 xmlElement = doc.CreateElement("EnableLog");
                 xmlElement.InnerText = (testitem.enLog).ToString();
-                xmlElementTestType.LastChild.AppendChild(xmlElement);
+                root.LastChild.AppendChild(xmlElement);
 
                 if (String.Compare(testitem.GetType().Name, "ConnectDevice") == 0
                     || String.Compare(testitem.GetType().Name, "DeviceInfo") == 0
@@ -1338,16 +1311,16 @@ namespace testprogram
                 {
                     xmlElement = doc.CreateElement("SubType");
                     xmlElement.InnerText = testitem.SubType.ToString();
-                    xmlElementTestType.LastChild.AppendChild(xmlElement);
+                    root.LastChild.AppendChild(xmlElement);
                     xmlElement = doc.CreateElement("LowLimit");
                     xmlElement.InnerText = testitem.LowLimit.ToString();
-                    xmlElementTestType.LastChild.AppendChild(xmlElement);
+                    root.LastChild.AppendChild(xmlElement);
                     xmlElement = doc.CreateElement("HighLimit");
                     xmlElement.InnerText = testitem.HighLimit.ToString();
-                    xmlElementTestType.LastChild.AppendChild(xmlElement);
+                    root.LastChild.AppendChild(xmlElement);
                     xmlElement = doc.CreateElement("StrValue");
                     xmlElement.InnerText = testitem.StrValue;
-                    xmlElementTestType.LastChild.AppendChild(xmlElement);
+                    root.LastChild.AppendChild(xmlElement);
                 }
             }
 
@@ -1473,13 +1446,12 @@ namespace testprogram
             openshort = null;
             bool retStatus;
             int testcount;
-            string mystr;
+            string cdLine;
             StreamWriter txtWriter = null;
             string filename = null;
-            txtWriter = null;
             stream = null;
             buffer = null;
-            mystr = null;
+            cdLine = null;
             temp = null;
 
             Module1.ConsoleShow("TestProgram::SaveGoldenFile()");
@@ -1543,18 +1515,18 @@ namespace testprogram
                     if (testcount == 0)
                     {
                         buffer = "CS_AVG=";
-                        mystr = "CD_AVG=";
+                        cdLine = "CD_AVG=";
                     }
                     else
                     {
                         buffer = "CS_STD=";
-                        mystr = "CD_STD=";
+                        cdLine = "CD_STD=";
                     }
 
                     for (i = 0; i < 96; i++)
                     {
-                        ushort toByte = openshort.get_CS_Golden(testcount, i);
-                        temp = toByte.ToString("d");
+                        ushort value = openshort.get_CS_Golden(testcount, i);
+                        temp = value.ToString("d");
                         if (i < 95)
                         {
                             temp = temp + ",";
@@ -1565,15 +1537,15 @@ namespace testprogram
 
                     for (i = 0; i < 54; i++)
                     {
-                        ushort toByte = openshort.get_CD_Golden(testcount, i);
-                        temp = toByte.ToString("d");
+                        ushort value = openshort.get_CD_Golden(testcount, i);
+                        temp = value.ToString("d");
                         if (i < 53)
                         {
                             temp = temp + ",";
                         }
-                        mystr = mystr + temp;
+                        cdLine = cdLine + temp;
                     }
-                    stream.WriteLine(mystr);
+                    stream.WriteLine(cdLine);
                 }
 
                 buffer = "[NOISE]";
@@ -1591,8 +1563,8 @@ namespace testprogram
                     }
                     for (i = 0; i < 96; i++)
                     {
-                        ushort toByte = noise.get_CS_Golden(testcount, i);
-                        temp = toByte.ToString("d");
+                        ushort value = noise.get_CS_Golden(testcount, i);
+                        temp = value.ToString("d");
                         if (i < 95)
                         {
                             temp += ",";
@@ -1615,13 +1587,12 @@ namespace testprogram
                     stream.WriteLine(buffer);
                     for (j = 0; j < 54; j++)
                     {
-                        int n = j;
-                        buffer = "CD_" + n.ToString("d") + "=";
+                        buffer = "CD_" + j.ToString("d") + "=";
 
                         for (i = 0; i < 96; i++)
                         {
-                            ushort toByte = openshort.get_Raw_Golden(testcount, i, j);
-                            temp = toByte.ToString("d");
+                            ushort value = openshort.get_Raw_Golden(testcount, i, j);
+                            temp = value.ToString("d");
                             if (i < 95)
                             {
                                 temp += ",";

@@ -28,15 +28,12 @@ namespace testprogram.datalog
 
         public bool Open()
         {
-            Exception ex;
-
             try
             {
                 m_DlogWriter = new StreamWriter(m_FileName, true, Encoding.ASCII);
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                ex = ex1;
                 MessageBox.Show(ex.Message, "P-Tool: Error in opening datalog file", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return false;
             }

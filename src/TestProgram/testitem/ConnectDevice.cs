@@ -166,12 +166,9 @@ namespace testprogram.testitem
 				string	meaVidStr;
 				string	specPidStr;
 				string	specVidStr;
-				string	strTmp;
+				string	pidStr;
 				string	strTestLog = null;
 				string	strTestConsole = null;
-
-				strTestConsole	= null;
-				strTestLog		= null;
 
 				// Specify PID and VID
 				spec_vid = (UInt16)((uint)m_HighLimit & 0xFFFF);
@@ -183,11 +180,11 @@ namespace testprogram.testitem
 				meaPidStr	= "PID(H)=" + meaPid.ToString("X4");
 				specPidStr	= " (" + spec_pid.ToString("X4") + ")";
 
-				strTmp		= meaPidStr + specPidStr;
+				pidStr		= meaPidStr + specPidStr;
 				meaVidStr	= "VID(H)=" + meaVid.ToString("X4");
 				specVidStr	= " (" + spec_vid.ToString("X4") + ")";
 
-				strTestConsole	= strTmp + Environment.NewLine + meaVidStr + specVidStr;
+				strTestConsole	= pidStr + Environment.NewLine + meaVidStr + specVidStr;
 				strTestLog		= strTestLog + strTestConsole + Environment.NewLine;
 				m_LogContent	= m_LogContent + strTestLog;
 				m_Console		= m_Console + strTestConsole + Environment.NewLine;

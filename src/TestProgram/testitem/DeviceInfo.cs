@@ -136,7 +136,7 @@ namespace testprogram.testitem
 
             if (CheckDevice() == false)
             {
-                m_ErrorCode = 1001;
+                m_ErrorCode = (uint)VelvoTec.eError.enERROR_DEVICE_OPEN;
                 m_ErrorMsg = "Open Device Error";
                 FullProgress();
             }
@@ -166,11 +166,11 @@ namespace testprogram.testitem
         }
         public string getFWID()
         {
-            string getFWID = null;
+            string result = null;
             string sFWID = null;
             Module1.ConsoleShow("DeviceInfo::getFWID()");
 
-            getFWID = "";
+            result = "";
             if (m_SelsatiaDevice.firmwareId == 0)
             {
             }
@@ -181,27 +181,26 @@ namespace testprogram.testitem
                 if (((sFWID[4].CompareTo('1') == 0)))
                 {
 
-                    getFWID = "T";
+                    result = "T";
                 }
                 else if (((sFWID[4].CompareTo('2') == 0)))
                 {
 
-                    getFWID = "S";
+                    result = "S";
                 }
                 else
                 {
-                    getFWID = "X";
+                    result = "X";
                 }
-                getFWID = getFWID + sFWID[0];
-                getFWID = getFWID + "." + sFWID[1];
-                getFWID = getFWID + "." + sFWID[2];
-                getFWID = getFWID + sFWID[3];
+                result = result + sFWID[0];
+                result = result + "." + sFWID[1];
+                result = result + "." + sFWID[2];
+                result = result + sFWID[3];
 
-                double dReleaseID;
-                dReleaseID = m_SelsatiaDevice.firmwareId & 0X00000fff;
-                getFWID = getFWID + " (r" + Convert.ToInt32(dReleaseID).ToString() + ")";
+                double dReleaseID = m_SelsatiaDevice.firmwareId & 0X00000fff;
+                result = result + " (r" + Convert.ToInt32(dReleaseID).ToString() + ")";
             }
-            return getFWID;
+            return result;
         }
 
         #region " Class destructor"

@@ -114,17 +114,17 @@ namespace testprogram.testitem
             int cs, cd;
             ushort l_Value;
             double l_Low, l_High;
-            string[] vStr;
-            char[] charSr = new char[] { ';' };
+            string[] l_Values;
+            char[] l_Separator = new char[] { ';' };
             bool[] l_FailCell;
 
             Module1.ConsoleShow("OpenShort::Execute()");
 
             // StrValue: Sample Size ; Channel Mode (0:IC, 1:TP) ; Show Result Matrix
-            vStr = m_StrValue.Split(charSr);
-            l_Samples = (vStr.Length > 0) ? Module1.SafeParseInt(vStr[0], 0) : 0;
-            l_Mode = (vStr.Length > 1) ? Module1.SafeParseInt(vStr[1], 0) : 0;
-            l_Show = (vStr.Length > 2) ? Module1.SafeParseInt(vStr[2], 0) : 0;
+            l_Values = m_StrValue.Split(l_Separator);
+            l_Samples = (l_Values.Length > 0) ? Module1.SafeParseInt(l_Values[0], 0) : 0;
+            l_Mode = (l_Values.Length > 1) ? Module1.SafeParseInt(l_Values[1], 0) : 0;
+            l_Show = (l_Values.Length > 2) ? Module1.SafeParseInt(l_Values[2], 0) : 0;
             if (l_Samples < 1) l_Samples = 1;
             else if (l_Samples > 32) l_Samples = 32;
             // 0: Avg, 1: Std

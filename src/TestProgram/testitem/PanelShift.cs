@@ -110,7 +110,7 @@ namespace testprogram.testitem
         {
             if (m_FullScreen != null)
             {
-                ((IDisposable)m_FullScreen).Dispose();
+                m_FullScreen.Dispose();
             }
         }
 
@@ -166,7 +166,7 @@ namespace testprogram.testitem
 
             if (!CheckDevice())
             {
-                m_ErrorCode = 1001;
+                m_ErrorCode = (uint)VelvoTec.eError.enERROR_DEVICE_OPEN;
                 m_ErrorMsg = "Open Device Error";
                 FullProgress();
                 return;
@@ -216,11 +216,7 @@ namespace testprogram.testitem
 
         private void startSequence(UInt16 p_SpotIndex)
         {
-            float l_NewX;
-            float l_NewY;
             UInt16 l_Point;
-            string errMsg = null;
-            Exception ex = null;
 
             Module1.ConsoleShow("PanelShift::startSequence()");
 
@@ -283,10 +279,8 @@ namespace testprogram.testitem
                         m_ReceivedXY[0].X = m_TargetedXY[p_SpotIndex].X + Convert.ToInt32(DX);
                         m_ReceivedXY[0].Y = m_TargetedXY[p_SpotIndex].Y + Convert.ToInt32(DY);
                     }
-                    catch (Exception ex0)
+                    catch (Exception)
                     {
-                        ex = ex0;
-                        errMsg = ex.Message;
                         m_ReceivedXY[0].X = m_TargetedXY[p_SpotIndex].X;
                         m_ReceivedXY[0].Y = m_TargetedXY[p_SpotIndex].Y;
                     }
@@ -326,8 +320,7 @@ namespace testprogram.testitem
         private bool checkAveragedTouches()
         {
             Module1.ConsoleShow("PanelShift::checkAveragedTouches()");
-            bool l_Result = false;
-            return l_Result;
+            return false;
         }
 
         private bool computeCoefficients()
@@ -344,18 +337,10 @@ namespace testprogram.testitem
             int i, j;
             int k, m;
 
-            bool l_1 = false;
+            bool l_Result = false;
 
-            l_a = null;
-            l_b = null;
-
-            double[] l_inva = null;
+            double[] l_invb = null;
             double[,] l_coef = null;
-
-            l_inva = null;
-            l_at = null;
-            l_y = null;
-            l_x = null;
 
             l_Point = 0;
             if (m_SubType == 0)
@@ -398,7 +383,7 @@ namespace testprogram.testitem
             l_a = new double[(l_NbOfSpots * 3), 3];
             l_at = new Double[3, (l_NbOfSpots * 3)];
             l_b = new double[9];
-            l_inva = new Double[9];
+            l_invb = new Double[9];
             l_coef = new double[2, 3];
 
             m = 0;
@@ -436,9 +421,9 @@ namespace testprogram.testitem
                     }
                 }
             }
-            if (!inverseMatrix(l_b, l_inva, 3))
+            if (!inverseMatrix(l_b, l_invb, 3))
             {
-                l_1 = false;
+                l_Result = false;
             }
             else
             {
@@ -449,7 +434,7 @@ namespace testprogram.testitem
                         l_at[i, j] = 0;
                         for (k = 0; k < 3; k++)
                         {
-                            l_at[i, j] = (l_at[i, j] + (l_a[j, k] * l_inva[(i + k * 3)]));
+                            l_at[i, j] = (l_at[i, j] + (l_a[j, k] * l_invb[(i + k * 3)]));
                         }
                     }
                 }
@@ -502,18 +487,17 @@ namespace testprogram.testitem
                     }
                 }
                 this.m_Angle = Convert.ToSingle(57.29577951308232 * Math.Atan((double)this.AffineA10 / (double)this.AffineA11));
-                l_1 = true;
+                l_Result = true;
             }
 
-            return l_1;
+            return l_Result;
         }
 
         private bool inverseMatrix(double[] p_Mat1, double[] p_Mat2, int dim)
         {
             Module1.ConsoleShow("PanelShift::inverseMatrix()");
 
-            double[] l_Mat1 = null;
-            l_Mat1 = p_Mat1;
+            double[] l_Mat1 = p_Mat1;
             int j, k, m, l;
             double l_a = 0;
             double l_b = 0;
@@ -591,7 +575,7 @@ namespace testprogram.testitem
                     m_ReceivedXY[(m_TouchesReceived % m_ReceivedXY.Length)].X = Convert.ToUInt16((l_Touch.touches->dataX * 32767));
                     m_ReceivedXY[(m_TouchesReceived % m_ReceivedXY.Length)].Y = Convert.ToUInt16((l_Touch.touches->dataY_1 * 32767));
                     m_TouchesReceived++;
-                    m_FullScreen.trackedTouchesGfx.FillRectangle(l_Brush, (float)(l_Touch.touches->dataX * (float)m_FullScreen.TrackedTouches.Width - 1), (float)(l_Touch.touches->dataY_1 * (float)m_FullScreen.TrackedTouches.Height - 1), 3, 3);
+                    m_FullScreen.trackedTouchesGfx.FillRectangle(l_Brush, l_Touch.touches->dataX * m_FullScreen.TrackedTouches.Width - 1, l_Touch.touches->dataY_1 * m_FullScreen.TrackedTouches.Height - 1, 3, 3);
                 }
                 l_Brush.Dispose();
             }

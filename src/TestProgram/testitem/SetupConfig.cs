@@ -117,7 +117,7 @@ namespace testprogram.testitem
 
         //***************************************
         //
-        // Seup for each type of SetupConfig
+        // Setup for each type of SetupConfig
         //
         //***************************************
 
@@ -176,15 +176,14 @@ namespace testprogram.testitem
             }
 
             // check whether debug interface open
-            bool boolIsDiOpen;
-            boolIsDiOpen = m_SelsatiaDevice.DebugInterfaceOpen;
+            bool boolIsDiOpen = m_SelsatiaDevice.DebugInterfaceOpen;
             m_SelsatiaDevice.ControllerStartDebugInterface();
 
             // Send start event
             raise_EventStartRun(this, EventArgs.Empty);
-            Module1.Sleep(200);//waiting until device settting completely
+            Module1.Sleep(200);//waiting until device setting completely
 
-            // ****Execuate these command***************************
+            // ****Execute these command***************************
             if (m_SubType == (uint)t_SetupConfig_Type.Flash)
             {
                 SetRichText("XMLS Update to Flash ...", true);
@@ -222,7 +221,7 @@ namespace testprogram.testitem
 
         //***************************************
         //
-        // Seup for each type of SetupConfig
+        // Setup for each type of SetupConfig
         //
         //***************************************
 
@@ -244,7 +243,6 @@ namespace testprogram.testitem
             FileStream Dut = null;
 
             int refbyte, dutbyte;
-            Exception Msg;
 
             Reference = new FileStream(@Source, FileMode.Open);
             try
@@ -263,10 +261,9 @@ namespace testprogram.testitem
                 {
                     ErrorCode = 101;
                 }
-                catch (Exception Msgex)
+                catch (Exception Ex)
                 {
-                    Msg = Msgex;
-                    MessageBox.Show(Msg.Message, "Corrupted file", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(Ex.Message, "Corrupted file", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return false;
                 }
             }
@@ -287,8 +284,7 @@ namespace testprogram.testitem
                     }
                     catch (Exception Ex)
                     {
-                        Msg = Ex;
-                        MessageBox.Show(Msg.Message, "Corrupted file", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        MessageBox.Show(Ex.Message, "Corrupted file", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         return false;
                     }
                 }
@@ -321,8 +317,7 @@ namespace testprogram.testitem
                 }
                 catch (Exception Ex)
                 {
-                    Msg = Ex;
-                    MessageBox.Show(Msg.Message, "Compare file", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(Ex.Message, "Compare file", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     Reference.Close();
                     Dut.Close();
                     return false;
@@ -398,7 +393,7 @@ namespace testprogram.testitem
         public string decrypt_XMLSFile(string p_EncryptedFilePath)
         {
             Module1.ConsoleShow("SetupConfig::decrypt_XMLSFile()");
-            String tmpEncryptedFilepath = null;
+            String tmpDecryptedFilePath = null;
             if (Path.GetExtension(@p_EncryptedFilePath).ToLower() != ".xmls")
             {
                 return p_EncryptedFilePath;
@@ -407,8 +402,8 @@ namespace testprogram.testitem
             /// <summary>
             /// This is the output File after decrypt.
             /// </summary>
-            tmpEncryptedFilepath = "C:\\temp\\" + Path.GetFileName(@p_EncryptedFilePath) + ".tmp";
-            FileStream fout = new FileStream(tmpEncryptedFilepath, FileMode.Create, FileAccess.Write);
+            tmpDecryptedFilePath = "C:\\temp\\" + Path.GetFileName(@p_EncryptedFilePath) + ".tmp";
+            FileStream fout = new FileStream(tmpDecryptedFilePath, FileMode.Create, FileAccess.Write);
 
             byte[] key1 = {
                          (byte)0x3D,(byte)0x40,(byte)0x1E,(byte)0x64,
@@ -424,7 +419,7 @@ namespace testprogram.testitem
 
             // Initialized the object TripleDES for Decryption.  
             TripleDESCryptoServiceProvider desDecrypt = new TripleDESCryptoServiceProvider();
-            CryptoStream cryEncrypt = new CryptoStream(fin, desDecrypt.CreateDecryptor(key1, iv), CryptoStreamMode.Read);
+            CryptoStream cryDecrypt = new CryptoStream(fin, desDecrypt.CreateDecryptor(key1, iv), CryptoStreamMode.Read);
 
             // Written the decrypted file.  
             byte[] temp = new byte[1];
@@ -434,7 +429,7 @@ namespace testprogram.testitem
             {
                 try
                 {
-                    readbyte = cryEncrypt.Read(temp, 0, temp.Length);
+                    readbyte = cryDecrypt.Read(temp, 0, temp.Length);
                     if (readbyte > 0)
                     {
                         bwOut.Write(temp, 0, temp.Length);
@@ -452,10 +447,10 @@ namespace testprogram.testitem
                     break;
             }
             bwOut.Close();
-            cryEncrypt.Close();
+            cryDecrypt.Close();
             fin.Close();
             fout.Close();
-            return tmpEncryptedFilepath;
+            return tmpDecryptedFilePath;
         }
 
         public string decrypt_XMLSFile_Crypto(string p_EncryptedFilePath)
@@ -466,8 +461,8 @@ namespace testprogram.testitem
             {
                 return p_EncryptedFilePath;
             }
-            byte[] IVBytes = new byte[] { 0x01, 0x23, 0x45, 0x67, 0x89, 0xAB, 0xCD, 0xEF };  //8 bytes long= 64 bits
-            byte[] KEYBytes = new byte[] { 0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09 };
+            byte[] KEYBytes = new byte[] { 0x01, 0x23, 0x45, 0x67, 0x89, 0xAB, 0xCD, 0xEF };  //8 bytes long= 64 bits
+            byte[] IVBytes = new byte[] { 0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09 };
 
             string inputFile = p_EncryptedFilePath;
             string outputfile = p_EncryptedFilePath + ".dec";
@@ -487,9 +482,8 @@ namespace testprogram.testitem
                 }
                 try
                 { // You must use System.Security.Cryptography.DES.
-                    System.Security.Cryptography.DES desCryptoServiceProvider;
-                    desCryptoServiceProvider = new DESCryptoServiceProvider();
-                    cs = new CryptoStream(fsIn, desCryptoServiceProvider.CreateDecryptor(IVBytes, KEYBytes), CryptoStreamMode.Read);
+                    System.Security.Cryptography.DES desCryptoServiceProvider = new DESCryptoServiceProvider();
+                    cs = new CryptoStream(fsIn, desCryptoServiceProvider.CreateDecryptor(KEYBytes, IVBytes), CryptoStreamMode.Read);
                 }
                 catch (Exception E)
                 {
@@ -525,10 +519,9 @@ namespace testprogram.testitem
                 bwOut.Close();
                 fsOut.Close();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // no decrypted file: the caller gets no path
-                string exceptionstr = e.Message;
                 if (fsIn != null)
                     fsIn.Close();
                 return null;
@@ -546,18 +539,18 @@ namespace testprogram.testitem
         public bool encrypt_XMLSFile_Crypto(string p_DecryptedFilePath, string p_OutputFilePath)
         {
             Module1.ConsoleShow("SetupConfig::encrypt_XMLSFile_Crypto()");
-            byte[] IVBytes = new byte[] { 0x01, 0x23, 0x45, 0x67, 0x89, 0xAB, 0xCD, 0xEF };  //8 bytes long= 64 bits
-            byte[] KEYBytes = new byte[] { 0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09 };
+            byte[] KEYBytes = new byte[] { 0x01, 0x23, 0x45, 0x67, 0x89, 0xAB, 0xCD, 0xEF };  //8 bytes long= 64 bits
+            byte[] IVBytes = new byte[] { 0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09 };
             string inputFile = p_DecryptedFilePath;
             string outputfile = p_OutputFilePath;
 
             CryptoStream cs = null;
-            FileStream fsIn = null;
+            FileStream fsOut = null;
             try
             {
                 try
                 {
-                    fsIn = new FileStream(outputfile, FileMode.Create, FileAccess.Write);
+                    fsOut = new FileStream(outputfile, FileMode.Create, FileAccess.Write);
                 }
                 catch (Exception E)
                 {
@@ -565,18 +558,17 @@ namespace testprogram.testitem
                 }
                 try
                 {
-                    System.Security.Cryptography.DES desCryptoServiceProvider;
-                    desCryptoServiceProvider = new DESCryptoServiceProvider();
-                    cs = new CryptoStream(fsIn, desCryptoServiceProvider.CreateEncryptor(IVBytes, KEYBytes), CryptoStreamMode.Write);
+                    System.Security.Cryptography.DES desCryptoServiceProvider = new DESCryptoServiceProvider();
+                    cs = new CryptoStream(fsOut, desCryptoServiceProvider.CreateEncryptor(KEYBytes, IVBytes), CryptoStreamMode.Write);
                 }
                 catch (Exception E)
                 {
-                    fsIn.Close();
+                    fsOut.Close();
                     throw new Exception("Failed to create DES Symmetric CryptoStream with error: " + E.Message);
                 }
 
-                FileStream fsOut = new FileStream(inputFile, FileMode.Open);
-                BinaryReader brIn = new BinaryReader(fsOut);
+                FileStream fsIn = new FileStream(inputFile, FileMode.Open);
+                BinaryReader brIn = new BinaryReader(fsIn);
                 byte[] temp = new byte[1];
                 int readbyte = 0;
                 for (; ; )
@@ -590,9 +582,8 @@ namespace testprogram.testitem
                         }
 
                     }
-                    catch (EndOfStreamException E)
+                    catch (EndOfStreamException)
                     {
-                        string ex = E.Message;
                     }
                     catch (Exception E)
                     {
@@ -604,13 +595,13 @@ namespace testprogram.testitem
                         break;
                 }
                 brIn.Close();
-                fsOut.Close();
+                fsIn.Close();
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
-                if (fsIn != null)
-                    fsIn.Close();
+                if (fsOut != null)
+                    fsOut.Close();
                 File.Delete(p_DecryptedFilePath);
                 return false;
             }

@@ -67,11 +67,11 @@ namespace testprogram.testitem
 		}
 
 		// AUTOCAL_GEN_CONF on (before the calibration) or off (after it)
-		private int Ctrl_AutoCal(bool p_Flash)
+		private int Ctrl_AutoCal(bool p_Enable)
 		{
 			Module1.ConsoleShow( "TouchPanel::Ctrl_AutoCal()");
 			m_SelsatiaDevice.openRandomAccessParameters();
-			if (!Ctrl_WriteParameter("AUTOCAL_GEN_CONF", RAM_AUTOCAL_GEN_CONF, (short)(p_Flash ? 1 : 0)))
+			if (!Ctrl_WriteParameter("AUTOCAL_GEN_CONF", RAM_AUTOCAL_GEN_CONF, (short)(p_Enable ? 1 : 0)))
 			{
 				return 999;
 			}

@@ -246,7 +246,7 @@ namespace testprogram.testitem
 			Module1.ConsoleShow( "TouchPanel::PrepareEnv()");
 			ScreenWidth		= p_ScreenW;
 			ScreenHeight	= p_ScreenH;
-			touchWindowWidth	= BarTouches.Width;;
+			touchWindowWidth	= BarTouches.Width;
 			touchWindowHeight	= BarTouches.Height;
 			trackedTouchesGfx	= BarTouches.CreateGraphics();
 			trackedTouchesGfx.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
@@ -270,7 +270,7 @@ namespace testprogram.testitem
 		// Calibration
 		public int Calibration()
 		{
-			bool ret;
+			bool old_DebugInterfaceOpen;
             Font myFont = null;
 			Module1.ConsoleShow( "TouchPanel::Calibration()");
 			if (m_LowLimit>0)
@@ -287,7 +287,7 @@ namespace testprogram.testitem
 				m_Result	= 100.0;
             }
 
-			ret	= m_SelsatiaDevice.DebugInterfaceOpen;
+			old_DebugInterfaceOpen	= m_SelsatiaDevice.DebugInterfaceOpen;
 			m_SelsatiaDevice.ControllerStartDebugInterface();
 			// 1. Begin Calibration ...
 			m_SelsatiaDevice.ControllerSendCommand(m_SelsatiaDevice.m_HidTouch, 2, 255);
@@ -338,7 +338,7 @@ namespace testprogram.testitem
 			m_SelsatiaDevice.ControllerSendCommand(m_SelsatiaDevice.m_HidTouch, 0, 255);
 			// define time to wait. stall a few msec.
 			Module1.Sleep(100);
-			if (!ret)
+			if (!old_DebugInterfaceOpen)
 			{
 				m_SelsatiaDevice.ControllerStopDebugInterface();
 			}
@@ -362,10 +362,10 @@ namespace testprogram.testitem
 						trackedTouchesGfx.Clear(Color.Empty);
 						trackedTouchesGfx.DrawString("Calibrating ...", myFont, myColorYellow, (float)(touchWindowWidth / 3.0), (float)(touchWindowHeight / 3.0));
 						trackedTouchesGfx.DrawString("Save Image ...", myFont, myColorRed, (float)(touchWindowWidth / 3.0), (float)(touchWindowHeight / 3.0 + 200));
-						ret = m_SelsatiaDevice.DebugInterfaceOpen;
+						old_DebugInterfaceOpen = m_SelsatiaDevice.DebugInterfaceOpen;
 						m_SelsatiaDevice.ControllerStartDebugInterface();
 						m_Result	= Ctrl_AutoCal(false);
-						if (!ret)
+						if (!old_DebugInterfaceOpen)
 						{
 							m_SelsatiaDevice.ControllerStopDebugInterface();
 						}
@@ -591,7 +591,7 @@ namespace testprogram.testitem
 			{
 				lModel = 0;
 			}
-			uint prjver = ((uint)m_SelsatiaDevice.firmwareId ) & 0x00000FFF;
+			uint prjver = m_SelsatiaDevice.firmwareId & 0x00000FFF;
 			if ((prjver>=0x00c2 && lModel==0x052a) || lModel>0x052a)
 			{
 				return true;

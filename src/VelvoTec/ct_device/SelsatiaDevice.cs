@@ -271,7 +271,7 @@ namespace ct_device
 			UInt16 ul = 0;
 			Byte* pInputReport;
 			UInt16 intI;
-			UInt32 option = 0;
+			UInt32 nTouches = 0;
 
             if (m_HidTouch.getInBufLen() == 62)
 			{
@@ -439,7 +439,7 @@ namespace ct_device
 							continue;
 						}
 
-						option++;
+						nTouches++;
 						t_touchNR--;
 						if ((TouchReportId2 & 0x01) == 1)
 						{
@@ -472,7 +472,7 @@ namespace ct_device
 					ul += 2;
 
 					if (pInputReport[ul] == 0)
-						p_Touches.nTotal += (byte)option;
+						p_Touches.nTotal += (byte)nTouches;
      			    else
 						p_Touches.nTotal = pInputReport[ul];
 				
@@ -613,7 +613,7 @@ namespace ct_device
 			// write index in the report
 			UInt16 ul = 0;
 
-			bool m_bSuccess = false;
+			bool success = false;
 
 			// current endpoint report
 			Byte[] outBuf = null;
@@ -666,18 +666,17 @@ namespace ct_device
 				}
 				else
 				{
-					string strNameTemp;
-					strNameTemp = p_RandomAccessParameter.Value;
+					string base64Text = p_RandomAccessParameter.Value;
 
-					while ((strNameTemp.Length % useReplaceData) != 0)
+					while ((base64Text.Length % useReplaceData) != 0)
 					{
-						strNameTemp = strNameTemp + "A";
+						base64Text = base64Text + "A";
 					}
-					byte[] getByteFromBtR;
+					byte[] decoded;
 
 					try
 					{
-						getByteFromBtR = Convert.FromBase64String(strNameTemp);
+						decoded = Convert.FromBase64String(base64Text);
 					}
 					catch (System.FormatException)
 					{
@@ -686,7 +685,7 @@ namespace ct_device
 
 					packetData = new Byte[p_RandomAccessParameter.NbBytes];
 					Array.Clear(packetData, 0, packetData.Length);
-					Array.Copy(getByteFromBtR, 0, packetData, 0, Math.Min(getByteFromBtR.Length, packetData.Length));
+					Array.Copy(decoded, 0, packetData, 0, Math.Min(decoded.Length, packetData.Length));
 
 					// swap the bytes of each word
 					for (int j = 0; j < packetData.Length - 1; j += 2)
@@ -712,18 +711,18 @@ namespace ct_device
 				for (int attempt = 0; attempt < 3; attempt++)
 				{
 					// send the header retrying for up to 500ms
-					m_bSuccess = false;
+					success = false;
 
 					int waitHeader = Module1.clock() + 500;
 
-					while ((!m_bSuccess) && (Module1.clock() < waitHeader))
+					while ((!success) && (Module1.clock() < waitHeader))
 					{
-						m_bSuccess = m_HidParams.hid_set_feature(headerBuf);
+						success = m_HidParams.hid_set_feature(headerBuf);
 
 						Module1.AdvSleep(1, 1);
 					}
 
-					if (m_bSuccess == false)
+					if (success == false)
 					{
 						return false;
 					}
@@ -732,33 +731,33 @@ namespace ct_device
 					{
 						ul = 0;
 
-						UInt16 tmp = System.Convert.ToUInt16(p_RandomAccessParameter.NbBytes - j * inBufLen);
+						UInt16 remaining = System.Convert.ToUInt16(p_RandomAccessParameter.NbBytes - j * inBufLen);
 
 						Array.Clear(outBuf, 0, outBuf.Length);
 
 						outBuf[ul++] = 0xF3;
-						outBuf[ul++] = (Byte)((Math.Min(inBufLen, tmp) & (Byte.MaxValue >> 2)) | (1 << 6));
+						outBuf[ul++] = (Byte)((Math.Min(inBufLen, remaining) & (Byte.MaxValue >> 2)) | (1 << 6));
 
-						Array.Copy(packetData, j * inBufLen, outBuf, ul, Math.Min(inBufLen, tmp));
+						Array.Copy(packetData, j * inBufLen, outBuf, ul, Math.Min(inBufLen, remaining));
 
-						m_bSuccess = false;
+						success = false;
 
 						int wait = Module1.clock() + 500;
 
-						while ((!m_bSuccess) && (Module1.clock() < wait))
+						while ((!success) && (Module1.clock() < wait))
 						{
-							m_bSuccess = m_HidParams.hid_set_feature(outBuf);
+							success = m_HidParams.hid_set_feature(outBuf);
 
 							Module1.AdvSleep(1, 1);
 						}
 
-						if (m_bSuccess == false)
+						if (success == false)
 						{
 							break;
 						}
 					}
 
-					if (m_bSuccess)
+					if (success)
 					{
 						break;
 					}
@@ -856,8 +855,7 @@ namespace ct_device
 					// the text fits between the 4 byte prefix and the 2 byte terminator
 					if (ue.GetByteCount(p_RandomAccessParameter.Value) > p_RandomAccessParameter.NbBytes - 6)
 					{
-						String t_name = p_RandomAccessParameter.Value.Substring(0, (int)((p_RandomAccessParameter.NbBytes - 6) >> 1));
-						p_RandomAccessParameter.Value = t_name;
+						p_RandomAccessParameter.Value = p_RandomAccessParameter.Value.Substring(0, (p_RandomAccessParameter.NbBytes - 6) >> 1);
 					}
 					convertedBytes = ue.GetBytes(p_RandomAccessParameter.Value);
 
@@ -867,7 +865,7 @@ namespace ct_device
 					//i2cValue
 					dataVal[2] = Convert.ToByte('\0');
 					dataVal[3] = Convert.ToByte(' ');//0x20
-					Array.Copy(convertedBytes,0,dataVal,(int)useReplaceData,(int)(p_RandomAccessParameter.Value.Length * 2));
+					Array.Copy(convertedBytes,0,dataVal,useReplaceData,p_RandomAccessParameter.Value.Length * 2);
 					dataVal[p_RandomAccessParameter.Value.Length * 2 + 4] = (Byte)0;
 					dataVal[p_RandomAccessParameter.Value.Length * 2 + 5] = (Byte)0;
 					break;
@@ -907,19 +905,19 @@ namespace ct_device
 
 				// SEND IT retrying for up to 500ms
 
-				m_bSuccess = false;
+				success = false;
 
 				int waitFor = Module1.clock() + 500;
 
-				while ((!m_bSuccess) && (Module1.clock() < waitFor))
+				while ((!success) && (Module1.clock() < waitFor))
 				{
-					m_bSuccess = m_HidParams.hid_set_feature(outBuf);
+					success = m_HidParams.hid_set_feature(outBuf);
 
 					Module1.AdvSleep(1, 1);
 				}
 			}
 
-			return m_bSuccess;
+			return success;
 		}
 
 		public void clearParameters()

@@ -37,12 +37,9 @@ public unsafe partial class Flash : IDisposable
         this.flashInit = 0;
         this.sDev2Host = (stDev2HostFlashPacket *)Module1.@new(25);
         this.sHost2Dev = (stHost2DevFlashPacket *)Module1.@new(269);
-        stDev2HostFlashPacketLegacy *m = (stDev2HostFlashPacketLegacy *)Module1.@new(41);
-        this.sDev2HostLegacy = m;
-        stHost2DevFlashPacketLegacy *e = (stHost2DevFlashPacketLegacy *)Module1.@new(1035);
-        this.sHost2DevLegacy = e;
-        stHost2DevFlashPacket16 *c = (stHost2DevFlashPacket16 *)Module1.@new(1035);
-        this.sHost2Dev16 = c;
+        this.sDev2HostLegacy = (stDev2HostFlashPacketLegacy *)Module1.@new(41);
+        this.sHost2DevLegacy = (stHost2DevFlashPacketLegacy *)Module1.@new(1035);
+        this.sHost2Dev16 = (stHost2DevFlashPacket16 *)Module1.@new(1035);
         this.m_isLegacy = false;
         this.m_16not32 = false;
         this.m_encrypt = 0;
@@ -131,7 +128,7 @@ public unsafe partial class Flash : IDisposable
 
                     if (num == 0)
                     {
-                        ushort status = (ushort)((int)(this.sDev2Host->value & 255) | (int)((int)(this.sDev2Host->value2 & 255) << 8));
+                        ushort status = (ushort)((this.sDev2Host->value & 255) | ((this.sDev2Host->value2 & 255) << 8));
                         if (status == 0)
                         {
                             num = 0;
@@ -220,34 +217,34 @@ public unsafe partial class Flash : IDisposable
                 this.sHost2Dev->opcode = 2;
                 this.sHost2Dev->length = 0;
             }
-            uint num4;
-            uint num5;
+            uint start;
+            uint size;
             if (m_fwType == -1)
             {
-                num4 = 0;
-                num5 = this.firmwareSize;
+                start = 0;
+                size = this.firmwareSize;
             }
             else
             {
-                num4 = 6;
-                num5 = this.firmwareSize - 2U - num4;
+                start = 6;
+                size = this.firmwareSize - 2U - start;
             }
-            int num6;
+            int encrypt;
             if (m_encrypt == 1)
             {
-                num6 = 1;
+                encrypt = 1;
             }
             else
             {
-                num6 = 0;
+                encrypt = 0;
             }
 
             num2 = 0;
             flashAddress = 0;
-            ptr2 = this.flashBuffer + num4;
+            ptr2 = this.flashBuffer + start;
             do
             {
-                num = ((flashAddress + 240 > num5) ? num5 : (flashAddress + 240));
+                num = ((flashAddress + 240 > size) ? size : (flashAddress + 240));
                 if (this.is16not32)
                 {
                     this.sHost2Dev16->reqByte = (byte)((int)((num - flashAddress) & 255));
@@ -263,12 +260,12 @@ public unsafe partial class Flash : IDisposable
                     this.sHost2Dev->addrByte = (byte)((int)(flashAddress & 255));
                     this.sHost2Dev->addrByte2 = (byte)((int)(flashAddress >> 8 & 255));
                     this.sHost2Dev->addrByte3 = (byte)((int)(flashAddress >> 16 & 255));
-                    this.sHost2Dev->encrypt = (byte)num6;
+                    this.sHost2Dev->encrypt = (byte)encrypt;
                     ptr = &this.sHost2Dev->reqDataByte1;
                 }
-                if (num6 == 1)
+                if (encrypt == 1)
                 {
-                    num6 = 2;
+                    encrypt = 2;
                 }
 
                 while (flashAddress < num)
@@ -285,7 +282,7 @@ public unsafe partial class Flash : IDisposable
                 }
                 Module1.Sleep(12U);
             }
-            while (num < num5 && num3 == 0);
+            while (num < size && num3 == 0);
             if (num2 != 0)
             {
                 result = 6;
@@ -324,7 +321,7 @@ public unsafe partial class Flash : IDisposable
                 num = this.RxPacket(hHidCustom, hHidTouch, 4U, currentImgSrc);
                 if (num == 0)
                 {
-                    *(int*)pChecksum = (int)(this.sDev2HostLegacy->value & 255) | (int)((int)(this.sDev2HostLegacy->value2 & 255) << 8);
+                    *(int*)pChecksum = (this.sDev2HostLegacy->value & 255) | ((this.sDev2HostLegacy->value2 & 255) << 8);
                 }
                 else
                 {
@@ -335,35 +332,35 @@ public unsafe partial class Flash : IDisposable
         }
         else
         {
-            uint num2;
+            uint startOffset;
             uint cs_fsize;
 
 			// firmware length without the crc and firmware type segments
 			switch (m_fwType)
 			{
 				case -1:
-					num2 = 0;
+					startOffset = 0;
 					cs_fsize = this.firmwareSize;
 					break;
 
 				case 0:
 				case 1:
-					num2 = 0;
+					startOffset = 0;
 					cs_fsize = this.firmwareSize - 2U - 6U;
 					break;
 
 				case 2:
-					num2 = 4096;
+					startOffset = 4096;
 					cs_fsize = this.firmwareSize - 2U - 6U;
 					break;
 
 				case 3:
-					num2 = 32768;
+					startOffset = 32768;
 					cs_fsize = this.firmwareSize - 2U - 6U;
 					break;
 
 				default:
-					num2 = 0;
+					startOffset = 0;
 					cs_fsize = this.firmwareSize;
 					break;
 			}
@@ -390,13 +387,13 @@ public unsafe partial class Flash : IDisposable
                         this.sHost2Dev->value2 = (byte)(cs_fsize >> 8 & 255U);
                         this.sHost2Dev->value3 = (byte)(cs_fsize >> 16 & 255U);
                         // the start offset, after the packet's reset
-                        if (num2 != 0U)
+                        if (startOffset != 0U)
                         {
                             this.sHost2Dev->reqByte = 3;
                             this.sHost2Dev->reqByte2 = 0;
-                            (&this.sHost2Dev->reqDataByte1)[0] = (byte)(num2 & 255U);
-                            (&this.sHost2Dev->reqDataByte1)[1] = (byte)(num2 >> 8 & 255U);
-                            (&this.sHost2Dev->reqDataByte1)[2] = (byte)(num2 >> 16 & 255U);
+                            (&this.sHost2Dev->reqDataByte1)[0] = (byte)(startOffset & 255U);
+                            (&this.sHost2Dev->reqDataByte1)[1] = (byte)(startOffset >> 8 & 255U);
+                            (&this.sHost2Dev->reqDataByte1)[2] = (byte)(startOffset >> 16 & 255U);
                         }
                     }
                     num = this.TxPacket(hHidCustom);
@@ -410,10 +407,10 @@ public unsafe partial class Flash : IDisposable
                     num = this.RxPacket(hHidCustom, hHidTouch, 5U);
                     if (num == 0)
                     {
-                        ushort status = (ushort)((int)(this.sDev2Host->value & 255) | (int)((int)(this.sDev2Host->value2 & 255) << 8));
+                        ushort status = (ushort)((this.sDev2Host->value & 255) | ((this.sDev2Host->value2 & 255) << 8));
                         if (status == 0)
                         {
-                            *(int*)pChecksum = (int)(this.sDev2Host->reqByte & 255) | (int)((int)(this.sDev2Host->reqByte2 & 255) << 8);
+                            *(int*)pChecksum = (this.sDev2Host->reqByte & 255) | ((this.sDev2Host->reqByte2 & 255) << 8);
                             num = 0;
                         }
                         else
@@ -452,19 +449,19 @@ public unsafe partial class Flash : IDisposable
     public int PFlashOperation(SetupConfigOpCode p_Operation, UsbHid.usbHidCommunication hHidCustom, UsbHid.usbHidCommunication hHidTouch)
     {
         int num = 0;
-        ushort num2;
+        ushort opcode;
         int num3 = 0;
-        int num4;
-        num2 = 9;
+        int status;
+        opcode = 9;
 
 
         switch (p_Operation)
         {
             case SetupConfigOpCode.OPCODE_WRITE_PFLASH:
-                num2 = 8;
+                opcode = 8;
                 break;
             case SetupConfigOpCode.OPCODE_WRITE_GD25Q:
-                num2 = 7;
+                opcode = 7;
                 break;
             default:
                     break;
@@ -478,13 +475,13 @@ public unsafe partial class Flash : IDisposable
                 this.SetDefaultTxPacket();
                 if (this.is16not32)
                 {
-                    this.sHost2Dev16->opcode = (byte)(num2 & 255);
-                    this.sHost2Dev16->length = (byte)(num2 >> 8 & 255);
+                    this.sHost2Dev16->opcode = (byte)(opcode & 255);
+                    this.sHost2Dev16->length = (byte)(opcode >> 8 & 255);
                 }
                 else
                 {
-                    this.sHost2Dev->opcode = (byte)(num2 & 255);
-                    this.sHost2Dev->length = (byte)(num2 >> 8 & 255);
+                    this.sHost2Dev->opcode = (byte)(opcode & 255);
+                    this.sHost2Dev->length = (byte)(opcode >> 8 & 255);
                 }
                 num = this.TxPacket(hHidCustom);
             }
@@ -494,12 +491,12 @@ public unsafe partial class Flash : IDisposable
                 num = 7;
                 Module1.Sleep(150U);
                 this.SetDefaultRxPacket();
-                num = this.RxPacket(hHidCustom, hHidTouch, (uint)num2);
+                num = this.RxPacket(hHidCustom, hHidTouch, (uint)opcode);
 
                 if (num == 0)
                 {
-                    num4 = (int)(this.sDev2Host->value & 255) | (int)((int)(this.sDev2Host->value2 & 255) << 8);
-                    if (num4 == 0)
+                    status = (this.sDev2Host->value & 255) | ((this.sDev2Host->value2 & 255) << 8);
+                    if (status == 0)
                     {
                         num = 0;
                     }
@@ -542,9 +539,9 @@ public unsafe partial class Flash : IDisposable
         {
             if (is16not32)
             {
-                uint num2 = CalcChecksumPkt(sHost2Dev16);
-                sHost2Dev16->checksum = (byte)((byte)(num2 & 255));
-                sHost2Dev16->checksum_remain = (byte)((byte)(num2 >> 8 & 255));
+                uint checksum = CalcChecksumPkt(sHost2Dev16);
+                sHost2Dev16->checksum = (byte)(checksum & 255);
+                sHost2Dev16->checksum_remain = (byte)(checksum >> 8 & 255);
                 if (hHidCustom.send_bytes_synchronous((byte*)sHost2Dev16, 1032))
                 {
                     num = 0;
@@ -552,9 +549,9 @@ public unsafe partial class Flash : IDisposable
             }
             else
             {
-                uint num3 = CalcChecksumPkt(sHost2Dev);
-                sHost2Dev->checksum = (byte)(num3 & 255);
-                sHost2Dev->checksum_remain = (byte)(num3 >> 8 & 255);
+                uint checksum = CalcChecksumPkt(sHost2Dev);
+                sHost2Dev->checksum = (byte)(checksum & 255);
+                sHost2Dev->checksum_remain = (byte)(checksum >> 8 & 255);
                 if (hHidCustom.send_bytes_synchronous((byte*)sHost2Dev, 266))
                 {
                     num = 0;
@@ -574,22 +571,22 @@ public unsafe partial class Flash : IDisposable
 			this.ControllerSendCommand(hHidTouch, 0x10, 0xfe);
             byte* ptr = (byte*)Module1.AllocateBlock((uint)hHidCustom.getInBufLen());
 
-            stDev2HostFlashPacketLegacy* ptr2 = (stDev2HostFlashPacketLegacy*)ptr;
+            stDev2HostFlashPacketLegacy* answer = (stDev2HostFlashPacketLegacy*)ptr;
             int num = 0;
-            uint num2;
-            uint num3;
+            uint status;
+            uint cmdId;
             do
             {
                 Module1.AdvSleep(10U, 1);
                 hHidCustom.read_bytes(ptr, (ushort)hHidCustom.getInBufLen());
-                num2 = (uint)((ulong)((ulong)ptr2->stat & 255uL) | (ulong)(((ulong)ptr2->stat2 & 255uL) << 8)); //Bytes 3 and 4
+                status = (uint)((answer->stat & 255) | ((answer->stat2 & 255) << 8)); //Bytes 3 and 4
 
-                num3 = (uint)((ulong)((ulong)ptr2->statcmdid & 255uL) | (ulong)(((ulong)ptr2->statcmdid2 & 255uL) << 8)); //Bytes 5 and 6
+                cmdId = (uint)((answer->statcmdid & 255) | ((answer->statcmdid2 & 255) << 8)); //Bytes 5 and 6
 
                 num++;
             }
             while
-                (num2 == 0xFFFE && num3 != expectedCmdId && num < 400);
+                (status == 0xFFFE && cmdId != expectedCmdId && num < 400);
             int num4;
             if (num < 400)
             {
@@ -633,14 +630,14 @@ public unsafe partial class Flash : IDisposable
                     num4 = 7;
                     Module1.AdvSleep(80U, 1);
                     hHidCustom.read_bytes(ptr,  (ushort)hHidCustom.getInBufLen());
-                    uint num2 = this.CalcChecksumPkt(sDev2HostFlashPacket);
+                    uint checksum = this.CalcChecksumPkt(sDev2HostFlashPacket);
 
                     // From Firmware
-                    uint num3 = (uint)((ulong)((ulong)sDev2HostFlashPacket->checksum & 255uL) | (ulong)(((ulong)sDev2HostFlashPacket->checksum_remain & 255uL) << 8));
+                    uint firmwareChecksum = (uint)((sDev2HostFlashPacket->checksum & 255) | ((sDev2HostFlashPacket->checksum_remain & 255) << 8));
 
-                    if (num2 == num3)
+                    if (checksum == firmwareChecksum)
                     {
-                        uint cmdId = (uint)((ulong)((ulong)sDev2HostFlashPacket->stat & 255uL) | (ulong)(((ulong)sDev2HostFlashPacket->stat2 & 255uL) << 8));
+                        uint cmdId = (uint)((sDev2HostFlashPacket->stat & 255) | ((sDev2HostFlashPacket->stat2 & 255) << 8));
 
                         if (cmdId == expectedCmdId)
                         {
@@ -816,14 +813,12 @@ public unsafe partial class Flash : IDisposable
 
     public uint GetFirmwareSize()
     {
-        uint result = this.firmwareSize;
-        return result;
+        return this.firmwareSize;
     }
 
     public uint GetExpectedChecksum()
     {
-        uint result = this.expectedChecksum;
-        return result;
+        return this.expectedChecksum;
     }
 
 
@@ -850,8 +845,7 @@ public unsafe partial class Flash : IDisposable
         [return: MarshalAs(UnmanagedType.U1)]
         get
         {
-            bool result = this.m_isLegacy;
-            return result;
+            return this.m_isLegacy;
         }
         [param: MarshalAs(UnmanagedType.U1)]
         set
@@ -865,8 +859,7 @@ public unsafe partial class Flash : IDisposable
         [return: MarshalAs(UnmanagedType.U1)]
         get
         {
-            bool result = this.m_16not32;
-            return result;
+            return this.m_16not32;
         }
         [param: MarshalAs(UnmanagedType.U1)]
         set
